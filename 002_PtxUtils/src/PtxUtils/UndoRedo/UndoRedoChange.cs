@@ -1,0 +1,12 @@
+namespace PtxUtils.UndoRedo
+{
+	/// <summary>
+	/// One reversible edit, with a description for display.
+	/// </summary>
+	public interface UndoRedoChange
+	{
+		void Undo();
+		void Redo();
+		string Description { get; }
+	}
+}
