@@ -1,0 +1,9 @@
+namespace PtxUtils
+{
+	/// <summary>
+	/// An XML-serializable dictionary of strings by string.
+	/// </summary>
+	public class SerializableStringDictionary : SerializableDictionary<string, string>
+	{
+	}
+}

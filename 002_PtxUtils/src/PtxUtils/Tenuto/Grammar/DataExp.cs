@@ -1,0 +1,9 @@
+namespace PtxUtils.Tenuto.Grammar
+{
+	/// <summary>
+	/// Typed data of a grammar (the RELAX NG data pattern).
+	/// </summary>
+	public class DataExp
+	{
+	}
+}
