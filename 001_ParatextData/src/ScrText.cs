@@ -1,9 +1,317 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using Paratext.Data.ProjectFileAccess;
+using Paratext.Data.ProjectSettingsAccess;
+using Paratext.Data.Users;
 using PtxUtils;
+using SIL.Scripture;
 
 namespace Paratext.Data
 {
+	/// <summary>
+	/// A project: a folder of USFM books and data files, with its settings, users and
+	/// permissions. All file access goes through <see cref="FileManager"/>.
+	/// </summary>
+	public class ScrText
+	{
+		/// <summary>The project's short name.</summary>
+		protected string name;
+		/// <summary>True for a dictionary resource.</summary>
+		protected bool isDictionary;
+		/// <summary>True for a Marble resource.</summary>
+		protected bool isMarbleResource;
+
+		private static readonly Regex chapterRegex = new Regex(@"\\c\s+(\d+)", RegexOptions.Compiled);
+		private readonly ProjectName projectName;
+		private readonly ParatextUser user;
+		private ProjectFileManager fileManager;
+		private ProjectSettings settings;
+		private PermissionManager permissions;
+		private ScrParser parser;
+		private ScrStylesheet defaultStylesheet;
+
+		/// <summary>
+		/// Makes the project of <paramref name="projectName"/>, for <paramref name="associatedUser"/>
+		/// (null: the registered user). The subclass calls <see cref="Load"/> once it is set up.
+		/// </summary>
+		protected ScrText(ProjectName projectName, ParatextUser associatedUser, bool ignoreLoadErrors,
+			bool isDictionary, bool isMarbleResource, bool isNewProject)
+		{
+			this.projectName = projectName;
+			name = projectName.ShortName;
+			user = associatedUser;
+			this.isDictionary = isDictionary;
+			this.isMarbleResource = isMarbleResource;
+		}
+
+		/// <summary>
+		/// Makes the project of that short name for the registered user.
+		/// </summary>
+		protected ScrText(string name, bool ignoreLoadErrors, bool isDictionary, bool isMarbleResource)
+			: this(new ProjectName(name), null, ignoreLoadErrors, isDictionary, isMarbleResource, false)
+		{
+		}
+
+		/// <summary>
+		/// Creates the file manager, then reads the settings and the permissions; a missing
+		/// Settings.xml throws unless <paramref name="ignoreLoadErrors"/>.
+		/// </summary>
+		protected void Load(bool ignoreLoadErrors)
+		{
+			fileManager = CreateFileManager();
+			settings = CreateProjectSettings(ignoreLoadErrors);
+			permissions = CreatePermissionManager();
+		}
+
+		/// <summary>Creates the project's file manager.</summary>
+		protected virtual ProjectFileManager CreateFileManager()
+		{
+			return new UserProjectFileManager(this);
+		}
+
+		/// <summary>Reads the project's settings.</summary>
+		protected virtual ProjectSettings CreateProjectSettings(bool ignoreFileMissing)
+		{
+			return new ProjectSettings(this, ignoreFileMissing);
+		}
+
+		/// <summary>Reads the project's users and permissions.</summary>
+		protected virtual PermissionManager CreatePermissionManager()
+		{
+			return new ProjectPermissionManager(this);
+		}
+
+		/// <summary>The project's short name.</summary>
+		public virtual string Name
+		{
+			get { return name; }
+			set { name = value; }
+		}
+
+		/// <summary>The project's full name.</summary>
+		public virtual string FullName => Settings.FullName;
+
+		/// <summary>The path of the project (its folder, or its zip file for a resource).</summary>
+		public string FullPath => projectName.ProjectPath;
+
+		/// <summary>The project's folder.</summary>
+		public virtual string Directory => projectName.ProjectPath;
+
+		/// <summary>The project's id.</summary>
+		public HexId Guid => Settings.Guid;
+
+		/// <summary>The project's settings.</summary>
+		public virtual ProjectSettings Settings => settings;
+
+		/// <summary>The user the project is opened for.</summary>
+		public ParatextUser User => user ?? RegistrationInfo.DefaultUser;
+
+		/// <summary>The project's users and their permissions.</summary>
+		public PermissionManager Permissions => permissions;
+
+		/// <summary>Reads and writes the project's files.</summary>
+		public ProjectFileManager FileManager => fileManager;
+
+		/// <summary>Reads the project's text by verse (one parser per project, caching tokens).</summary>
+		public ScrParser Parser => parser ?? (parser = new ScrParser(this));
+
+		/// <summary>True for a resource (read-only text from a zip).</summary>
+		public virtual bool IsResourceProject => false;
+
+		/// <summary>True when the text is protected from copying.</summary>
+		public virtual bool IsProtectedText => false;
+
+		/// <summary>The project whose settings hold the text's settings: this one.</summary>
+		public ScrText SettingsScrText => this;
+
+		/// <summary>True once the project has been closed.</summary>
+		public bool IsDisposed => false;
+
+		/// <summary>The project that holds the text of the book: this one.</summary>
+		public ScrText GetJoinedText(int bookNum)
+		{
+			return this;
+		}
+
+		/// <summary>The path of a book's file.</summary>
+		public string BookFilePath(int bookNum)
+		{
+			return Path.Combine(Directory, Settings.BookFileName(bookNum));
+		}
+
+		/// <summary>
+		/// The stylesheet of a book: the project's stylesheet file (setting StyleSheet, default
+		/// usfm.sty), found in the project folder, then in the projects folder, then beside the
+		/// library.
+		/// </summary>
+		public ScrStylesheet ScrStylesheet(int bookNum)
+		{
+			return DefaultStylesheet;
+		}
+
+		/// <summary>The project's stylesheet (see <see cref="ScrStylesheet(int)"/>), read once.</summary>
+		public ScrStylesheet DefaultStylesheet
+		{
+			get
+			{
+				if (defaultStylesheet == null)
+				{
+					string file = Settings.DefaultStylesheetFileName;
+					string path = new[] { Directory, ScrTextCollection.SettingsDirectory, ParatextInfo.BaseFolder }
+						.Where(dir => dir != null).Select(dir => Path.Combine(dir, file)).FirstOrDefault(File.Exists) ??
+						Path.Combine(ParatextInfo.BaseFolder, "usfm.sty");
+					defaultStylesheet = new ScrStylesheet(path, null);
+				}
+				return defaultStylesheet;
+			}
+		}
+
+		/// <summary>
+		/// The USFM of the chapter of <paramref name="vref"/> (chapter 1 with the book's heading)
+		/// or, when not <paramref name="singleChapter"/> or for chapter 0, of the whole book; ""
+		/// when the book is missing. The project's versification is used as is.
+		/// </summary>
+		public virtual string GetText(VerseRef vref, bool singleChapter, bool doMapIn)
+		{
+			string fileName = Settings.BookFileName(vref.BookNum);
+			if (!FileManager.Exists(fileName))
+				return "";
+			string usfm;
+			using (TextReader reader = FileManager.OpenFileForRead(fileName, Settings.FileEncoding))
+				usfm = reader.ReadToEnd();
+			if (!singleChapter || vref.ChapterNum == 0)
+				return usfm;
+			return ProcessBookOrChapterText(usfm, SplitIntoChapters(Name, vref.BookNum, usfm), true, vref.ChapterNum);
+		}
+
+		/// <summary>The text of a verse, without markers.</summary>
+		public string GetVerseText(VerseRef vref)
+		{
+			return Parser.GetVerseText(vref);
+		}
+
+		/// <summary>
+		/// The whole book, or (when <paramref name="singleChapter"/>) its chapter
+		/// <paramref name="chapterNum"/> out of <paramref name="chapters"/> as made by
+		/// <see cref="SplitIntoChapters"/>; chapter 1 includes the book's heading.
+		/// </summary>
+		public string ProcessBookOrChapterText(string usfm, List<string> chapters, bool singleChapter, int chapterNum)
+		{
+			if (!singleChapter || chapterNum == 0)
+				return usfm;
+			if (chapterNum >= chapters.Count)
+				return "";
+			return chapterNum == 1 ? chapters[0] + chapters[1] : chapters[chapterNum];
+		}
+
+		/// <summary>
+		/// Splits a book at its \c markers: item 0 is the text before the first chapter, item
+		/// n the text of chapter n ("" for a chapter the book lacks). Throws when the chapters
+		/// are out of order.
+		/// </summary>
+		public static List<string> SplitIntoChapters(string name, int bookNum, string usfm)
+		{
+			if (!TrySplitIntoChapters(usfm, out List<string> chapters))
+				throw new InvalidDataException($"Chapters out of order in {Canon.BookNumberToId(bookNum)} of {name}");
+			return chapters;
+		}
+
+		/// <summary>
+		/// Splits a book at its \c markers as <see cref="SplitIntoChapters"/>; false when the
+		/// chapters are out of order.
+		/// </summary>
+		public static bool TrySplitIntoChapters(string usfm, out List<string> chapters)
+		{
+			chapters = new List<string>();
+			int start = 0;
+			foreach (Match match in chapterRegex.Matches(usfm))
+			{
+				int chapter = int.Parse(match.Groups[1].Value);
+				if (chapter < chapters.Count)
+					return false;
+				chapters.Add(usfm.Substring(start, match.Index - start));
+				while (chapters.Count < chapter)
+					chapters.Add("");
+				start = match.Index;
+			}
+			chapters.Add(usfm.Substring(start));
+			return true;
+		}
+
+		/// <summary>
+		/// Writes the USFM of a chapter (0: the whole book; chapter 1 replaces the book's
+		/// heading as well) under <paramref name="writeLock"/>, which must cover it; with no lock
+		/// one is taken and released. Listeners hear of the change.
+		/// </summary>
+		public void PutText(int bookNum, int chapterNum, bool doMapOut, string text, WriteLock writeLock)
+		{
+			bool ownLock = writeLock == null;
+			if (ownLock)
+				writeLock = ObtainLock(bookNum, chapterNum) ?? throw new LockNotObtainedException(Name);
+			try
+			{
+				writeLock.VerifyTextLock(this, bookNum, chapterNum);
+				string book = text;
+				if (chapterNum != 0)
+				{
+					List<string> chapters = SplitIntoChapters(Name, bookNum,
+						GetText(new VerseRef(bookNum, 1, 0, Settings.Versification), false, false));
+					while (chapters.Count <= chapterNum)
+						chapters.Add("");
+					if (chapterNum == 1)
+						chapters[0] = "";
+					chapters[chapterNum] = text;
+					book = string.Concat(chapters);
+				}
+				string fileName = Settings.BookFileName(bookNum);
+				FileManager.WriteFileCreatingBackup(fileName, path =>
+				{
+					using (TextWriter writer = FileManager.OpenFileForWrite(path, Settings.FileEncoding))
+						writer.Write(book);
+				});
+			}
+			catch
+			{
+				if (ownLock)
+					writeLock.Release();
+				throw;
+			}
+			WriteScope changed = WriteScope.ProjectText(this, bookNum, chapterNum);
+			if (ownLock)
+				writeLock.ReleaseAndNotify(changed);
+			else
+				writeLock.NotifyChange(changed);
+		}
+
+		/// <summary>
+		/// Obtains a write lock on a chapter (0: the whole book; book 0: all books) of the text;
+		/// null when another holder keeps an overlapping lock.
+		/// </summary>
+		public WriteLock ObtainLock(int bookNum, int chapterNum, LockRequestHandler lockRequestHandler = null,
+			bool quickFailDuringPrereleaseNotify = false)
+		{
+			return WriteLockManager.Default.ObtainLock(WriteScope.ProjectText(this, bookNum, chapterNum), Name,
+				lockRequestHandler, quickFailDuringPrereleaseNotify);
+		}
+
+		/// <summary>
+		/// Composes text to Unicode normalization form C, the form project text is kept in.
+		/// </summary>
+		public string Normalize(string text, bool composed)
+		{
+			return text?.Normalize(NormalizationForm.FormC);
+		}
+
+		/// <summary>The project's short name.</summary>
+		public override string ToString()
+		{
+			return Name;
+		}
+	}
+
 	public static class ScrTextCollectionExtensions
 	{
 		/// <summary>

@@ -1,0 +1,166 @@
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Xml.Linq;
+using Paratext.Data.ProjectFileAccess;
+using SIL.Scripture;
+
+namespace Paratext.Data.ProjectSettingsAccess
+{
+	/// <summary>
+	/// The settings of a project, kept in its Settings.xml: a <c>&lt;ScriptureText&gt;</c>
+	/// element with one child element per setting (Name, FullName, Guid, Versification,
+	/// BooksPresent, FileNamePrePart, FileNameBookNameForm, FileNamePostPart, LanguageIsoCode,
+	/// Encoding, TranslationInfo, StyleSheet, ...).
+	/// </summary>
+	public class ProjectSettings
+	{
+		internal const string fileName = "Settings.xml";
+
+		/// <summary>The project's file manager, through which Settings.xml is read and written.</summary>
+		protected readonly ProjectFileManager fileManager;
+		private readonly ScrText scrText;
+		private readonly XElement root;
+
+		/// <summary>
+		/// Reads the settings of <paramref name="scrText"/>; a missing Settings.xml throws a
+		/// <see cref="ProjectLoadException"/> unless <paramref name="ignoreFileMissing"/>.
+		/// </summary>
+		public ProjectSettings(ScrText scrText, bool ignoreFileMissing)
+		{
+			this.scrText = scrText;
+			fileManager = scrText.FileManager;
+			if (fileManager.Exists(fileName))
+				root = XElement.Parse(fileManager.ReadAllText(fileName));
+			else if (ignoreFileMissing)
+				root = new XElement("ScriptureText");
+			else
+				throw new ProjectLoadException("No " + fileName + " in project " + scrText.Name, UnsupportedReason.Unspecified);
+		}
+
+		/// <summary>
+		/// The value of a setting, <paramref name="defaultValue"/> when it is not set.
+		/// </summary>
+		public string GetSetting(string name, string defaultValue)
+		{
+			return root.Element(name)?.Value ?? defaultValue;
+		}
+
+		/// <summary>
+		/// Sets a setting (null removes it); <see cref="Save"/> writes it.
+		/// </summary>
+		public void SetSetting(string name, string value)
+		{
+			if (value == null)
+				root.Element(name)?.Remove();
+			else
+				root.SetElementValue(name, value);
+		}
+
+		/// <summary>
+		/// Writes Settings.xml under a lock on the file; listeners hear of the change when
+		/// <paramref name="notify"/>.
+		/// </summary>
+		public void Save(bool notify)
+		{
+			WriteScope scope = WriteScope.ProjectFile(scrText, fileName);
+			WriteLock writeLock = WriteLockManager.Default.ObtainLock(scope, nameof(ProjectSettings)) ??
+				throw new LockNotObtainedException(scrText.Name);
+			try
+			{
+				fileManager.WriteAllText(fileName, root.ToString());
+			}
+			finally
+			{
+				if (notify)
+					writeLock.ReleaseAndNotify();
+				else
+					writeLock.Release();
+			}
+		}
+
+		/// <summary>The project's short name.</summary>
+		public string Name => GetSetting("Name", scrText.Name);
+
+		/// <summary>The project's full name.</summary>
+		public virtual string FullName => GetSetting("FullName", "");
+
+		/// <summary>The project's id, null when not set.</summary>
+		public HexId Guid => HexId.FromStrSafe(GetSetting("Guid", null));
+
+		/// <summary>True when the project may be edited.</summary>
+		public virtual bool Editable
+		{
+			get { return GetSetting("Editable", "T") != "F"; }
+			set { SetSetting("Editable", value ? "T" : "F"); }
+		}
+
+		/// <summary>True when the project is a resource kept in a zip file.</summary>
+		public virtual bool IsZippedResource => false;
+
+		/// <summary>
+		/// The versification (stored as the number of its <see cref="ScrVersType"/>; English when
+		/// not set).
+		/// </summary>
+		public ScrVers Versification
+		{
+			get
+			{
+				int.TryParse(GetSetting("Versification", ""), out int type);
+				return type == 0 ? ScrVers.English : new ScrVers((ScrVersType)type);
+			}
+		}
+
+		/// <summary>
+		/// The books present, stored as a string of 0/1 flags, the first for book 1.
+		/// </summary>
+		public BookSet BooksPresentSet
+		{
+			get
+			{
+				string flags = GetSetting("BooksPresent", "");
+				return new BookSet(Enumerable.Range(1, flags.Length).Where(book => flags[book - 1] == '1'));
+			}
+		}
+
+		/// <summary>
+		/// The file name of a book: FileNamePrePart, then FileNameBookNameForm with its book
+		/// number ("41") and book id ("MAT") put in, then FileNamePostPart.
+		/// </summary>
+		public string BookFileName(int bookNum)
+		{
+			string form = GetSetting("FileNameBookNameForm", "41MAT");
+			string name = form.Replace("MAT", Canon.BookNumberToId(bookNum)).Replace("41", BookFileNumber(bookNum));
+			return GetSetting("FileNamePrePart", "") + name + GetSetting("FileNamePostPart", ".SFM");
+		}
+
+		/// <summary>The project's translation kind and base project.</summary>
+		public TranslationInfo TranslationInfo => new TranslationInfo(GetSetting("TranslationInfo", "Standard::"));
+
+		/// <summary>True when text may hold invisible characters (zero-width joiners and the like).</summary>
+		public bool AllowInvisibleChars => GetSetting("AllowInvisibleChars", "F") == "T";
+
+		/// <summary>
+		/// The name of the project's stylesheet file ("usfm.sty" when not set).
+		/// </summary>
+		internal string DefaultStylesheetFileName => Path.GetFileName(GetSetting("StyleSheet", "usfm.sty"));
+
+		/// <summary>
+		/// The encoding of the book files (code page 65001, UTF-8, when not set).
+		/// </summary>
+		internal Encoding FileEncoding => Encoding.GetEncoding(int.Parse(GetSetting("Encoding", "65001")));
+
+		/// <summary>
+		/// The number a book has in file names: books 1-39 their own number, from book 40 one
+		/// more (MAT is 41), from 99 a letter and a digit (A0, A1, ...).
+		/// </summary>
+		private static string BookFileNumber(int bookNum)
+		{
+			if (bookNum < 40)
+				return bookNum.ToString("00");
+			if (bookNum < 99)
+				return (bookNum + 1).ToString();
+			return (char)('A' + (bookNum - 99) / 10) + ((bookNum - 99) % 10).ToString();
+		}
+	}
+}

@@ -1,0 +1,112 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Paratext.Data.Users;
+
+namespace Paratext.Data
+{
+	/// <summary>
+	/// The projects of one projects folder: each sub-folder that holds a Settings.xml is a
+	/// project. The caller names the folder once with <see cref="Initialize"/>.
+	/// </summary>
+	public static class ScrTextCollection
+	{
+		private static readonly object syncHandle = new object();
+		private static Dictionary<string, ScrText> scrTexts;
+
+		/// <summary>
+		/// The projects folder; null until <see cref="Initialize"/>.
+		/// </summary>
+		public static string SettingsDirectory { get; private set; }
+
+		/// <summary>
+		/// The folder of installed resources, within the projects folder.
+		/// </summary>
+		public static string ResourcesDirectory => SettingsDirectory == null ? null : Path.Combine(SettingsDirectory, "_Resources");
+
+		/// <summary>
+		/// The folder of installed dictionaries, within the projects folder.
+		/// </summary>
+		public static string DictionariesDirectory => SettingsDirectory == null ? null : Path.Combine(SettingsDirectory, "_Dictionaries");
+
+		/// <summary>
+		/// Uses <paramref name="projectsFolder"/> as the projects folder and finds its projects.
+		/// Throws <see cref="ProjectsFolderMissingException"/> when the folder does not exist.
+		/// </summary>
+		public static void Initialize(string projectsFolder)
+		{
+			if (!Directory.Exists(projectsFolder))
+				throw new ProjectsFolderMissingException();
+			lock (syncHandle)
+			{
+				SettingsDirectory = Path.GetFullPath(projectsFolder);
+				scrTexts = new Dictionary<string, ScrText>(StringComparer.OrdinalIgnoreCase);
+				foreach (string dir in Directory.EnumerateDirectories(SettingsDirectory).OrderBy(d => d, StringComparer.Ordinal))
+				{
+					if (!File.Exists(Path.Combine(dir, ProjectSettings.fileName)))
+						continue;
+					var scrText = new XmlProjectScrText(new ProjectName(dir), RegistrationInfo.DefaultUser);
+					scrTexts[scrText.Name] = scrText;
+				}
+			}
+		}
+
+		/// <summary>
+		/// The projects of the folder, by kind.
+		/// </summary>
+		public static IEnumerable<ScrText> ScrTexts(IncludeProjects include)
+		{
+			List<ScrText> all;
+			lock (syncHandle)
+				all = scrTexts?.Values.OrderBy(s => s.Name, StringComparer.OrdinalIgnoreCase).ToList() ?? new List<ScrText>();
+			switch (include)
+			{
+				case IncludeProjects.Limited:
+					return all.Where(s => !s.IsResourceProject && s.Settings.TranslationInfo.Type.IsScripture());
+				case IncludeProjects.AllEditable:
+					return all.Where(s => !s.IsResourceProject && s.FileManager.IsWritable);
+				case IncludeProjects.NoResources:
+					return all.Where(s => !s.IsResourceProject);
+				default:
+					return all;
+			}
+		}
+
+		/// <summary>
+		/// True when this very project object is in the collection.
+		/// </summary>
+		public static bool IsPresent(ScrText scrText)
+		{
+			lock (syncHandle)
+				return scrTexts != null && scrTexts.TryGetValue(scrText.Name, out ScrText found) && found == scrText;
+		}
+
+		/// <summary>
+		/// The project of that short name (case ignored), or null.
+		/// </summary>
+		public static ScrText Find(string name)
+		{
+			lock (syncHandle)
+				return name != null && scrTexts != null && scrTexts.TryGetValue(name, out ScrText found) ? found : null;
+		}
+
+		/// <summary>
+		/// The project of that id, or null.
+		/// </summary>
+		public static ScrText FindById(HexId id)
+		{
+			lock (syncHandle)
+				return scrTexts?.Values.FirstOrDefault(s => id.Equals(s.Guid));
+		}
+
+		/// <summary>
+		/// The project of that short name; throws <see cref="ProjectNotFoundException"/> when
+		/// there is none.
+		/// </summary>
+		public static ScrText Get(string name)
+		{
+			return Find(name) ?? throw new ProjectNotFoundException(name);
+		}
+	}
+}
