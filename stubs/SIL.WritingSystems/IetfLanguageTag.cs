@@ -90,7 +90,7 @@ namespace SIL.WritingSystems
 				StandardSubtags.RegisteredVariants.TryGet(v, out VariantSubtag variant);
 				list.Add(variant);
 			}
-			list.AddRange(priv.Select(p => new VariantSubtag(p, p, true)));
+			list.AddRange(priv.Select(p => new VariantSubtag(p, p)));
 			variantSubtags = list;
 			return true;
 		}

@@ -7,9 +7,8 @@ namespace SIL.WritingSystems
 	/// </summary>
 	public class LanguageSubtag : Subtag
 	{
-		internal LanguageSubtag(string code, string name, string iso3Code, string impliedScript, bool isMacroLanguage,
-			bool isPrivateUse = false)
-			: base(code, name, isPrivateUse)
+		internal LanguageSubtag(string code, string name, string iso3Code, string impliedScript, bool isMacroLanguage)
+			: base(code, name)
 		{
 			Iso3Code = iso3Code;
 			ImpliedScript = impliedScript;

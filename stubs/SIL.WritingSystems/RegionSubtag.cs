@@ -7,8 +7,8 @@ namespace SIL.WritingSystems
 	/// </summary>
 	public class RegionSubtag : Subtag
 	{
-		internal RegionSubtag(string code, string name, bool isPrivateUse = false)
-			: base(code, name, isPrivateUse)
+		internal RegionSubtag(string code, string name)
+			: base(code, name)
 		{
 		}
 	}

@@ -7,8 +7,8 @@ namespace SIL.WritingSystems
 	/// </summary>
 	public class ScriptSubtag : Subtag
 	{
-		internal ScriptSubtag(string code, string name, bool isPrivateUse = false)
-			: base(code, name, isPrivateUse)
+		internal ScriptSubtag(string code, string name)
+			: base(code, name)
 		{
 		}
 	}

@@ -98,21 +98,21 @@ namespace SIL.WritingSystems
 		/// </summary>
 		public static SubtagCollection<LanguageSubtag> RegisteredLanguages { get; } = new SubtagCollection<LanguageSubtag>(
 			languages.Select(l => new LanguageSubtag(l.Code, l.Name, l.Iso3, l.Script == "" ? null : l.Script, l.Macro))
-				.Concat(Range("qaa", "qtz").Select(c => new LanguageSubtag(c, PrivateUseName, c, null, false, true))));
+				.Concat(Range("qaa", "qtz").Select(c => new LanguageSubtag(c, PrivateUseName, c, null, false))));
 
 		/// <summary>
 		/// The registered scripts, then the private-use codes Qaaa..Qabx.
 		/// </summary>
 		public static SubtagCollection<ScriptSubtag> RegisteredScripts { get; } = new SubtagCollection<ScriptSubtag>(
 			scripts.Select(s => new ScriptSubtag(s.Code, s.Name))
-				.Concat(Range("Qaaa", "Qabx").Select(c => new ScriptSubtag(c, PrivateUseName, true))));
+				.Concat(Range("Qaaa", "Qabx").Select(c => new ScriptSubtag(c, PrivateUseName))));
 
 		/// <summary>
 		/// The registered regions, then the private-use codes QM..QZ.
 		/// </summary>
 		public static SubtagCollection<RegionSubtag> RegisteredRegions { get; } = new SubtagCollection<RegionSubtag>(
 			regions.Select(r => new RegionSubtag(r.Code, r.Name))
-				.Concat(Range("QM", "QZ").Select(c => new RegionSubtag(c, PrivateUseName, true))));
+				.Concat(Range("QM", "QZ").Select(c => new RegionSubtag(c, PrivateUseName))));
 
 		/// <summary>
 		/// The registered variants.

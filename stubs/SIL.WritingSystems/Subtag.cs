@@ -7,11 +7,10 @@ namespace SIL.WritingSystems
 	/// </summary>
 	public abstract class Subtag
 	{
-		internal Subtag(string code, string name, bool isPrivateUse)
+		internal Subtag(string code, string name)
 		{
 			Code = code;
 			Name = name;
-			IsPrivateUse = isPrivateUse;
 		}
 
 		/// <summary>
@@ -23,18 +22,5 @@ namespace SIL.WritingSystems
 		/// The English name from the registry.
 		/// </summary>
 		public string Name { get; }
-
-		/// <summary>
-		/// True for codes in a private-use range (qaa..qtz, Qaaa..Qabx, QM..QZ) or after "x-".
-		/// </summary>
-		internal bool IsPrivateUse { get; }
-
-		/// <summary>
-		/// The code.
-		/// </summary>
-		public override string ToString()
-		{
-			return Code;
-		}
 	}
 }

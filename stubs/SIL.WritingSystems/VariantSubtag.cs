@@ -7,8 +7,8 @@ namespace SIL.WritingSystems
 	/// </summary>
 	public class VariantSubtag : Subtag
 	{
-		internal VariantSubtag(string code, string name, bool isPrivateUse = false)
-			: base(code, name, isPrivateUse)
+		internal VariantSubtag(string code, string name)
+			: base(code, name)
 		{
 		}
 	}
