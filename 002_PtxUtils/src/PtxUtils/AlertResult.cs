@@ -7,9 +7,9 @@ namespace PtxUtils
 	public enum AlertResult
 	{
 		[StableAPI]
-		Positive,
+		Yes,
 		[StableAPI]
-		Negative,
+		No,
 		[StableAPI]
 		Cancel
 	}

@@ -9,7 +9,7 @@ namespace PtxUtils.Progress
 	public enum CancelModes
 	{
 		[StableAPI]
-		NonCancelable,
+		None,
 		[StableAPI]
 		Cancelable,
 		[Obsolete()]
