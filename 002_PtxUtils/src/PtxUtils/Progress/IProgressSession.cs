@@ -24,6 +24,6 @@ namespace PtxUtils.Progress
 		/// to determine the total number of steps.
 		/// </summary>
 		/// <param name="val">Number of steps completed, or -1 to increment to next step</param>
-		void Incr(int val);
+		void Incr(int val = -1);
 	}
 }
