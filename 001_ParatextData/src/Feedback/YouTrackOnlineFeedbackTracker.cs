@@ -202,7 +202,7 @@ namespace Paratext.Data.Feedback
 		static RESTClient CreateYouTrackClient()
 		{
 			InternetAccess.VerifySafety();
-			return new RESTClient("https://feedback-tracker.example/",
+			return new RESTClient(WebRequests.TrackerAddress("https://feedback-tracker.example/"),
 				ApplicationProduct.DefaultVersion)
 			{
 				JwtToken = StringUtils.DecryptStringFromBase64("", passwordHash)

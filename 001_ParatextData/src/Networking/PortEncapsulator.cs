@@ -76,7 +76,7 @@ namespace Paratext.Data.Networking
 				ErrorUtils.LogException (se);
 				Trace.TraceInformation ("~~~ {0}", "You need to restart your computer in order for Paratext Live to run properly.");
 				Alert.Show (NetLoc.Localizer.Str("PortEncapsulator_1", "You need to restart your computer in order for Paratext Live to run properly."),
-					NetLoc.Localizer.Str("PortEncapsulator_2", "Paratext Live"), AlertButtons.OK, AlertLevel.Error);
+					NetLoc.Localizer.Str("PortEncapsulator_2", "Paratext Live"), AlertButtons.Ok, AlertLevel.Error);
 				return;
 			}
 			
@@ -89,6 +89,8 @@ namespace Paratext.Data.Networking
 					EndPoint sender = listeningAddress;
 					byte[] data = new byte[1024];
 					int receivedDataLength = listeningSocket.ReceiveFrom(data, ref sender);
+					if (listener != Thread.CurrentThread)
+						throw new ThreadInterruptedException(); // AbortProcess let go of this thread
 					string question = Encoding.ASCII.GetString(data, 0, receivedDataLength);
 					Trace.TraceInformation("{0}", String.Format("{0}-PortIn {1} ({2} -> {3})",
 						appName, question, sender, GetPort(listeningSocket.LocalEndPoint)));
@@ -103,12 +105,11 @@ namespace Paratext.Data.Networking
 					}
 				}
 			}
-			catch (ThreadAbortException)
+			catch (ThreadInterruptedException)
 			{
 				// If the Main program closes the socket in order to force the other thread to exit, abort as it is supposed to
 				listeningSocket.Close();
 				Trace.TraceInformation(String.Format("{0}-Listening Service stopped on port {1}.", appName, port));
-				Thread.ResetAbort();
 			}
 			catch (Exception e)
 			{
@@ -153,8 +154,8 @@ namespace Paratext.Data.Networking
 		{
 			if (listener == null || !listener.IsAlive)
 				return;
-			// Tell the thread to stop doing the Receive by calling the Abort method
-			listener.Abort();
+			// Tell the thread to stop doing the Receive: it stops once it finds it is no longer the listener
+			listener = null;
 			myUniqueId = null;
 
 			// Send an empty packet to the local port so that the blocked receive returns.

@@ -200,7 +200,7 @@ namespace Paratext.Data.ProblemReporter
 
 				Trace.TraceInformation("YouTrack REST Request: " + prefix + cgiCall);
 
-				HttpWebRequest request = (HttpWebRequest)WebRequest.Create(prefix + cgiCall);
+				HttpWebRequest request = (HttpWebRequest)WebRequest.Create(WebRequests.TrackerAddress(prefix + cgiCall));
 				request.CookieContainer = cookies;
 				request.Accept = "application/xml";
 				request.Method = method;
@@ -234,8 +234,8 @@ namespace Paratext.Data.ProblemReporter
 
 				Console.WriteLine(@"Uploading attachment " + attachment.Name);
 				string queryStr = RESTClient.EncodeQuery(true, "name", attachment.Name);
-				HttpWebRequest request = (HttpWebRequest)WebRequest.Create(prefix +
-					"issue/" + issueId + "/attachment" + queryStr);
+				HttpWebRequest request = (HttpWebRequest)WebRequest.Create(WebRequests.TrackerAddress(prefix +
+					"issue/" + issueId + "/attachment" + queryStr));
 				request.CookieContainer = cookies;
 				request.Accept = "application/xml";
 				request.Method = "POST";
