@@ -51,11 +51,12 @@ namespace PtxUtils
 
 		/// <summary>
 		/// Stands for the decoding of a hidden string. The credentials in this code are scrubbed,
-		/// so nothing is decoded here: it always throws NotSupportedException.
+		/// so nothing is decoded here: the answer is always the empty string (a request signed with
+		/// it carries an empty token or password, which only a sign-in stand-in accepts).
 		/// </summary>
 		public static string DecryptStringFromBase64(string cipherText, string key)
 		{
-			throw new NotSupportedException("Hidden strings are not decoded in this library.");
+			return "";
 		}
 
 		#region Hex
