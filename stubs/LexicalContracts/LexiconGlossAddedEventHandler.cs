@@ -1,0 +1,9 @@
+// Stand-in for the lexical contract assembly (not available here): only the members this library implements or calls, written from its callers.
+
+namespace Paratext.LexicalContracts
+{
+	/// <summary>
+	/// Handles the LexiconGlossAdded event.
+	/// </summary>
+	public delegate void LexiconGlossAddedEventHandler(object sender, LexiconGlossAddedEventArgs e);
+}
