@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Text;
 
 namespace PtxUtils
 {
@@ -104,6 +103,14 @@ namespace PtxUtils
 				total--;
 			}
 			return total == 0;
+		}
+
+		/// <summary>
+		/// Inserts the items into the list at the index.
+		/// </summary>
+		public static void AddRange<T>(this List<T> list, int index, IEnumerable<T> items)
+		{
+			list.InsertRange(index, items);
 		}
 
 		// Lets null items be dictionary keys.

@@ -48,21 +48,22 @@ namespace PtxUtils
 		/// A list holding a key twice throws MergeDuplicateKeyException. The order follows
 		/// orderRule; an order conflict calls onOrderConflict(mine, theirs) with the first items
 		/// in conflicting order and keeps my order, or, when onOrderConflict is null, throws
-		/// MergeOrderConflictException. With a comparer, the result is then sorted by it (stably).
+		/// MergeOrderConflictException. With a comparer, the result is then sorted by key with it
+		/// (stably).
 		/// </summary>
 		/// <param name="mine">My list.</param>
 		/// <param name="theirs">Their list.</param>
 		/// <param name="parent">The list both started from (null: empty).</param>
 		/// <param name="key">Key of an item.</param>
 		/// <param name="resolve">Decides a conflict: (mine, theirs, parent) gives the merged item.</param>
-		/// <param name="comparer">Sorts the result when not null.</param>
+		/// <param name="comparer">Sorts the result by key when not null.</param>
 		/// <param name="allowDeletes">Whether a deletion on one side is kept.</param>
 		/// <param name="orderRule">How the order is decided.</param>
 		/// <param name="onOrderConflict">Called on an order conflict instead of throwing.</param>
 		/// <param name="alwaysResolve">Call resolve for every key on both sides, even when
 		/// nothing conflicts.</param>
 		public static List<T> MergeLists<T, K>(this List<T> mine, List<T> theirs, List<T> parent, Func<T, K> key,
-			Func<T, T, T, T> resolve, IComparer<T> comparer = null, bool allowDeletes = true,
+			Func<T, T, T, T> resolve, IComparer<K> comparer = null, bool allowDeletes = true,
 			MergeOrderRules orderRule = MergeOrderRules.BothPreservePosition, Action<T, T> onOrderConflict = null,
 			bool alwaysResolve = false)
 		{
@@ -121,7 +122,7 @@ namespace PtxUtils
 				merged, orderRule, mineByKey, theirsByKey, onOrderConflict);
 			List<T> list = order.Select(k => merged[k]).ToList();
 			if (comparer != null)
-				list = list.OrderBy(item => item, comparer).ToList();
+				list = list.OrderBy(key, comparer).ToList();
 			return list;
 		}
 
