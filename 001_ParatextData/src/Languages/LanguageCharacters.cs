@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PtxUtils;
-using PtxUtils.Extensions;
 using UnicodeHelper;
 using static System.StringComparer;
 

@@ -1,6 +1,5 @@
 using System.Text.RegularExpressions;
 using Paratext.Data.Languages;
-using PtxUtils.Extensions;
 using SIL.Scripture;
 using PtxUtils;
 

@@ -6,7 +6,6 @@ using Paratext.Data;
 using Paratext.Data.Terms;
 using Paratext.PluginInterfaces;
 using PtxUtils;
-using PtxUtils.Extensions;
 
 namespace Paratext.Data.Plugins
 {

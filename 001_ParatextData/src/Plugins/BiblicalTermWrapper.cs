@@ -5,7 +5,6 @@ using Paratext.Data.ProjectSettingsAccess;
 using Paratext.Data.Terms;
 using Paratext.PluginInterfaces;
 using PtxUtils;
-using PtxUtils.Extensions;
 using NetLoc;
 
 namespace Paratext.Data.Plugins

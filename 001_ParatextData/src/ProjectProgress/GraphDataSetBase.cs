@@ -11,7 +11,6 @@ using Paratext.Data.Terms;
 using Paratext.Data.Users;
 
 using PtxUtils;
-using PtxUtils.Extensions;
 
 namespace Paratext.Data.ProjectProgress
 {

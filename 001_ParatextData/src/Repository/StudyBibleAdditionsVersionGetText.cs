@@ -4,7 +4,6 @@ using System.IO;
 using System.Text;
 using Paratext.Data.StudyBible;
 using PtxUtils;
-using PtxUtils.Extensions;
 using SIL.Scripture;
 
 namespace Paratext.Data.Repository

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using PtxUtils;
-using PtxUtils.Extensions;
 using Paratext.Data.Users;
 
 namespace Paratext.Data.SafeMode
