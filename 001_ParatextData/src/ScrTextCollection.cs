@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Paratext.Data.ProjectSettingsAccess;
 using Paratext.Data.Users;
 
 namespace Paratext.Data
