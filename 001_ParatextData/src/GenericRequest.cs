@@ -46,8 +46,8 @@ namespace Paratext.Data
 		}
 
 		/// <summary>
-		/// Creates a request for the address. With useLastModifiedCaching the request asks the server to
-		/// revalidate (a GET or HEAD can then be answered "not modified"); otherwise nothing is cached.
+		/// Creates a request for the address. With useLastModifiedCaching the request leaves HTTP caching to
+		/// revalidation with the server; otherwise it asks that nothing be cached ("Cache-Control: no-cache, no-store").
 		/// </summary>
 		public static GenericRequest Create(Uri address, bool useLastModifiedCaching)
 		{
