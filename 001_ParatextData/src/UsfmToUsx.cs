@@ -233,7 +233,7 @@ namespace Paratext.Data
 			// CloseAll then EndChapter flush any open paragraphs, notes and chapter markers before
 			// the root is closed.
 			parser.CloseAll();
-			parserSink.EndChapter();
+			parserSink.EndChapter(false);
 			// Peripheral export opens one extra element inside usx, so one more close is needed to
 			// balance it.
 			if (peripheralExport)

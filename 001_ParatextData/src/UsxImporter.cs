@@ -57,7 +57,7 @@ namespace Paratext.Data
 			}
 
 			// Stylesheet of book 1 is used since the book is not known until the USFM is parsed.
-			string normUsfm = UsfmToken.NormalizeUsfm(scrText.ScrStylesheet(1), sUsfm, false, scrText.RightToLeft, scrText);
+			string normUsfm = UsfmToken.NormalizeUsfm(scrText.ScrStylesheet(1), sUsfm, false, scrText);
 			var fileInfos = new List<PtwFileInfo>();
 			sfmImporter.ExtractBooks(normUsfm, fileInfos);
 			// Zero means no book was recognised in the converted text.

@@ -498,7 +498,7 @@ namespace Paratext.Data.Ruby
 					continue;
 				// Only rb character markers carrying a non-empty gloss attribute are counted, and
 				// only when the very next token is non-empty text.
-				string gloss = token.GetAttribute(AttributeName.Gloss);
+				string gloss = token.GetAttribute(AttributeName.Gloss.InternalValue);
 				if (string.IsNullOrEmpty(gloss))
 					continue;
 				// This reads the next token without checking the index, so an rb marker as the

@@ -128,7 +128,7 @@ namespace Paratext.Data.UsfmDiff
 				PtxUtils.DiffEngine.Item it = clean[i];
 				// Add in items I didn't change.
 				for(; ia < it.StartB; ia++ )
-					retVal.Add(new DiffToken(tokens2[ia], DiffTokenOps.None));
+					retVal.Add(new DiffToken(tokens2[ia], DiffTokenOps.Equal));
 
 				// add in the deleted items
 				for (int j = 0; j < it.deletedA; j++)
@@ -144,7 +144,7 @@ namespace Paratext.Data.UsfmDiff
 
 			// Add in any remaining tokens.
 			for(; ia < tokens2.Count; ia++ )
-				retVal.Add(new DiffToken(tokens2[ia], DiffTokenOps.None));
+				retVal.Add(new DiffToken(tokens2[ia], DiffTokenOps.Equal));
 
 			// Combine text tokens that are of the same tracking change type
 			List<DiffToken> ret = optimizeResults ? CombineDiffTokens(retVal) : retVal;
@@ -174,7 +174,7 @@ namespace Paratext.Data.UsfmDiff
 			{
 				switch (dt.Op)
 				{
-					case DiffTokenOps.None:
+					case DiffTokenOps.Equal:
 						xmlw.WriteString(dt.ToUsfm(false, true));
 						break;
 
