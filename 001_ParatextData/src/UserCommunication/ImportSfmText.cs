@@ -68,7 +68,7 @@ namespace Paratext.Data.UserCommunication
 				MatchCollection chapters = chapterRegex.Matches(text);
 				if (chapters.Count == 0)
 				{
-					scrText.PutText(bookNum, 1, true, text, null);
+					scrText.PutText(bookNum, 1, false, text, null);
 					continue;
 				}
 				for (int i = 0; i < chapters.Count; i++)
@@ -76,7 +76,7 @@ namespace Paratext.Data.UserCommunication
 					int start = i == 0 ? 0 : chapters[i].Index;
 					int end = i + 1 < chapters.Count ? chapters[i + 1].Index : text.Length;
 					int chapterNum = int.Parse(chapters[i].Groups["chapter"].Value);
-					scrText.PutText(bookNum, chapterNum, true, text.Substring(start, end - start), null);
+					scrText.PutText(bookNum, chapterNum, false, text.Substring(start, end - start), null);
 				}
 			}
 		}
