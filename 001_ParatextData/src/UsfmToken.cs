@@ -258,6 +258,13 @@ namespace Paratext.Data
 					index++;
 				}
 
+				// A line of its own: the space before a book, chapter or paragraph marker is dropped.
+				if (!preserveWhitespace && (type == UsfmTokenType.Book || type == UsfmTokenType.Chapter ||
+					type == UsfmTokenType.Paragraph))
+				{
+					TrimLastText(tokens);
+				}
+
 				var token = new UsfmToken(type, marker, null, endMarker, data);
 				if ((type == UsfmTokenType.Milestone || type == UsfmTokenType.MilestoneEnd) && data != null)
 				{
@@ -371,6 +378,17 @@ namespace Paratext.Data
 				}
 			}
 			tokens.Add(new UsfmToken(UsfmTokenType.End, marker + "*", null, null));
+		}
+
+		private static void TrimLastText(List<UsfmToken> tokens)
+		{
+			int last = tokens.Count - 1;
+			if (last < 0 || tokens[last].Type != UsfmTokenType.Text || !tokens[last].Text.EndsWith(" ", StringComparison.Ordinal))
+				return;
+			string text = tokens[last].Text.TrimEnd(' ');
+			tokens.RemoveAt(last);
+			if (text.Length > 0)
+				tokens.Add(new UsfmToken(UsfmTokenType.Text, null, text, null));
 		}
 
 		private static void FlushText(List<UsfmToken> tokens, StringBuilder text)
