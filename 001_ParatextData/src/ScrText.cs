@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using Paratext.Data.Languages;
 using Paratext.Data.ProjectFileAccess;
 using Paratext.Data.ProjectSettingsAccess;
 using Paratext.Data.Users;
@@ -32,6 +33,7 @@ namespace Paratext.Data
 		private PermissionManager permissions;
 		private ScrParser parser;
 		private ScrStylesheet defaultStylesheet;
+		private ScrLanguage language;
 
 		/// <summary>
 		/// Makes the project of <paramref name="projectName"/>, for <paramref name="associatedUser"/>
@@ -179,9 +181,7 @@ namespace Paratext.Data
 			string fileName = Settings.BookFileName(vref.BookNum);
 			if (!FileManager.Exists(fileName))
 				return "";
-			string usfm;
-			using (TextReader reader = FileManager.OpenFileForRead(fileName, Settings.FileEncoding))
-				usfm = reader.ReadToEnd();
+			string usfm = Settings.Encoder.Convert(FileManager.ReadAllBytes(fileName)).RemoveBOM();
 			if (!singleChapter || vref.ChapterNum == 0)
 				return usfm;
 			return ProcessBookOrChapterText(usfm, SplitIntoChapters(Name, vref.BookNum, usfm), true, vref.ChapterNum);
@@ -269,8 +269,8 @@ namespace Paratext.Data
 				string fileName = Settings.BookFileName(bookNum);
 				FileManager.WriteFileCreatingBackup(fileName, path =>
 				{
-					using (TextWriter writer = FileManager.OpenFileForWrite(path, Settings.FileEncoding))
-						writer.Write(book);
+					using (BinaryWriter writer = FileManager.OpenFileForByteWrite(path))
+						writer.Write(Settings.Encoder.Convert(book));
 				});
 			}
 			catch
@@ -304,6 +304,12 @@ namespace Paratext.Data
 		{
 			return text?.Normalize(NormalizationForm.FormC);
 		}
+
+		/// <summary>The language of the project's text.</summary>
+		public virtual ScrLanguage Language => language ?? (language = new ScrLanguage());
+
+		/// <summary>Tells which characters of the project's language form words and which are punctuation.</summary>
+		public CharacterCategorizer CharacterCategorizer => Language.CharacterCategorizer;
 
 		/// <summary>The project's short name.</summary>
 		public override string ToString()

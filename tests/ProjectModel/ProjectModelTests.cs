@@ -32,6 +32,7 @@ namespace Tests.ProjectModel
 				ScrText scrText = project.Open();
 				Assert.Equal("\\c 2\r\n\\p\r\n\\v 1 Thus.\r\n", scrText.GetText(new VerseRef(1, 2, 0), true, false));
 				Assert.Equal(new[] { 1, 2 }, scrText.Settings.BooksPresentSet.SelectedBookNumbers.ToArray());
+				Assert.Equal("The earth.", scrText.GetVerseText(new VerseRef(1, 1, 2)).Trim());
 
 				WriteLock writeLock = scrText.ObtainLock(1, 2);
 				scrText.PutText(1, 2, false, "\\c 2\r\n\\p\r\n\\v 1 Changed.\r\n", writeLock);

@@ -1,7 +1,8 @@
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Xml.Linq;
+using Paratext.Data.Encodings;
+using Paratext.Data.Languages;
 using Paratext.Data.ProjectFileAccess;
 using SIL.Scripture;
 
@@ -146,11 +147,6 @@ namespace Paratext.Data.ProjectSettingsAccess
 		internal string DefaultStylesheetFileName => Path.GetFileName(GetSetting("StyleSheet", "usfm.sty"));
 
 		/// <summary>
-		/// The encoding of the book files (code page 65001, UTF-8, when not set).
-		/// </summary>
-		internal Encoding FileEncoding => Encoding.GetEncoding(int.Parse(GetSetting("Encoding", "65001")));
-
-		/// <summary>
 		/// The number a book has in file names: books 1-39 their own number, from book 40 one
 		/// more (MAT is 41), from 99 a letter and a digit (A0, A1, ...).
 		/// </summary>
@@ -162,5 +158,17 @@ namespace Paratext.Data.ProjectSettingsAccess
 				return (bookNum + 1).ToString();
 			return (char)('A' + (bookNum - 99) / 10) + ((bookNum - 99) % 10).ToString();
 		}
+
+		/// <summary>
+		/// The encoder of the book files: the code page of setting Encoding (65001, UTF-8, when
+		/// not set).
+		/// </summary>
+		public StringEncoder Encoder => StringEncoders.GetEncoder(int.Parse(GetSetting("Encoding", "65001")));
+
+		/// <summary>
+		/// The language of the text, from setting LanguageIsoCode ("code:script:region:variant");
+		/// an empty id when not set.
+		/// </summary>
+		public LanguageId LanguageID => new LanguageId(GetSetting("LanguageIsoCode", null));
 	}
 }
