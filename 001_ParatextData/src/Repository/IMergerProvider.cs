@@ -10,6 +10,6 @@ namespace Paratext.Data.Repository
 		/// </summary>
 		/// <param name="pluginDataFileRelPath">The plugin data file rel path.</param>
 		/// <returns>The merger to handle relative file path.</returns>
-		Mergers.ProjectFileMerger GetMerger(string pluginDataFileRelPath);
+		Mergers.IProjectFileMerger GetMerger(string pluginDataFileRelPath);
 	}
 }

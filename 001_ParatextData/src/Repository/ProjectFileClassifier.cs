@@ -20,6 +20,7 @@ using Paratext.Data.Users;
 using PtxUtils;
 using PtxUtils.Files;
 using PtxUtils.Xml;
+using FileUtils = Paratext.Data.Encodings.FileUtils;
 using SIL.IO;
 using SIL.Scripture;
 using SIL.WritingSystems;

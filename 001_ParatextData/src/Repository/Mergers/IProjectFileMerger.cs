@@ -3,7 +3,7 @@ namespace Paratext.Data.Repository.Mergers
 	/// <summary>
 	/// This is the interface used by paratext for merging project xml files.
 	/// </summary>
-	public interface ProjectFileMerger
+	public interface IProjectFileMerger
 	{
 		/// <summary>
 		/// Merges the specified merge data.
