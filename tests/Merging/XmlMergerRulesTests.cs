@@ -1,0 +1,122 @@
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using System.Xml.XPath;
+using Paratext.Data.Repository.Mergers;
+using PtxUtils;
+using Xunit;
+
+namespace Tests.Merging
+{
+	/// <summary>
+	/// The rules of the XML mergers: callbacks, deletes, order, empty and invalid sides.
+	/// </summary>
+	public class XmlMergerRulesTests
+	{
+		private const string Parent = "<TagList><Tag Id=\"1\">a</Tag><Tag Id=\"2\">b</Tag><Tag Id=\"3\">c</Tag><LastUsedID Id=\"L\">3</LastUsedID></TagList>";
+
+		private static XmlMerger TagMerger() => new XmlMerger(new XmlListMergeInfo("/TagList", "@Id"));
+
+		private static string[] Values(string xml) => XDocument.Parse(xml).Root.Elements().Select(e => e.Value).ToArray();
+
+		[Fact]
+		public void DuplicateKey_ThrowsUnlessResolved()
+		{
+			string mine = Parent.Replace("<Tag Id=\"3\">", "<Tag Id=\"1\">");
+			Assert.Throws<MergeDuplicateKeyException>(() => TagMerger().Merge(MergeData.Of(mine, Parent, Parent.Replace(">a<", ">x<"))));
+
+			XPathNavigator seenFirst = null, seenSecond = null;
+			var merger = TagMerger();
+			merger.ResolveDuplicateKey = (first, second) => { seenFirst = first; seenSecond = second; };
+			var data = MergeData.Of(mine, Parent, Parent.Replace(">b<", ">y<"));
+			merger.Merge(data);
+			Assert.Equal("a", seenFirst.Value);
+			Assert.Equal("c", seenSecond.Value);
+			Assert.Equal(new[] { "a", "y", "3" }, Values(data.Mine.Text));
+		}
+
+		[Fact]
+		public void Conflict_CallbackDecides_OnNavigatorsWithoutParent()
+		{
+			var merger = TagMerger();
+			merger.ResolveConflict = (my, their, parent) =>
+				my.Name == "LastUsedID" && int.Parse(my.Value) > int.Parse(their.Value) ? my : XmlMerger.DefaultResolveConflict(my, their, parent);
+			XPathNavigator mine = XDocument.Parse(Parent.Replace(">3</Last", ">9</Last").Replace(">a<", ">m<")).Root.CreateNavigator();
+			XPathNavigator theirs = XDocument.Parse(Parent.Replace(">3</Last", ">5</Last").Replace(">a<", ">t<")).Root.CreateNavigator();
+			string mineBefore = mine.OuterXml;
+
+			XPathNavigator result = merger.Merge(mine, theirs, null);
+			Assert.Equal(new[] { "t", "b", "c", "9" }, Values(result.OuterXml));
+			Assert.Equal(mineBefore, mine.OuterXml);
+		}
+
+		[Fact]
+		public void DeletedByOneChangedByOther_KeptUnlessDeletesPreferred()
+		{
+			string mine = Parent.Replace("<Tag Id=\"2\">b</Tag>", "");
+			string theirs = Parent.Replace(">b<", ">changed<");
+			var data = MergeData.Of(mine, Parent, theirs);
+			TagMerger().Merge(data);
+			Assert.Contains("changed", Values(data.Mine.Text));
+
+			data = MergeData.Of(mine, Parent, theirs);
+			var merger = TagMerger();
+			merger.PreferDeletesOverChanges = true;
+			merger.Merge(data);
+			Assert.Equal(new[] { "a", "c", "3" }, Values(data.Mine.Text));
+		}
+
+		[Fact]
+		public void BothReordered_StrictOrderThrows_OtherRulesKeepMyOrder()
+		{
+			string mine = "<TagList><Tag Id=\"2\">b</Tag><Tag Id=\"1\">a</Tag><Tag Id=\"3\">c</Tag></TagList>";
+			string theirs = "<TagList><Tag Id=\"3\">c</Tag><Tag Id=\"1\">a</Tag><Tag Id=\"2\">b</Tag></TagList>";
+			string parent = "<TagList><Tag Id=\"1\">a</Tag><Tag Id=\"2\">b</Tag><Tag Id=\"3\">c</Tag></TagList>";
+			var strict = TagMerger();
+			strict.ElementMergeOrderRule = MergeUtils.MergeOrderRules.Rule1StrictOrder;
+			Assert.Throws<MergeOrderConflictException>(() => strict.Merge(MergeData.Of(mine, parent, theirs)));
+
+			var data = MergeData.Of(mine, parent, theirs);
+			TagMerger().Merge(data);
+			Assert.Equal(new[] { "b", "a", "c" }, Values(data.Mine.Text));
+		}
+
+		[Fact]
+		public void EmptySides_AndWhitespaceKept()
+		{
+			var data = MergeData.Of(Parent, Parent, "");
+			TagMerger().Merge(data);
+			Assert.Equal(Parent, data.Mine.Text);
+			data = MergeData.Of("", Parent, Parent);
+			TagMerger().Merge(data);
+			Assert.Equal(Parent, data.Mine.Text);
+
+			const string settings = "<ScriptureText><Name>TPJ</Name><ValidPunctuation>.</ValidPunctuation></ScriptureText>";
+			data = MergeData.Of(settings.Replace("TPJ", "TPX"), settings, settings.Replace(">.<", "> <"));
+			new XmlMerger(new XmlListMergeInfo("/ScriptureText", "name(.)")) { PreserveWhitespace = true }.Merge(data);
+			Assert.Contains("<ValidPunctuation> </ValidPunctuation>", data.Mine.Text);
+			Assert.Contains("<Name>TPX</Name>", data.Mine.Text);
+		}
+
+		[Fact]
+		public void FastMerger_InvalidTheirs_MineKeptAndTheirsSavedForLater()
+		{
+			var data = MergeData.Of(Parent, Parent, "<TagList><Tag>");
+			new FastXmlMerger().Merge(data);
+			Assert.Equal(Parent, data.Mine.Text);
+			string saved = Directory.GetFiles(Path.Combine(Path.GetTempPath(), "merge"))
+				.Select(f => new FileInfo(f)).OrderByDescending(f => f.LastWriteTimeUtc).First().FullName;
+			Assert.Equal("<TagList><Tag>", File.ReadAllText(saved));
+			File.Delete(saved);
+		}
+
+		[Fact]
+		public void FastMerger_ItemsAddedOnBothSidesWithoutParent_AllKept()
+		{
+			var data = MergeData.Of("<L><I N=\"1\"/><I N=\"2\"><I N=\"x\"/></I></L>", "", "<L><I N=\"3\"/><I N=\"1\"/></L>");
+			new FastXmlMerger(new FastXmlMergeInfo("/L", FastXmlKeyType.Attribute, "N")).Merge(data);
+			Assert.Equal(new[] { "1", "2", "3" },
+				XDocument.Parse(data.Mine.Text).Root.Elements().Select(e => (string)e.Attribute("N")).ToArray());
+		}
+	}
+}
