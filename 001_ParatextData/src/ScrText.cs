@@ -310,6 +310,14 @@ namespace Paratext.Data
 		{
 			return Name;
 		}
+
+		/// <summary>
+		/// The USFM of the whole book <paramref name="bookNum"/>; "" when the book is missing.
+		/// </summary>
+		public string GetText(int bookNum)
+		{
+			return GetText(new VerseRef(bookNum, 0, 0, Settings.Versification), false, false);
+		}
 	}
 
 	public static class ScrTextCollectionExtensions

@@ -74,7 +74,7 @@ namespace Paratext.Data.Languages
 			// SLDR is initialized only once per process; its flag is true only when an internet
 			// access check has been attempted.
 			if (!Sldr.IsInitialized)
-				Sldr.Initialize(InternetAccess.Status != InternetAccessStatus.NotAttempted);
+				Sldr.Initialize(InternetAccess.RawStatus != InternetAccessStatus.NotAttempted);
 			try
 			{
 				// A null argument falls back to the global repository, and a failure there goes to

@@ -328,11 +328,11 @@ namespace PtxUtils
 		/// <summary>
 		/// True for a code point of a combining mark (general categories Mn, Mc and Me).
 		/// </summary>
-		public static bool IsUnicodeDiacritic(int codePoint)
+		public static bool IsUnicodeDiacritic(UnicodeHelper.UCodepoint codePoint)
 		{
-			if (codePoint < 0 || codePoint > 0x10FFFF || (codePoint >= 0xD800 && codePoint <= 0xDFFF))
+			if (codePoint.Value >= 0xD800 && codePoint.Value <= 0xDFFF)
 				return false;
-			UnicodeCategory cat = CharUnicodeInfo.GetUnicodeCategory(codePoint);
+			UnicodeCategory cat = CharUnicodeInfo.GetUnicodeCategory(codePoint.Value);
 			return cat == UnicodeCategory.NonSpacingMark || cat == UnicodeCategory.SpacingCombiningMark ||
 				cat == UnicodeCategory.EnclosingMark;
 		}
