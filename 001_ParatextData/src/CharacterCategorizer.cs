@@ -46,5 +46,13 @@ namespace Paratext.Data
 			return (v >= 0x3400 && v <= 0x4DBF) || (v >= 0x4E00 && v <= 0x9FFF) || (v >= 0xF900 && v <= 0xFAFF) ||
 				(v >= 0x20000 && v <= 0x3134F);
 		}
+
+		/// <summary>
+		/// True for a combining mark (a diacritic).
+		/// </summary>
+		public bool IsDiacritic(UCodepoint c)
+		{
+			return PtxUtils.StringUtils.IsUnicodeDiacritic(c);
+		}
 	}
 }

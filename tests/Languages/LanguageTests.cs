@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using Paratext.Data;
 using Paratext.Data.Languages;
 using SIL.WritingSystems;
 using UnicodeHelper;
@@ -92,7 +93,7 @@ namespace Tests.Languages
 		[Fact]
 		public void MultigraphsAreFoundInWordByCase()
 		{
-			var chars = new LanguageCharacters(null, new[] { "a/A ng/NG", "ch o\u0301 b/B" }, '/');
+			var chars = new LanguageCharacters(new CharacterCategorizer(), new[] { "a/A ng/NG", "ch o\u0301 b/B" }, '/');
 			Assert.Equal("ab", chars.LowerCaseLetters);
 			Assert.Equal("AB", chars.UpperCaseLetters);
 			Assert.Equal(new[] { "ng", "NG", "ch" }, chars.Multigraphs.Select(m => m.ToString()));
