@@ -26,36 +26,11 @@ namespace SIL.Scripture
 			public static Table Implementation { get; } = new Table();
 
 			/// <summary>
-			/// Gets whether a versification of this name is known (a standard one, or one loaded).
+			/// Gets whether a versification of this name is known (a standard one).
 			/// </summary>
 			public bool Exists(string name)
 			{
 				return Get(name) != null;
-			}
-
-			/// <summary>
-			/// Makes a versification from the text of a .vrs file (for example a project's custom.vrs)
-			/// and keeps it under the given name, replacing one loaded earlier under that name.
-			/// </summary>
-			/// <param name="vrsText">The .vrs lines (see the remarks of the format below).</param>
-			/// <param name="baseVersification">The versification the text customizes: the result starts
-			/// as a copy of it and the lines replace books, add mappings and excluded verses. Null for
-			/// a versification made from the text alone.</param>
-			/// <param name="name">The name of the new versification.</param>
-			/// <remarks>Book lines "GEN 1:31 2:25 ...", mapping lines "GEN 31:55 = GEN 32:1" (the right
-			/// side is the Original versification), excluded verses "-GEN 1:5", and "#" comments.</remarks>
-			/// <exception cref="FormatException">A line of the text can't be read.</exception>
-			/// <exception cref="ArgumentException">The name is empty or is that of a standard
-			/// versification.</exception>
-			public ScrVers Load(string vrsText, ScrVers baseVersification, string name)
-			{
-				if (string.IsNullOrEmpty(name) || StandardType(name) != ScrVersType.Unknown)
-					throw new ArgumentException("Invalid name for a custom versification: " + name, nameof(name));
-				var versification = new Versification(name, ScrVersType.Unknown, baseVersification?.Data);
-				versification.Parse(vrsText ?? "");
-				lock (versifications)
-					versifications[name] = versification;
-				return new ScrVers(versification);
 			}
 
 			/// <summary>
