@@ -2,13 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
-using Ionic.Zip;
 using NetLoc;
 using Paratext.Data;
 using Paratext.Data.ProjectFileAccess;
 using Paratext.Data.ProjectSettingsAccess;
 using Paratext.Data.Users;
-using Paratext.Users;
 using PtxUtils;
 
 namespace Paratext
@@ -17,17 +15,17 @@ namespace Paratext
     /// This class represents a protected resource, whose scripture files reside in a zip
     /// file.
     /// </summary>
-    public sealed class ResourceScrText : ScrText
+    public class ResourceScrText : ScrText
     {
-        private readonly IZippedResourcePasswordProvider _passwordProvider;
-        /// <summary>
-        /// This cache is shared by all instances and maps archive path to last write time; it is
-        /// loaded lazily from ValidResources.xml on first use.
-        /// </summary>
-        private static SerializableDictionary<string, string> checkedResources;
+        /// <summary>The provider of the password of the zip file.</summary>
+        protected readonly IZippedResourcePasswordProvider _passwordProvider;
 
-        public ResourceScrText(string name, IZippedResourcePasswordProvider passwordProvider,
-            bool ignoreLoadErrors = false, bool isDictionary = false) : base(name, ignoreLoadErrors, isDictionary, false)
+        /// <summary>
+        /// Opens the resource <paramref name="name"/> for <paramref name="associatedUser"/>.
+        /// </summary>
+        public ResourceScrText(ProjectName name, ParatextUser associatedUser, IZippedResourcePasswordProvider passwordProvider,
+            bool ignoreLoadErrors = false, bool isDictionary = false, bool isMarbleResource = false)
+            : base(name, associatedUser, ignoreLoadErrors, isDictionary, isMarbleResource, false)
         {
             _passwordProvider = passwordProvider;
             Load(ignoreLoadErrors);
@@ -79,60 +77,26 @@ namespace Paratext
 
         protected override ProjectFileManager CreateFileManager()
         {
-            string fileName = isDictionary ? ScrTextCollection.DictionariesDirectory : ScrTextCollection.ResourcesDirectory;
-            // The archive sits in the dictionaries or resources folder, named after the resource
-            // with a .p8z extension.
-            string zipPath = Path.Combine(fileName, Name + ".p8z");
+            string zipPath = GetZipPath();
             // A resource that fails the password check is deleted before the load fails, so the
             // user has to reinstall it rather than keep hitting a corrupt file.
-            if (!CheckResource(zipPath))
+            if (!XmlResourceScrText.CheckResource(zipPath, zipPath, _passwordProvider))
             {
-                FileUtilities.SHDeleteFile(zipPath);
+                FileUtils.SHDeleteFile(zipPath);
                 string filename = Path.GetFileName(zipPath);
                 throw new ProjectLoadException(string.Format(Localizer.Str( "Paratext deleted the corrupt resource file ({0}). To reinstall it, use File > Download/Install Resources."), filename), UnsupportedReason.Corrupted);
             }
             // The file manager is only built after the archive has passed the password check.
-            return new ResourceProjectFileManager(Name, _passwordProvider, isDictionary);
+            return new ResourceProjectFileManager(Name, _passwordProvider, zipPath, isDictionary);
         }
 
-        private bool CheckResource(string zipPath)
+        /// <summary>
+        /// The path of the zip file: the resource named after the project, with a .p8z
+        /// extension, in the dictionaries or resources folder.
+        /// </summary>
+        protected virtual string GetZipPath()
         {
-            string checkedResourcesFile = Path.Combine(ScrTextCollection.SettingsDirectory, "ValidResources.xml");
-            if (checkedResources == null)
-            {    // load
-                if (File.Exists(checkedResourcesFile))
-                {
-                    checkedResources = Memento.GetXml<SerializableDictionary<string, string>>(checkedResourcesFile);
-                }
-                // A missing or unreadable cache file starts an empty cache, so every archive gets
-                // rechecked.
-                if (checkedResources == null)
-                {
-                    checkedResources = new SerializableDictionary<string, string>();
-                }
-            }
-            // A cache hit counts only while the stored write time still matches the file, which
-            // saves reopening the archive on every load.
-            string savedModDate;
-            if (checkedResources.TryGetValue(zipPath, out savedModDate))
-            {
-                // we've seen this zipfile before
-                if (savedModDate == File.GetLastWriteTime(zipPath).ToString())
-                    return true;
-                // The stale entry is dropped, so a file that now fails the check stays out of the
-                // cache.
-                checkedResources.Remove(zipPath);  // recheck, and eventually resave, if file changed
-            }
-
-            if (!ZipFile.CheckZipPassword(zipPath, _passwordProvider.GetPassword()))
-            {
-                return false;
-            }
-            // Only archives that pass are recorded, and the cache is written to disk on each new
-            // pass.
-            checkedResources[zipPath] = File.GetLastWriteTime(zipPath).ToString();
-            Memento.SetXml(checkedResources, checkedResourcesFile);
-            return true;
+            return Path.Combine(isDictionary ? ScrTextCollection.DictionariesDirectory : ScrTextCollection.ResourcesDirectory, Name + ".p8z");
         }
 
         private void CheckDBLIntegrity(ProjectSettings settings)
@@ -149,8 +113,11 @@ namespace Paratext
             }
         }
 
+        /// <summary>
+        /// The settings of a zipped resource: never editable.
+        /// </summary>
         [SuppressMessage("ReSharper", "RedundantOverriddenMember")]
-        private sealed class ResourceProjectSettings : ProjectSettings
+        protected class ResourceProjectSettings : ProjectSettings
         {
             public ResourceProjectSettings(ScrText scrText, bool ignoreFileMissing) : base(scrText, ignoreFileMissing)
             {
@@ -191,9 +158,9 @@ namespace Paratext
             /// This blocks the generic setter too, so Editable can't be switched on through the
             /// back door.
             /// </summary>
-            public override void SetSetting(Setting setting, string parmValue)
+            public override void SetSetting(string setting, string parmValue)
             {
-                if (setting == Setting.Editable)
+                if (setting == "Editable")
                     throw new SafetyCheckException("Text is zipped and cannot be made editable");
                 
                 base.SetSetting(setting, parmValue);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Xml;
 using ICSharpCode.SharpZipLib.Zip;
 using JetBrains.Annotations;
@@ -23,6 +24,11 @@ namespace Paratext.Data.ProjectFileAccess
         /// DBL metadata folder in DBL archives.
         /// </summary>
         public const string DBLFolderName = ".dbl";
+
+        /// <summary>
+        /// The extension of a resource zip file.
+        /// </summary>
+        private const string resourceFileExtension = ".p8z";
 
         /// <summary>
         /// The resource file, a zip archive.
@@ -357,6 +363,16 @@ namespace Paratext.Data.ProjectFileAccess
         private void ThrowFileNotFoundException(string fileName)
         {
             throw new FileNotFoundException("Could not find file " + fileName + " in '" + projectName + "' resource", fileName);
+        }
+
+        /// <summary>
+        /// Makes a regex of a file search pattern ("*" any text, "?" any one character; case
+        /// ignored) that matches whole file names.
+        /// </summary>
+        private static Regex ConvertPatternToRegex(string searchPattern)
+        {
+            return new Regex("^" + Regex.Escape(searchPattern).Replace(@"\*", ".*").Replace(@"\?", ".") + "$",
+                RegexOptions.IgnoreCase);
         }
 
         #endregion Private methods

@@ -49,7 +49,7 @@ namespace Paratext.Data.ProjectSettingsAccess
 		/// <summary>
 		/// Sets a setting (null removes it); <see cref="Save"/> writes it.
 		/// </summary>
-		public void SetSetting(string name, string value)
+		public virtual void SetSetting(string name, string value)
 		{
 			if (value == null)
 				root.Element(name)?.Remove();
@@ -162,5 +162,11 @@ namespace Paratext.Data.ProjectSettingsAccess
 				return (bookNum + 1).ToString();
 			return (char)('A' + (bookNum - 99) / 10) + ((bookNum - 99) % 10).ToString();
 		}
+
+		/// <summary>
+		/// True when the DBL metadata of a zipped resource must be checked on opening
+		/// (setting RequiresDBLCheck, "T"; not by default).
+		/// </summary>
+		public bool RequiresDBLCheck => GetSetting("RequiresDBLCheck", "F") == "T";
 	}
 }
