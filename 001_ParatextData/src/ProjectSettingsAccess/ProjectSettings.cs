@@ -50,7 +50,7 @@ namespace Paratext.Data.ProjectSettingsAccess
 		/// <summary>
 		/// Sets a setting (null removes it); <see cref="Save"/> writes it.
 		/// </summary>
-		public void SetSetting(string name, string value)
+		public virtual void SetSetting(string name, string value)
 		{
 			if (value == null)
 				root.Element(name)?.Remove();
@@ -170,5 +170,11 @@ namespace Paratext.Data.ProjectSettingsAccess
 		/// an empty id when not set.
 		/// </summary>
 		public LanguageId LanguageID => new LanguageId(GetSetting("LanguageIsoCode", null));
+
+		/// <summary>
+		/// True when the DBL metadata of a zipped resource must be checked on opening
+		/// (setting RequiresDBLCheck, "T"; not by default).
+		/// </summary>
+		public bool RequiresDBLCheck => GetSetting("RequiresDBLCheck", "F") == "T";
 	}
 }
