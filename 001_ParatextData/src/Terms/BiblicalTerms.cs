@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using NetLoc;
-using Paratext.Infrastructure;
 using PtxUtils;
 using PtxUtils.Progress;
 using PtxUtils.Xml;

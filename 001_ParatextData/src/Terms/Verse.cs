@@ -1,7 +1,6 @@
 using System;
 using System.Xml.Serialization;
 using SIL.Scripture;
-using Paratext.Data.Checking;
 using PtxUtils;
 
 namespace Paratext.Data.Terms
