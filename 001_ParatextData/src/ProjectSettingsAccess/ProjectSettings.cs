@@ -170,5 +170,12 @@ namespace Paratext.Data.ProjectSettingsAccess
 		/// an empty id when not set.
 		/// </summary>
 		public LanguageId LanguageID => new LanguageId(GetSetting("LanguageIsoCode", null));
+
+		/// <summary>
+		/// The biblical terms list the project uses, from setting BiblicalTermsListSetting
+		/// ("type:project:file"); the Major list when not set.
+		/// </summary>
+		public Terms.BiblicalTermsInfo BiblicalTermsListInfo =>
+			new Terms.BiblicalTermsInfo(scrText, GetSetting("BiblicalTermsListSetting", "Major::BiblicalTerms.xml"));
 	}
 }
