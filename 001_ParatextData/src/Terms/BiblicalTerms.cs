@@ -736,7 +736,7 @@ namespace Paratext.Data.Terms
 
 			foreach (Term term in termList)
 			{
-				foreach (string verseText in term.References.Select(v => v.VerseText).Where(reVerseText.IsMatch))
+				foreach (string verseText in term.References.Select(v => v.VerseText).Where(t => reVerseText.IsMatch(t)))
 				{
 					// The dictionary key is the first 14 digits of the verse text; longer verse
 					// texts that share those digits map to one entry.
@@ -867,7 +867,7 @@ namespace Paratext.Data.Terms
 
 			btInfos.Add(new BiblicalTermsInfo("ProjectBiblicalTerms.xml", listScrText, BiblicalTermsListType.Project));
 
-			foreach (var fileName in listScrText.FileManager.ProjectFiles().Where(fileName =>
+			foreach (var fileName in listScrText.FileManager.ProjectFiles("*").Where(fileName =>
 				fileName.EndsWith("biblicalterms.xml", StringComparison.OrdinalIgnoreCase)))
 			{
 				if (fileName != "ProjectBiblicalTerms.xml")
