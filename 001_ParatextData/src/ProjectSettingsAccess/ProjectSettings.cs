@@ -162,5 +162,11 @@ namespace Paratext.Data.ProjectSettingsAccess
 				return (bookNum + 1).ToString();
 			return (char)('A' + (bookNum - 99) / 10) + ((bookNum - 99) % 10).ToString();
 		}
+
+		/// <summary>
+		/// The lexical project (of another application) this project is associated with.
+		/// </summary>
+		public AssociatedLexicalProject AssociatedLexicalProject =>
+			new AssociatedLexicalProject(GetSetting("AssociatedLexicalProject", ""));
 	}
 }
