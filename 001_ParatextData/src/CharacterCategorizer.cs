@@ -1,4 +1,7 @@
+using System.Collections.Generic;
 using System.Globalization;
+using System.Text;
+using System.Text.RegularExpressions;
 using UnicodeHelper;
 
 namespace Paratext.Data
@@ -45,6 +48,74 @@ namespace Paratext.Data
 			int v = c.Value;
 			return (v >= 0x3400 && v <= 0x4DBF) || (v >= 0x4E00 && v <= 0x9FFF) || (v >= 0xF900 && v <= 0xFAFF) ||
 				(v >= 0x20000 && v <= 0x3134F);
+		}
+
+		/// <summary>
+		/// In a search pattern, stands for any part of a word.
+		/// </summary>
+		public const string WildcardString = "*";
+
+		/// <summary>
+		/// In a search pattern, stands for any number of whole words.
+		/// </summary>
+		public const string WildcardMultipleWordsString = "**";
+
+		/// <summary>
+		/// Regular expression of a word: a run of word-forming characters (letters and marks).
+		/// </summary>
+		public string WordRegex => "[\\p{L}\\p{Mn}\\p{Mc}]+";
+
+		/// <summary>
+		/// Regular expression of what separates two words: a run of characters that form no word.
+		/// </summary>
+		public string WordBreakRegex => "[^\\p{L}\\p{Mn}\\p{Mc}]+";
+
+		/// <summary>
+		/// Regular expression of characters that form words only inside a word; empty, since
+		/// words are told by Unicode categories alone.
+		/// </summary>
+		public string WordMedialRegex => "";
+
+		/// <summary>
+		/// The words of a text: the parts between white space and punctuation. With
+		/// <paramref name="includeWildcards"/>, the wildcard "*" counts as part of a word (so "*"
+		/// and "**" stay words of a search pattern), and so does "/", which joins alternatives.
+		/// </summary>
+		public IEnumerable<string> SplitWords(string text, bool includeWildcards)
+		{
+			var word = new StringBuilder();
+			foreach (char c in text)
+			{
+				if (char.IsLetter(c) || char.IsDigit(c) || IsWordFormingCharacter(c, true) ||
+					(includeWildcards && (c == WildcardString[0] || c == '/')))
+				{
+					word.Append(c);
+					continue;
+				}
+				if (word.Length > 0)
+					yield return word.ToString();
+				word.Clear();
+			}
+			if (word.Length > 0)
+				yield return word.ToString();
+		}
+
+		/// <summary>
+		/// A regular expression that matches the text whatever the case of its letters.
+		/// </summary>
+		public string CreateCaseInsensitiveRegex(string text)
+		{
+			var regex = new StringBuilder();
+			foreach (char c in text)
+			{
+				char lower = char.ToLowerInvariant(c);
+				char upper = char.ToUpperInvariant(c);
+				if (lower == upper)
+					regex.Append(Regex.Escape(c.ToString()));
+				else
+					regex.Append('[').Append(lower).Append(upper).Append(']');
+			}
+			return regex.ToString();
 		}
 	}
 }

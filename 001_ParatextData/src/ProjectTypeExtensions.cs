@@ -40,5 +40,13 @@ namespace Paratext.Data
 				type == ProjectType.TransliterationWithEncoder || type == ProjectType.StudyBibleAdditions ||
 				type == ProjectType.ConsultantNotes || type == ProjectType.Auxiliary;
 		}
+
+		/// <summary>
+		/// True for kinds whose text can carry ruby glosses: the Scripture kinds.
+		/// </summary>
+		public static bool RubyGlossingSupported(this Enum<ProjectType> type)
+		{
+			return type.IsScripture();
+		}
 	}
 }

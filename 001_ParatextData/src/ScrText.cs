@@ -316,6 +316,11 @@ namespace Paratext.Data
 		{
 			return Name;
 		}
+
+		/// <summary>
+		/// The ruby glosses of the project's text (RubyGlosses.xml).
+		/// </summary>
+		public Ruby.RubyGlossing RubyGlossing => Ruby.RubyGlossing.Get(this);
 	}
 
 	public static class ScrTextCollectionExtensions

@@ -265,7 +265,7 @@ namespace Paratext.Data.Linguistics
 
 		/// ------------------------------------------------------------------------------------
 		public IEnumerable<string> ValidLanguages => ScrTextCollection.ScrTextsWithUniqueLanguages(false)
-			.Select(scrText => scrText.Language.LanguageId.Id);
+			.Select(scrText => scrText.Language.Id);
 
 		/// ------------------------------------------------------------------------------------
 		internal void OnLexemeAdded(Lexeme lexeme)

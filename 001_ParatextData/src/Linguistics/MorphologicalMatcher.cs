@@ -20,7 +20,7 @@ namespace Paratext.Data.Linguistics
 		private readonly List<string> suffixes;
 		private readonly List<string> prefixes;
 		private readonly string searchString;
-		private readonly List<Paratext.LexicalContracts.WordAnalysis> segments;
+		private readonly List<global::Paratext.LexicalContracts.WordAnalysis> segments;
 
 		private readonly Regex regex;
 
@@ -496,7 +496,7 @@ namespace Paratext.Data.Linguistics
 				{
 					roots.Add(new RootInfo(
 						possibleRoot.Morphology.Where(
-							lex => lex.Type == Paratext.LexicalContracts.LexemeType.Word || lex.Type == Paratext.LexicalContracts.LexemeType.Stem),
+							lex => lex.Type == global::Paratext.LexicalContracts.LexemeType.Word || lex.Type == global::Paratext.LexicalContracts.LexemeType.Stem),
 						possibleRoot.TextRange));
 				}
 				if (!possibleRoot.TextRange.Equals(morphResult.TextRange)
@@ -507,7 +507,7 @@ namespace Paratext.Data.Linguistics
 			}
 			roots.Add(new RootInfo(
 				possibleRoot.Morphology.Where(
-					lex => lex.Type == Paratext.LexicalContracts.LexemeType.Word || lex.Type == Paratext.LexicalContracts.LexemeType.Stem),
+					lex => lex.Type == global::Paratext.LexicalContracts.LexemeType.Word || lex.Type == global::Paratext.LexicalContracts.LexemeType.Stem),
 				possibleRoot.TextRange));
 			if (allowWildcards)
 			{
@@ -548,11 +548,11 @@ namespace Paratext.Data.Linguistics
 		internal sealed class RootInfo
 		{
 			[UsedImplicitly]
-			public readonly Paratext.LexicalContracts.Lexeme[] Lexemes;
+			public readonly global::Paratext.LexicalContracts.Lexeme[] Lexemes;
 			[UsedImplicitly]
 			public readonly StringRange RootRange;
 
-			public RootInfo(IEnumerable<Paratext.LexicalContracts.Lexeme> lexemes, StringRange rootRange)
+			public RootInfo(IEnumerable<global::Paratext.LexicalContracts.Lexeme> lexemes, StringRange rootRange)
 			{
 				Lexemes = lexemes.ToArray();
 				RootRange = rootRange;
@@ -727,7 +727,7 @@ namespace Paratext.Data.Linguistics
 		/// A placeholder lexeme that carries a wildcard in a root sequence. Only its lexical form,
 		/// Id and Type are implemented.
 		/// </summary>
-		private sealed class WildcardLexeme : Paratext.LexicalContracts.Lexeme
+		private sealed class WildcardLexeme : global::Paratext.LexicalContracts.Lexeme
 		{
 			public WildcardLexeme(string form)
 			{
@@ -735,23 +735,23 @@ namespace Paratext.Data.Linguistics
 			}
 
 			public string Id => LexicalForm;
-			public Paratext.LexicalContracts.LexemeType Type => Paratext.LexicalContracts.LexemeType.Stem;
+			public global::Paratext.LexicalContracts.LexemeType Type => global::Paratext.LexicalContracts.LexemeType.Stem;
 			public string LexicalForm { get; private set; }
 			public string DisplayString => throw new NotImplementedException();
 			public string CitationForm => throw new NotImplementedException();
 			public int HomographNumber => throw new NotImplementedException();
-			public IEnumerable<Paratext.LexicalContracts.LexiconSense> Senses => throw new NotImplementedException();
-			public Paratext.LexicalContracts.LexiconSense AddSense()
+			public IEnumerable<global::Paratext.LexicalContracts.LexiconSense> Senses => throw new NotImplementedException();
+			public global::Paratext.LexicalContracts.LexiconSense AddSense()
 			{
 				throw new NotImplementedException();
 			}
 
-			public void RemoveSense(Paratext.LexicalContracts.LexiconSense sense)
+			public void RemoveSense(global::Paratext.LexicalContracts.LexiconSense sense)
 			{
 				throw new NotImplementedException();
 			}
 
-			public IEnumerable<Paratext.LexicalContracts.LexicalRelation> LexicalRelations => throw new NotImplementedException();
+			public IEnumerable<global::Paratext.LexicalContracts.LexicalRelation> LexicalRelations => throw new NotImplementedException();
 			public IEnumerable<string> AlternateForms => throw new NotImplementedException();
 		}
 	}

@@ -41,5 +41,13 @@ namespace Paratext.Data.Linguistics
 		{
 			return text.Substring(Index, Length);
 		}
+
+		/// <summary>
+		/// True when the two ranges share at least one character.
+		/// </summary>
+		public bool Overlaps(StringRange other)
+		{
+			return Index < other.End && other.Index < End;
+		}
 	}
 }

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -176,5 +178,19 @@ namespace Paratext.Data.ProjectSettingsAccess
 		/// </summary>
 		public AssociatedLexicalProject AssociatedLexicalProject =>
 			new AssociatedLexicalProject(GetSetting("AssociatedLexicalProject", ""));
+
+		/// <summary>
+		/// The word prefixes of the language (setting WordPrefixes, separated by spaces); a prefix
+		/// may list alternatives separated by "/".
+		/// </summary>
+		public List<string> WordPrefixesList =>
+			GetSetting("WordPrefixes", "").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+
+		/// <summary>
+		/// The word suffixes of the language (setting WordSuffixes, separated by spaces); a suffix
+		/// may list alternatives separated by "/", or be a rule with "&amp;" standing for the word.
+		/// </summary>
+		public List<string> WordSuffixesList =>
+			GetSetting("WordSuffixes", "").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).ToList();
 	}
 }

@@ -42,7 +42,7 @@ namespace Paratext.Data.TextBoundaries
 		{
 			if (scrText.FileManager.Exists(relFilePath))
 			{
-				data = HyphenationData.Read(scrText.FileManager.ReadAllText(relFilePath, null));
+				data = HyphenationData.Read(scrText.FileManager.ReadAllText(relFilePath));
 				return;
 			}
 
@@ -52,7 +52,7 @@ namespace Paratext.Data.TextBoundaries
 		protected override void WriteToDisk()
 		{
 			scrText.FileManager.WriteFileCreatingBackup(relFilePath,
-				newPath => scrText.FileManager.WriteAllText(newPath, HyphenationData.Write(data), null), null);
+				newPath => scrText.FileManager.WriteAllText(newPath, HyphenationData.Write(data)), null);
 		}
 
 		public char SoftHyphenOut
