@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 
 namespace Paratext.Data
@@ -242,6 +243,16 @@ namespace Paratext.Data
 		{
 			return float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out float result)
 				? result : (float?)null;
+		}
+
+		/// <summary>The tags of all markers of the stylesheet.</summary>
+		public IEnumerable<ScrTag> Tags
+		{
+			get
+			{
+				lock (syncHandle)
+					return tags.Values.ToList();
+			}
 		}
 	}
 }

@@ -121,5 +121,11 @@ namespace Paratext.Data
 		{
 			return Marker + " (" + StyleType + ")";
 		}
+
+		/// <summary>True when the style is bold.</summary>
+		public bool Bold => RawBold == true;
+
+		/// <summary>True when the style is italic.</summary>
+		public bool Italic => RawItalic == true;
 	}
 }

@@ -306,11 +306,30 @@ namespace Paratext.Data
 		}
 
 		/// <summary>The language of the project's text.</summary>
-		public virtual ScrLanguage Language => language ?? (language = new ScrLanguage());
+		public virtual ScrLanguage Language => language ?? (language = new ScrLanguage(this));
 
 		/// <summary>Tells which characters of the project's language form words and which are punctuation.</summary>
 		public CharacterCategorizer CharacterCategorizer => Language.CharacterCategorizer;
 
+
+		/// <summary>
+		/// Brings the texts of a selection into the normalization form of the project's text.
+		/// </summary>
+		public void Normalize(ScriptureSelection selection)
+		{
+			selection.SelectedText = Normalize(selection.SelectedText, true);
+			selection.ContextBefore = Normalize(selection.ContextBefore, true);
+			selection.ContextAfter = Normalize(selection.ContextAfter, true);
+		}
+
+		/// <summary>The name of the project's language (setting Language).</summary>
+		public string DisplayLanguageName => Settings.GetSetting("Language", "");
+
+		/// <summary>The names of the books in the project (BookNames.xml).</summary>
+		public BookNames BookNames => new BookNames(this);
+
+		/// <summary>The books present in the project.</summary>
+		public BookSet BooksPresentSet => Settings.BooksPresentSet;
 		/// <summary>The project's short name.</summary>
 		public override string ToString()
 		{

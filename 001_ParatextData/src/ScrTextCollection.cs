@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Paratext.Data.Languages;
 using Paratext.Data.ProjectSettingsAccess;
 using Paratext.Data.Users;
 
@@ -108,6 +109,24 @@ namespace Paratext.Data
 		public static ScrText Get(string name)
 		{
 			return Find(name) ?? throw new ProjectNotFoundException(name);
+		}
+
+		/// <summary>
+		/// The language of the first project whose language has the given id; null when none has.
+		/// </summary>
+		public static ILanguage FindLanguage(string languageId, bool includeResources, bool includeNoteLanguages)
+		{
+			return ScrTexts(includeResources ? IncludeProjects.AllAccessible : IncludeProjects.NoResources)
+				.Select(s => s.Language).FirstOrDefault(l => l.Id == languageId);
+		}
+
+		/// <summary>
+		/// One project for each language (by display name) of the projects.
+		/// </summary>
+		public static IEnumerable<ScrText> ScrTextsWithUniqueLanguages(bool includeResources)
+		{
+			return ScrTexts(includeResources ? IncludeProjects.AllAccessible : IncludeProjects.NoResources)
+				.GroupBy(s => s.DisplayLanguageName).Select(g => g.First());
 		}
 	}
 }

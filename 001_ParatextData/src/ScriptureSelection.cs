@@ -54,16 +54,16 @@ namespace Paratext.Data
 		public VerseRef EndVerseRef { get; set; }
 
 		/// <summary>The selected text.</summary>
-		public string SelectedText { get; }
+		public string SelectedText { get; set; }
 
 		/// <summary>The offset of the selected text in the USFM of its verse.</summary>
-		public int StartPosition { get; }
+		public int StartPosition { get; set; }
 
 		/// <summary>The text just before the selection.</summary>
-		public string ContextBefore { get; }
+		public string ContextBefore { get; set; }
 
 		/// <summary>The text just after the selection.</summary>
-		public string ContextAfter { get; }
+		public string ContextAfter { get; set; }
 
 		/// <summary>
 		/// Orders selections by verse, then by offset in the verse.
@@ -82,6 +82,53 @@ namespace Paratext.Data
 		public override string ToString()
 		{
 			return VerseRef + " \"" + SelectedText + "\" @" + StartPosition;
+		}
+
+		/// <summary>
+		/// Moves white space at the start of the selected text into the context before it.
+		/// </summary>
+		public void TrimStart()
+		{
+			string trimmed = SelectedText.TrimStart();
+			int moved = SelectedText.Length - trimmed.Length;
+			ContextBefore += SelectedText.Substring(0, moved);
+			StartPosition += moved;
+			SelectedText = trimmed;
+		}
+
+		/// <summary>
+		/// Moves white space at the end of the selected text into the context after it.
+		/// </summary>
+		public void TrimEnd()
+		{
+			string trimmed = SelectedText.TrimEnd();
+			ContextAfter = SelectedText.Substring(trimmed.Length) + ContextAfter;
+			SelectedText = trimmed;
+		}
+
+		/// <summary>
+		/// Widens the selection to whole words: word-forming characters next to it (or around an
+		/// empty selection) are taken from the contexts into the selected text.
+		/// </summary>
+		public void ExpandSelectionToNearestWord(CharacterCategorizer categorizer)
+		{
+			if (SelectedText.Length == 0 || categorizer.IsWordFormingCharacter(SelectedText[0], true))
+			{
+				int start = ContextBefore.Length;
+				while (start > 0 && categorizer.IsWordFormingCharacter(ContextBefore[start - 1], true))
+					start--;
+				SelectedText = ContextBefore.Substring(start) + SelectedText;
+				StartPosition -= ContextBefore.Length - start;
+				ContextBefore = ContextBefore.Substring(0, start);
+			}
+			if (SelectedText.Length == 0 || categorizer.IsWordFormingCharacter(SelectedText[SelectedText.Length - 1], true))
+			{
+				int end = 0;
+				while (end < ContextAfter.Length && categorizer.IsWordFormingCharacter(ContextAfter[end], true))
+					end++;
+				SelectedText += ContextAfter.Substring(0, end);
+				ContextAfter = ContextAfter.Substring(end);
+			}
 		}
 	}
 }

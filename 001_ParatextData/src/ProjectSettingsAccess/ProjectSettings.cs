@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -170,5 +171,14 @@ namespace Paratext.Data.ProjectSettingsAccess
 		/// an empty id when not set.
 		/// </summary>
 		public LanguageId LanguageID => new LanguageId(GetSetting("LanguageIsoCode", null));
+
+		/// <summary>True for a study Bible additions project.</summary>
+		public bool IsStudyBibleAdditions => TranslationInfo.Type == ProjectType.StudyBibleAdditions;
+
+		/// <summary>The marks between the verses of a range (setting RangeIndicator, "-").</summary>
+		public IEnumerable<string> VerseRangeSeparatorList => new[] { GetSetting("RangeIndicator", "-") };
+
+		/// <summary>The mark between chapter and verse (setting ChapterVerseSeparator, ":").</summary>
+		public string ChapterVerseSeparator => GetSetting("ChapterVerseSeparator", ":");
 	}
 }

@@ -205,5 +205,14 @@ namespace Paratext.Data.Users
 			return Granted(userName, set).Where(g => g.book == bookNum && g.chapter > 0)
 				.Select(g => g.chapter).Distinct().OrderBy(c => c);
 		}
+
+		/// <summary>
+		/// True when the current user may edit the project's data of the given type: every role
+		/// that is not always read-only.
+		/// </summary>
+		public bool CanEdit(PermissionType type)
+		{
+			return !RoleAlwaysReadonly(GetRole(null));
+		}
 	}
 }

@@ -2,7 +2,7 @@ using Paratext.Data.Filters;
 using Paratext.Data.ProjectComments;
 using NetLoc;
 
-namespace Paratext.ProjectComments.Filters
+namespace Paratext.Data.ProjectComments.Filters
 {
 	/// <summary>
 	/// Filters on the read, resolved or review status of a thread
@@ -62,9 +62,9 @@ namespace Paratext.ProjectComments.Filters
 					return !ThreadStatus.IsThreadRead(item);
 				case StatusTypes.Resolved:
 					// A resolved thread is one whose status is Deleted.
-					return item.Status == NoteStatus.Deleted;
+					return item.Status == NoteStatus.Resolved;
 				case StatusTypes.Unresolved:
-					return item.Status != NoteStatus.Deleted;
+					return item.Status != NoteStatus.Resolved;
 				case StatusTypes.Unreviewed:
 					// Review states are compared as exact, case-sensitive strings.
 					return item.SharedStatus == "unreviewed";

@@ -3,7 +3,7 @@ using System;
 using System.Linq;
 using System.Text;
 
-namespace Paratext.ProjectComments.Filters
+namespace Paratext.Data.ProjectComments.Filters
 {
     /// <summary>
     /// Matches threads whose edit, creation or resolution time lies between the start date and the
@@ -87,7 +87,7 @@ namespace Paratext.ProjectComments.Filters
                         comment = item.Comments[i];
                         if (comment.Status != Data.ProjectComments.NoteStatus.Unspecified)
                         {
-                            return (comment.Status == Data.ProjectComments.NoteStatus.Deleted
+                            return (comment.Status == Data.ProjectComments.NoteStatus.Resolved
                                 && StartDate <= comment.DateTime && comment.DateTime <= endDateEndOfDay);
                         }
                     }

@@ -6,7 +6,7 @@ using Paratext.Data.Filters;
 using Paratext.Data.ProjectComments;
 using NetLoc;
 
-namespace Paratext.ProjectComments.Filters
+namespace Paratext.Data.ProjectComments.Filters
 {
 	/// <summary>
 	/// Filters on user-related actions
@@ -106,7 +106,7 @@ namespace Paratext.ProjectComments.Filters
 						Comment c = item.Comments[i];
 						if (c.Status != NoteStatus.Unspecified)
 						{
-							return c.Status == NoteStatus.Deleted && userNames.Contains(c.User);
+							return c.Status == NoteStatus.Resolved && userNames.Contains(c.User);
 						}
 					}
 					return false;

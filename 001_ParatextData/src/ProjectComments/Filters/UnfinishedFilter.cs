@@ -1,4 +1,4 @@
-namespace Paratext.ProjectComments.Filters
+namespace Paratext.Data.ProjectComments.Filters
 {
     /// <summary>
     /// Placeholder filter that never accepts a thread.

@@ -6,7 +6,7 @@ using Paratext.Data.Filters;
 using Paratext.Data.ProjectComments;
 using NetLoc;
 
-namespace Paratext.ProjectComments.Filters
+namespace Paratext.Data.ProjectComments.Filters
 {
 	/// <summary>
 	/// Handles a filter based on tag icons.

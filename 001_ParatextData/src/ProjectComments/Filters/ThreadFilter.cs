@@ -1,7 +1,7 @@
 using Paratext.Data.Filters;
 using Paratext.Data.ProjectComments;
 
-namespace Paratext.ProjectComments.Filters
+namespace Paratext.Data.ProjectComments.Filters
 {
 	/// <summary>
 	/// Base for comment-thread filters; the default Initialize has nothing to prepare.

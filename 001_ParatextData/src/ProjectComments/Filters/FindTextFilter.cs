@@ -3,7 +3,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using PtxUtils;
 
-namespace Paratext.ProjectComments.Filters
+namespace Paratext.Data.ProjectComments.Filters
 {
     /// <summary>
     /// Matches a thread when its searched text appears in a comment's selected text, user or
