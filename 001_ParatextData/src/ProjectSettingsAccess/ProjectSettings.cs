@@ -173,6 +173,15 @@ namespace Paratext.Data.ProjectSettingsAccess
 		/// </summary>
 		public LanguageId LanguageID => new LanguageId(GetSetting("LanguageIsoCode", null));
 
+		/// <summary>True for a study Bible additions project.</summary>
+		public bool IsStudyBibleAdditions => TranslationInfo.Type == ProjectType.StudyBibleAdditions;
+
+		/// <summary>The marks between the verses of a range (setting RangeIndicator, "-").</summary>
+		public IEnumerable<string> VerseRangeSeparatorList => new[] { GetSetting("RangeIndicator", "-") };
+
+		/// <summary>The mark between chapter and verse (setting ChapterVerseSeparator, ":").</summary>
+		public string ChapterVerseSeparator => GetSetting("ChapterVerseSeparator", ":");
+
 		/// <summary>
 		/// The lexical project (of another application) this project is associated with.
 		/// </summary>
