@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -176,5 +178,41 @@ namespace Paratext.Data.ProjectSettingsAccess
 		/// (setting RequiresDBLCheck, "T"; not by default).
 		/// </summary>
 		public bool RequiresDBLCheck => GetSetting("RequiresDBLCheck", "F") == "T";
+
+		/// <summary>True for a study Bible additions project.</summary>
+		public bool IsStudyBibleAdditions => TranslationInfo.Type == ProjectType.StudyBibleAdditions;
+
+		/// <summary>The marks between the verses of a range (setting RangeIndicator, "-").</summary>
+		public IEnumerable<string> VerseRangeSeparatorList => new[] { GetSetting("RangeIndicator", "-") };
+
+		/// <summary>The mark between chapter and verse (setting ChapterVerseSeparator, ":").</summary>
+		public string ChapterVerseSeparator => GetSetting("ChapterVerseSeparator", ":");
+
+		/// <summary>
+		/// The lexical project (of another application) this project is associated with.
+		/// </summary>
+		public AssociatedLexicalProject AssociatedLexicalProject =>
+			new AssociatedLexicalProject(GetSetting("AssociatedLexicalProject", ""));
+
+		/// <summary>
+		/// The word prefixes of the language (setting WordPrefixes, separated by spaces); a prefix
+		/// may list alternatives separated by "/".
+		/// </summary>
+		public List<string> WordPrefixesList =>
+			GetSetting("WordPrefixes", "").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+
+		/// <summary>
+		/// The word suffixes of the language (setting WordSuffixes, separated by spaces); a suffix
+		/// may list alternatives separated by "/", or be a rule with "&amp;" standing for the word.
+		/// </summary>
+		public List<string> WordSuffixesList =>
+			GetSetting("WordSuffixes", "").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+
+		/// <summary>
+		/// The biblical terms list the project uses, from setting BiblicalTermsListSetting
+		/// ("type:project:file"); the Major list when not set.
+		/// </summary>
+		public Terms.BiblicalTermsInfo BiblicalTermsListInfo =>
+			new Terms.BiblicalTermsInfo(scrText, GetSetting("BiblicalTermsListSetting", "Major::BiblicalTerms.xml"));
 	}
 }
