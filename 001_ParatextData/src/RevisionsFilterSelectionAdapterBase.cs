@@ -159,10 +159,10 @@ namespace Paratext.Data
 									.OrderBy(pu => pu.UserName))
 				{
 					yield return new CompoundFilter<RevisionChangeInfo>(
-						priority: true,
-						head: null,
+						isFactoryFilter: true,
+						icon: null,
 						description: permission.UserName,
-						components: new FilterComponent<RevisionChangeInfo>[]
+						filters: new FilterComponent<RevisionChangeInfo>[]
 						{
 							new RelevantRevisionsFilter(),
 							new UsersFilter(new[] { permission.UserName })
@@ -235,17 +235,17 @@ namespace Paratext.Data
 			{
 			case RevisionsFactoryFilterType.AllItems:
 				return new CompoundFilter<RevisionChangeInfo>(
-					priority: true,
-					head: null,
+					isFactoryFilter: true,
+					icon: null,
 					description: "",
-					components: new FilterComponent<RevisionChangeInfo>[] { new RelevantRevisionsFilter() }
+					filters: new FilterComponent<RevisionChangeInfo>[] { new RelevantRevisionsFilter() }
 				);
 			case RevisionsFactoryFilterType.ChangedByMe:
 				return new CompoundFilter<RevisionChangeInfo>(
-					priority: true,
-					head: null,
+					isFactoryFilter: true,
+					icon: null,
 					description: Localizer.Str("RevisionsFilterSelectionAdapterBase_3", "Changed by me"),
-					components: new FilterComponent<RevisionChangeInfo>[] {
+					filters: new FilterComponent<RevisionChangeInfo>[] {
 						new RelevantRevisionsFilter(),
 						new UsersFilter(new[] { scrTexts[0].User.Name })
 					}

@@ -13,7 +13,7 @@ namespace Paratext.Data.Filters
 	{
 		/// <summary>
 		/// Both bounds are BBBCCCVVV values with verse 0 and are inclusive; the callers compare
-		/// them with BBBCCC values.
+		/// them with the BBBCCCVVV value of verse 0 of a reference's chapter.
 		/// </summary>
 		public readonly int Start;
 		public readonly int End;

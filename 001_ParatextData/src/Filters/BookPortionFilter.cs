@@ -65,7 +65,7 @@ namespace Paratext.Data.Filters
 		/// </summary>
 		public override bool AcceptReference(VerseRef reference)
 		{
-			int refBBBCCC = reference.BBBCCC;
+			int refBBBCCC = reference.BBBCCC * 1000;
 			// Matching is on book and chapter; verse numbers in the portion play no part here.
 			return refRanges.Exists(delegate(BBBCCCRange rr) { return rr.Start <= refBBBCCC && refBBBCCC <= rr.End; });
 		}

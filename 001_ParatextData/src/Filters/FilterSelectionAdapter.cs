@@ -87,7 +87,7 @@ namespace Paratext.Data.Filters
 			// Assigned through SetCompoundFilter, so listeners get FilterChanged. Because
 			// FilterBackStack is set already but CompoundFilter is still null, nothing is pushed
 			// onto history.
-			CompoundFilter = new CompoundFilter<T>(global: true, icon: null, description: "");
+			CompoundFilter = new CompoundFilter<T>(isFactoryFilter: true, icon: null, description: "");
 
 			// Location filters must be loaded before FactoryLocationFilter is assigned below,
 			// because that setter only searches the loaded locationFilters list.
@@ -323,7 +323,7 @@ namespace Paratext.Data.Filters
 			// pushed and no event is raised for the location change; only the compound assignment
 			// below notifies listeners.
 			CurrentLocationFilter = new AllBooksFilter<T>();
-			CompoundFilter = new CompoundFilter<T>(global: true, icon: null, description: "");
+			CompoundFilter = new CompoundFilter<T>(isFactoryFilter: true, icon: null, description: "");
 		}
 
 		/// <summary>

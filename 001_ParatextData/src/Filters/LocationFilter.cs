@@ -387,10 +387,10 @@ namespace Paratext.Data.Filters
 						curSectionEndRef = parser.State.VerseRef.AllVerses(true).Last().BBBCCCVVV;
 					else
 					{
-						curSectionStartRef = verseRef.BBBCCC;
-						// BBBCCC holds the chapter with verse 000, so adding 999 covers every
+						curSectionStartRef = verseRef.BBBCCC * 1000;
+						// BBBCCC * 1000 is the chapter with verse 000, so adding 999 covers every
 						// verse in the chapter; e.g. 40005000 to 40005999.
-						curSectionEndRef = verseRef.BBBCCC + 999;
+						curSectionEndRef = verseRef.BBBCCC * 1000 + 999;
 					}
 				}
 

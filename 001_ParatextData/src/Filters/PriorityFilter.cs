@@ -94,7 +94,7 @@ namespace Paratext.Data.Filters
 		public override bool AcceptReference(VerseRef reference)
 		{
 			// Only book and chapter are compared, so a verse number never affects acceptance.
-			int refBBBCCC = reference.BBBCCC;
+			int refBBBCCC = reference.BBBCCC * 1000;
 			return refRanges.Exists(delegate(BBBCCCRange rr) { return rr.Start <= refBBBCCC && refBBBCCC <= rr.End; });
 		}
 

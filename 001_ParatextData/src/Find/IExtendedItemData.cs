@@ -1,0 +1,9 @@
+namespace Paratext.Data.Find
+{
+	/// <summary>
+	/// Data of a verse list item that can be extended.
+	/// </summary>
+	public interface IExtendedItemData
+	{
+	}
+}
