@@ -83,5 +83,12 @@ namespace Paratext.Data
 		{
 			return VerseRef + " \"" + SelectedText + "\" @" + StartPosition;
 		}
+
+		/// <summary>
+		/// A selection of nothing at no verse, for reading a selection from XML.
+		/// </summary>
+		public ScriptureSelection() : this(new VerseRef(), "", 0)
+		{
+		}
 	}
 }

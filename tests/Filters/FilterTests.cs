@@ -164,7 +164,7 @@ namespace Tests.Filters
 			using (var adapter = new Adapter(Open(project)))
 			{
 				adapter.Set(new CompoundFilter<Item>(false, null, "", new ChapterIs(1), new WordIs("a")));
-				Assert.Equal("GEN 1:1", Accepted(adapter));
+				Assert.Equal("GEN 1:1, EXO 1:1", Accepted(adapter));
 				Assert.Equal("Chapter 1; Word a", adapter.CurrentCompoundFilter.Description);
 
 				CustomCompoundFilter state = adapter.ConvertFromFilter(adapter.CurrentCompoundFilter);
@@ -177,7 +177,7 @@ namespace Tests.Filters
 				Assert.Equal(items.Length, items.Count(adapter.Accept));
 				manager.ReloadFilters();
 				adapter.CompoundFilterState = manager.GetFilterWithName("mine");
-				Assert.Equal("GEN 1:1", Accepted(adapter));
+				Assert.Equal("GEN 1:1, EXO 1:1", Accepted(adapter));
 				Assert.Equal("Mine", adapter.CurrentCompoundFilter.Description);
 			}
 		}

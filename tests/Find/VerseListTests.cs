@@ -35,7 +35,7 @@ namespace Tests.Find
 				original.HeaderText = "Found\nhere";
 				string text = Path.Combine(folder, "list.txt");
 				original.Save(text);
-				Assert.StartsWith("Versification=Original\r\n#Header=Found\\nhere\r\nGEN 32:1 at GEN 32:1", File.ReadAllText(text));
+				Assert.Equal(new[] { "Versification=Original", "#Header=Found\\nhere", "GEN 32:1 at GEN 32:1" }, File.ReadLines(text).Take(3));
 				VerseListItemCollection fromText = VerseListItemCollection.Get(text);
 				Assert.Equal("Found\nhere", fromText.HeaderText);
 				Assert.Equal(ScrVers.Original, fromText.FirstValidVerseRef().Value.Versification);

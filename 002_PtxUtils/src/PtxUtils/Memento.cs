@@ -134,7 +134,9 @@ namespace PtxUtils
 			if (!string.IsNullOrEmpty(dir))
 				Directory.CreateDirectory(dir);
 			string temp = path + ".tmp";
-			File.WriteAllBytes(temp, ToXmlBytes(obj, true, false));
+			// Written as T (not as the object's own type), so that GetXml<T> reads it back.
+			using (var writer = XmlWriter.Create(temp, new XmlWriterSettings { Encoding = new UTF8Encoding(false), Indent = true }))
+				CreateXmlSerializer(typeof(T)).Serialize(writer, obj, noNamespaces);
 			File.Move(temp, path, true);
 		}
 
