@@ -51,11 +51,12 @@ namespace PtxUtils
 
 		/// <summary>
 		/// Stands for the decoding of a hidden string. The credentials in this code are scrubbed,
-		/// so nothing is decoded here: it always throws NotSupportedException.
+		/// so nothing is decoded here: the answer is always the empty string (a request signed with
+		/// it carries an empty token or password, which only a sign-in stand-in accepts).
 		/// </summary>
 		public static string DecryptStringFromBase64(string cipherText, string key)
 		{
-			throw new NotSupportedException("Hidden strings are not decoded in this library.");
+			return "";
 		}
 
 		#region Hex
@@ -328,11 +329,11 @@ namespace PtxUtils
 		/// <summary>
 		/// True for a code point of a combining mark (general categories Mn, Mc and Me).
 		/// </summary>
-		public static bool IsUnicodeDiacritic(int codePoint)
+		public static bool IsUnicodeDiacritic(UnicodeHelper.UCodepoint codePoint)
 		{
-			if (codePoint < 0 || codePoint > 0x10FFFF || (codePoint >= 0xD800 && codePoint <= 0xDFFF))
+			if (codePoint.Value >= 0xD800 && codePoint.Value <= 0xDFFF)
 				return false;
-			UnicodeCategory cat = CharUnicodeInfo.GetUnicodeCategory(codePoint);
+			UnicodeCategory cat = CharUnicodeInfo.GetUnicodeCategory(codePoint.Value);
 			return cat == UnicodeCategory.NonSpacingMark || cat == UnicodeCategory.SpacingCombiningMark ||
 				cat == UnicodeCategory.EnclosingMark;
 		}
