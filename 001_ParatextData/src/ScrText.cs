@@ -202,20 +202,20 @@ namespace Paratext.Data
 		{
 			if (!singleChapter || chapterNum == 0)
 				return usfm;
-			if (chapterNum >= chapters.Count)
+			if (chapterNum > chapters.Count)
 				return "";
-			return chapterNum == 1 ? chapters[0] + chapters[1] : chapters[chapterNum];
+			return chapters[chapterNum - 1];
 		}
 
 		/// <summary>
-		/// Splits a book at its \c markers: item 0 is the text before the first chapter, item
-		/// n the text of chapter n ("" for a chapter the book lacks). Throws when the chapters
-		/// are out of order.
+		/// Splits a book at its \c markers: item n-1 is the text of chapter n ("" for a chapter
+		/// the book lacks); item 0 includes the text before the first chapter. Throws when the
+		/// chapters are out of order.
 		/// </summary>
 		public static List<string> SplitIntoChapters(string name, int bookNum, string usfm)
 		{
 			if (!TrySplitIntoChapters(usfm, out List<string> chapters))
-				throw new InvalidDataException($"Chapters out of order in {Canon.BookNumberToId(bookNum)} of {name}");
+				throw new ChapterizationException($"Chapters out of order in {Canon.BookNumberToId(bookNum)} of {name}");
 			return chapters;
 		}
 
@@ -238,6 +238,11 @@ namespace Paratext.Data
 				start = match.Index;
 			}
 			chapters.Add(usfm.Substring(start));
+			if (chapters.Count > 1)
+			{
+				chapters[1] = chapters[0] + chapters[1];
+				chapters.RemoveAt(0);
+			}
 			return true;
 		}
 
@@ -259,11 +264,9 @@ namespace Paratext.Data
 				{
 					List<string> chapters = SplitIntoChapters(Name, bookNum,
 						GetText(new VerseRef(bookNum, 1, 0, Settings.Versification), false, false));
-					while (chapters.Count <= chapterNum)
+					while (chapters.Count < chapterNum)
 						chapters.Add("");
-					if (chapterNum == 1)
-						chapters[0] = "";
-					chapters[chapterNum] = text;
+					chapters[chapterNum - 1] = text;
 					book = string.Concat(chapters);
 				}
 				string fileName = Settings.BookFileName(bookNum);
@@ -348,6 +351,20 @@ namespace Paratext.Data
 		/// The ruby glosses of the project's text (RubyGlosses.xml).
 		/// </summary>
 		public Ruby.RubyGlossing RubyGlossing => Ruby.RubyGlossing.Get(this);
+
+		/// <summary>
+		/// The table that maps the project's stored text in before use; null: the project's text
+		/// is used as stored (as <see cref="GetText(VerseRef, bool, bool)"/> reads it).
+		/// </summary>
+		public CCTable MapIn => null;
+
+		/// <summary>
+		/// The USFM with each no-break space character written as USFM's no-break space "~".
+		/// </summary>
+		public string FixNBSP(string usfm)
+		{
+			return usfm.Replace('\u00A0', '~');
+		}
 	}
 
 	public static class ScrTextCollectionExtensions

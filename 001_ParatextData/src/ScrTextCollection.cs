@@ -128,5 +128,42 @@ namespace Paratext.Data
 			return ScrTexts(includeResources ? IncludeProjects.AllAccessible : IncludeProjects.NoResources)
 				.GroupBy(s => s.DisplayLanguageName).Select(g => g.First());
 		}
+
+		/// <summary>
+		/// The project of that id (of that short name when the id is null), or null. The
+		/// collection holds no clones to activate, resources or unsupported projects apart, so
+		/// the flags change nothing.
+		/// </summary>
+		public static ScrText FindById(HexId id, string name, bool activateClone, bool includeResources, bool includeUnsupported)
+		{
+			return id != null ? FindById(id) : Find(name);
+		}
+
+		/// <summary>
+		/// The folder of the project of that id when there is one, else the folder a new project
+		/// of that short name gets in the projects folder.
+		/// </summary>
+		public static string GetProjectDirectory(HexId id, string name)
+		{
+			return FindById(id)?.Directory ?? Path.Combine(SettingsDirectory, name);
+		}
+	
+
+		/// <summary>
+		/// Why the project of that short name cannot be used; every project folder the collection
+		/// finds is loaded, so this is <see cref="UnsupportedReason.Supported"/>.
+		/// </summary>
+		public static UnsupportedReason IsUnsupportedProject(string name)
+		{
+			return UnsupportedReason.Supported;
+		}
+
+		/// <summary>
+		/// Why the project of that id cannot be used; as <see cref="IsUnsupportedProject"/>.
+		/// </summary>
+		public static UnsupportedReason IsUnsupportedProjectById(HexId id)
+		{
+			return UnsupportedReason.Supported;
+		}
 	}
 }

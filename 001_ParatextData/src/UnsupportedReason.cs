@@ -8,6 +8,8 @@ namespace Paratext.Data
 		/// <summary>No reason given.</summary>
 		Unspecified,
 		/// <summary>The project's files are damaged.</summary>
-		Corrupted
+		Corrupted,
+		/// <summary>The project is supported: nothing keeps it from loading.</summary>
+		Supported
 	}
 }

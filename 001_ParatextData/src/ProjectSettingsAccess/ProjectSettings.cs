@@ -214,5 +214,24 @@ namespace Paratext.Data.ProjectSettingsAccess
 		/// </summary>
 		public Terms.BiblicalTermsInfo BiblicalTermsListInfo =>
 			new Terms.BiblicalTermsInfo(scrText, GetSetting("BiblicalTermsListSetting", "Major::BiblicalTerms.xml"));
+	
+
+		/// <summary>
+		/// The file name of a book as <see cref="BookFileName(int)"/>; with
+		/// <paramref name="fullPath"/>, its full path in the project's folder.
+		/// </summary>
+		public string BookFileName(int bookNum, bool fullPath)
+		{
+			return fullPath ? Path.Combine(scrText.Directory, BookFileName(bookNum)) : BookFileName(bookNum);
+		}
+
+		/// <summary>
+		/// Code pages of text encodings, to compare with <see cref="Encoder"/>.
+		/// </summary>
+		public static class Encode
+		{
+			/// <summary>UTF-8.</summary>
+			public const int UTF8 = 65001;
+		}
 	}
 }

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using Hg;
+using static Paratext.Data.Repository.Hg;
 using PtxUtils;
 
 namespace Paratext.Data.Repository

@@ -151,7 +151,7 @@ namespace Paratext.Data.Repository
 
             Dictionary<string, Hg.FileStatus> statuses = Hg.Default.GetStatuses(
                 sharedProj.ScrText.Directory, // Get status in the local repository...
-                revOfLastSR.Id); // From the revision that was last SR'd.
+                revOfLastSR.Id, null); // From the revision that was last SR'd.
 
             // See if there are any changes in any files...
             return statuses.Values.Any(status =>

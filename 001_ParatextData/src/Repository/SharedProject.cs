@@ -1,4 +1,5 @@
 using System;
+using Paratext.Data.Users;
 
 namespace Paratext.Data.Repository
 {

@@ -4,6 +4,7 @@ using JetBrains.Annotations;
 using System.Linq;
 using System.IO;
 using Paratext.Data.ProjectComments;
+using Paratext.Data.ProjectSettingsAccess;
 using SIL.Scripture;
 
 namespace Paratext.Data.Repository

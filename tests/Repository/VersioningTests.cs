@@ -1,0 +1,126 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Newtonsoft.Json.Linq;
+using Paratext.Data;
+using Paratext.Data.Repository;
+using PtxUtils;
+using SIL.Scripture;
+using Tests.ProjectModel;
+using Xunit;
+
+namespace Tests.Repository
+{
+	[Collection("ProjectModel")]
+	public sealed class VersioningTests : IDisposable
+	{
+		private readonly TestProject project = new TestProject();
+		private readonly ScrText scrText;
+		private readonly VersionedText versionedText;
+
+		public VersioningTests()
+		{
+			VersioningManager.Reset();
+			scrText = project.Open();
+			versionedText = VersioningManager.Get(scrText);
+		}
+
+		public void Dispose() => project.Dispose();
+
+		private string GenesisPath => Path.Combine(project.Dir, "01GENTPJ.SFM");
+
+		[Fact]
+		public void CommitLogAndTextAtRevision()
+		{
+			Assert.True(versionedText.Commit("Start", true, false));
+			File.WriteAllText(GenesisPath, TestProject.Genesis.Replace("In the beginning.", "At first."));
+			Assert.True(versionedText.Commit("Genesis 1:1 changed", true, false));
+			Assert.False(versionedText.Commit("Nothing", true, false));
+
+			var log = Hg.Default.GetLog(versionedText.Repository, null, null);
+			Assert.Equal(new[] { "Genesis 1:1 changed", "Start" }, log.Select(r => RevisionSummary.Parse(r.Description).Comment));
+			Assert.All(log, r => Assert.Equal("Ann", r.User));
+			Assert.Equal(new[] { 0 }, log[0].ParentRevNumbers);
+			Assert.Contains("01GENTPJ.SFM", log[1].AffectedFileNames);
+
+			// The book as it was at the first revision, whole and one chapter; and before it, nothing.
+			IGetText first = versionedText.GetVersion(log[1].Id, true);
+			Assert.Equal(TestProject.Genesis, first.GetText(new VerseRef(1, 1, 0), false, true));
+			Assert.Equal("\\c 2\r\n\\p\r\n\\v 1 Thus.\r\n", first.GetText(new VerseRef(1, 2, 1), true, true));
+			Assert.Equal(TestProject.Genesis, versionedText.GetParentVersion(log[0]).GetText(new VerseRef(1, 1, 0), false, true));
+			Assert.Equal("", versionedText.GetParentVersion(log[1]).GetText(new VerseRef(1, 1, 0), false, true));
+
+			// Chapter 1 changed in both revisions, chapter 2 only when the book was added.
+			Assert.Equal(new[] { log[1].Id, log[0].Id }, Hg.Default.GetChangedChapter(versionedText.Repository, "01GENTPJ.SFM", "1"));
+			Assert.Equal(new[] { log[1].Id }, Hg.Default.GetChangedChapter(versionedText.Repository, "01GENTPJ.SFM", "2"));
+		}
+
+		[Fact]
+		public void UnknownRevisionThrows()
+		{
+			versionedText.Commit(null, true, false);
+			Assert.Throws<HgUnknownRevisionException>(() => versionedText.GetVersion("abcdef123456", true));
+		}
+
+		[Fact]
+		public void MementoKeepsTipIdsAndSeesMyChanges()
+		{
+			versionedText.Commit("Start", true, false);
+			HgRevision start = Hg.Default.GetLogWithLimit(project.Dir, 1)[0];
+			var source = new FolderSource(Path.GetTempPath());
+			var sharedProject = new SharedProject
+			{
+				ScrTextName = "TPJ", ScrText = scrText, SendReceiveId = scrText.Guid,
+				LastSendReceiveDate = start.CommitTimeStamp.DateTime.AddMilliseconds(500)
+			};
+
+			var memento = new SendReceiveMemento();
+			SendReceiveMementoUtils.InitializeMementoTipIds(memento, new[] { sharedProject }, source);
+			string path = Path.Combine(project.Folder, "memento.xml");
+			Memento.SetXml(memento, path);
+			SendReceiveMemento readBack = Memento.GetXml<SendReceiveMemento>(path);
+			Assert.Equal(Hg.Default.GetId(project.Dir), readBack.GetLastTipId(source, "TPJ", scrText.Guid));
+			Assert.False(SendReceiveMementoUtils.IsProjectModifiedByMe(sharedProject));
+
+			// Commit times have whole seconds: the change is committed in a later second than the start.
+			Thread.Sleep(1000 - DateTime.Now.Millisecond);
+			File.WriteAllText(GenesisPath, "\\id GEN\r\n");
+			versionedText.Commit("Emptied", true, false);
+			Assert.True(SendReceiveMementoUtils.IsProjectModifiedByMe(sharedProject));
+		}
+
+		[Fact]
+		public void RevisionGraphHeadsAndRoots()
+		{
+			var json = JArray.Parse("[{id:'a', parents:[]}, {id:'b', parents:['a']}, {id:'c', parents:['a']}," +
+				"{id:'d', parents:['b','c']}, {id:'e', parents:['x']}]");
+			RevisionInfoList list = RevisionInfoList.CreateList(json.Select(j => new RevisionInfo(j)));
+			Assert.Equal(new[] { "d", "e" }, list.Heads.Select(r => r.RevisionId).OrderBy(id => id));
+			// A revision whose parent is not in the list counts as a root, with missing parents.
+			Assert.Equal(new[] { "a", "e" }, list.Roots.Select(r => r.RevisionId).OrderBy(id => id));
+			Assert.True(list.FindById("e").MissingParents);
+			Assert.False(list.FindById("a").MissingParents);
+			Assert.Equal(new[] { "b", "c" }, list.FindById("a").Children.Select(r => r.RevisionId).OrderBy(id => id));
+		}
+	}
+
+	/// <summary>
+	/// A send/receive source on a folder: the repository of a project is the folder's sub-folder of
+	/// the project's name (for a test, another clone of the project).
+	/// </summary>
+	public sealed class FolderSource : SharedRepositorySource
+	{
+		private readonly string folder;
+
+		public FolderSource(string folder) => this.folder = folder;
+
+		public override string Id => "folder:" + folder;
+
+		public override SRSourceTypes Type => SRSourceTypes.Folder;
+
+		public override string Name => "Folder";
+
+		public override string GetHgUri(SharedRepository sharedRepository) => Path.Combine(folder, sharedRepository.ScrTextName);
+	}
+}
