@@ -18,5 +18,20 @@ namespace Paratext.Data
 		/// </summary>
 		public static string AppDataFolder => Path.Combine(
 			Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Paratext");
+
+		/// <summary>
+		/// The oldest version that reads this library's data (the version a plan needs when it uses
+		/// nothing newer).
+		/// </summary>
+		public static readonly Version MinSupportedParatextDataVersion = new Version(9, 0);
+
+		/// <summary>The first version whose plans let a stage's first task wait for the previous stage.</summary>
+		public static readonly Version MinParatextVersionSupportingFirstTaskDependingOnPreviousStage = new Version(9, 1);
+
+		/// <summary>The first version whose plans let a task wait for a stage chapter by chapter.</summary>
+		public static readonly Version MinParatextVersionSupportingStageByChapter = new Version(9, 2);
+
+		/// <summary>A version later than any so far, for data this library does not know.</summary>
+		public static readonly Version FutureParatextVersion = new Version(99, 0);
 	}
 }

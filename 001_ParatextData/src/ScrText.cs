@@ -348,6 +348,22 @@ namespace Paratext.Data
 		/// The ruby glosses of the project's text (RubyGlosses.xml).
 		/// </summary>
 		public Ruby.RubyGlossing RubyGlossing => Ruby.RubyGlossing.Get(this);
+
+		private ProjectProgress.ProjectProgressInfo progress;
+
+		/// <summary>
+		/// The project's progress plan and its progress (ProjectProgress.xml), read once.
+		/// </summary>
+		public ProjectProgress.ProjectProgressInfo Progress => progress ?? (progress = new ProjectProgress.ProjectProgressInfo(this));
+
+		/// <summary>
+		/// The last chapter of the book that a user can be given to edit: the book's last chapter in
+		/// the project's versification.
+		/// </summary>
+		public int GetLastChapterEditableByAnyUser(int bookNum)
+		{
+			return Settings.Versification.GetLastChapter(bookNum);
+		}
 	}
 
 	public static class ScrTextCollectionExtensions

@@ -180,5 +180,11 @@ namespace SIL.Scripture
 		{
 			return Books;
 		}
+
+		/// <summary>
+		/// Gets the number of the first book in the set (0 when the set is empty).
+		/// </summary>
+		[XmlIgnore]
+		public int FirstSelectedBookNum => SelectedBookNumbers.FirstOrDefault();
 	}
 }

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Xml.Serialization;
+using PtxUtils;
 using SIL.Scripture;
 
 namespace Paratext.Data.ProjectProgress
@@ -9,6 +11,11 @@ namespace Paratext.Data.ProjectProgress
 	/// </summary>
 	public class BookPriority
 	{
+		/// <summary>For serialization.</summary>
+		private BookPriority()
+		{
+		}
+
 		/// <summary>
 		/// Creates an entry for the whole book.
 		/// </summary>
@@ -18,14 +25,17 @@ namespace Paratext.Data.ProjectProgress
 		}
 
 		/// <summary>Book id, e.g. "GEN".</summary>
-		public string BookId { get; }
+		[XmlAttribute("book")]
+		public string BookId { get; set; }
 
 		/// <summary>Book number.</summary>
+		[XmlIgnore]
 		public int BookNum => Canon.BookIdToNumber(BookId);
 
 		/// <summary>
 		/// Selected chapters as ranges, e.g. "1-3,5"; null or empty means the whole book.
 		/// </summary>
+		[XmlAttribute("chapters")]
 		public string SelectedChapters { get; set; }
 
 		/// <summary>True when the whole book is selected.</summary>
@@ -45,12 +55,13 @@ namespace Paratext.Data.ProjectProgress
 		}
 
 		/// <summary>
-		/// Numbers of the selected chapters; for the whole book, chapters 1 to lastChapter.
+		/// Numbers of the selected chapters; for the whole book, chapters 1 to lastChapter (none
+		/// when it is not given).
 		/// </summary>
-		public List<int> GetChapterList(int lastChapter)
+		public List<int> GetChapterList(int lastChapter = -1)
 		{
 			if (AllChaptersSelected)
-				return Enumerable.Range(1, lastChapter).ToList();
+				return Enumerable.Range(1, System.Math.Max(lastChapter, 0)).ToList();
 			var chapters = new List<int>();
 			foreach (string range in SelectedChapters.Split(','))
 			{
@@ -59,6 +70,17 @@ namespace Paratext.Data.ProjectProgress
 				chapters.AddRange(Enumerable.Range(first, int.Parse(parts[parts.Length - 1]) - first + 1));
 			}
 			return chapters;
+		}
+
+		/// <summary>
+		/// Takes the given chapters (e.g. "2-3") out of the selection; a whole book is first taken as
+		/// chapters 1 to lastChapter. Leaves "" when no chapter remains.
+		/// </summary>
+		public void RemoveChapters(string chapters, int lastChapter)
+		{
+			List<int> removed = ListUtils.ParseIntegerList(chapters);
+			SelectedChapters = GetChapterList(lastChapter).Where(c => !removed.Contains(c))
+				.CreateRangeString(c => c.ToString());
 		}
 
 		/// <summary>

@@ -168,7 +168,7 @@ namespace Paratext.Data.ProjectProgress
 						var details2 = details.Split('|');
 						// If the named project isn't found, scrText2 stays null and the
 						// description falls back to "Unknown" and "UNK".
-						scrText2 = ScrTextCollection.Find(details2[0], false, false);
+						scrText2 = ScrTextCollection.Find(details2[0]);
 						tagIndex = details2.Length > 1 ? details2[1] : null;
 					}
 					else
@@ -292,7 +292,7 @@ namespace Paratext.Data.ProjectProgress
 			if (!Type.UsersAssignedByPermission())
 				yield break;
 
-			Enum<PermissionType> permission = Type == TaskType.SpellingNoteCheck ?
+			PermissionType permission = Type == TaskType.SpellingNoteCheck ?
 				PermissionType.Spellings : PermissionType.Renderings;
 			foreach (var user in scrText.Permissions.Users)
 			{

@@ -5,7 +5,6 @@ using Paratext.Data.Checking;
 using Paratext.Data.ProjectComments;
 using Paratext.Data.ProjectFileAccess;
 using Paratext.Data.ProjectSettingsAccess;
-using Paratext.Data.RegistryAccess;
 using Paratext.Data.Repository;
 using Paratext.Data.Terms;
 using Paratext.Data.Users;

@@ -338,11 +338,11 @@ namespace Paratext.Data.ProjectProgress
 		/// <summary>
 		/// Gets the stages that the tasks in this stage depend on
 		/// </summary>
-		public IEnumerable<Stage> GetPrerequisiteStages(ProgressInfo progress)
+		public IEnumerable<Stage> GetPrerequisiteStages(ReadOnlyProjectProgressInfo progress)
 		{
 			foreach (var task in Tasks)
 				if (task.Availability.DependsOnStage())
-					yield return progress.GetStage(task.PrerequisiteStageId);
+					yield return progress.GetStage(progress.GetStageIndex(task.PrerequisiteStageId));
 		}
 
 		/// <summary>Insert a task at the given index</summary>

@@ -214,5 +214,14 @@ namespace Paratext.Data.Users
 		{
 			return !RoleAlwaysReadonly(GetRole(null));
 		}
+
+		/// <summary>
+		/// True when the given user may edit the project's data of the given type: every role that
+		/// is not always read-only.
+		/// </summary>
+		public bool CanEdit(PermissionType type, string userName)
+		{
+			return !RoleAlwaysReadonly(GetRole(userName));
+		}
 	}
 }
