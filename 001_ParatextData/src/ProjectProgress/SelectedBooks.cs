@@ -213,11 +213,9 @@ namespace Paratext.Data.ProjectProgress
 				{
 					if (result.TryGetValue(bookPriority.BookNum, out var existingList))
 					{
-						// A book already seen takes the union of chapter lists, passing -1 in
-						// place of a last chapter; only the first entry for a book uses the
-						// versification's last chapter.
+						// A book already seen takes the union of chapter lists.
 						result[bookPriority.BookNum] = existingList
-							.Union(bookPriority.GetChapterList(-1))
+							.Union(bookPriority.GetChapterList(versification.GetLastChapter(bookPriority.BookNum)))
 							.ToList();
 					}
 					else

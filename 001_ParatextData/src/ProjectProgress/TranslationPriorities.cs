@@ -198,8 +198,7 @@ namespace Paratext.Data.ProjectProgress
 				TranslationPriority destPriority = AllPriorities[destGroupIndex];
 				BookPriority movedBook = AllPriorities[srcGroupIndex].BookPriorities[srcBookIndex];
 				// The insert happens before removal. When source and destination are the same
-				// group and the book goes in at the front, srcBookIndex then points one entry too
-				// early.
+				// group and the book goes in at the front, the old entry has moved one place on.
 				destPriority.BookPriorities.Insert(
 					insertAtEnd ? destPriority.BookPriorities.Count : 0, movedBook);
 				// Removing a single-book group shifts the indices of every later group down by
@@ -207,7 +206,7 @@ namespace Paratext.Data.ProjectProgress
 				if (AllPriorities[srcGroupIndex].IsSingleBookGroup)
 					AllPriorities.RemoveAt(srcGroupIndex);
 				else
-					AllPriorities[srcGroupIndex].BookPriorities.RemoveAt(srcBookIndex);
+					AllPriorities[srcGroupIndex].BookPriorities.RemoveAt(srcBookIndex + (srcGroupIndex == destGroupIndex && !insertAtEnd ? 1 : 0));
 			}
 		}
 		
