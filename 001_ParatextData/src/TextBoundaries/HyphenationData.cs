@@ -57,7 +57,7 @@ namespace Paratext.Data.TextBoundaries
 			foreach (var str in lines)
 			{
 				// Lines of the form Name = "value" are settings and are skipped as words.
-				if (!Regex.IsMatch(str, "^\\s*\\w+\\s*=\\s*\"(\\S+\\s*)+\"\\s*$"))
+				if (!Regex.IsMatch(str, "^\\s*\\w+\\s*=\\s*\"(\\S+\\s*)*\"\\s*$"))
 				{
 					var upperChars = false;
 					// A leading "*" marks the word as locked in the file; lockIn is true for the
