@@ -51,6 +51,14 @@ namespace Paratext.Data
 		}
 
 		/// <summary>
+		/// True for a combining mark (a diacritic).
+		/// </summary>
+		public bool IsDiacritic(UCodepoint c)
+		{
+			return PtxUtils.StringUtils.IsUnicodeDiacritic(c);
+		}
+
+		/// <summary>
 		/// In a search pattern, stands for any part of a word.
 		/// </summary>
 		public const string WildcardString = "*";

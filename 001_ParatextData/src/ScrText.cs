@@ -337,6 +337,14 @@ namespace Paratext.Data
 		}
 
 		/// <summary>
+		/// The USFM of the whole book <paramref name="bookNum"/>; "" when the book is missing.
+		/// </summary>
+		public string GetText(int bookNum)
+		{
+			return GetText(new VerseRef(bookNum, 0, 0, Settings.Versification), false, false);
+		}
+
+		/// <summary>
 		/// The ruby glosses of the project's text (RubyGlosses.xml).
 		/// </summary>
 		public Ruby.RubyGlossing RubyGlossing => Ruby.RubyGlossing.Get(this);

@@ -52,7 +52,7 @@ namespace Paratext.Data.ProjectSettingsAccess
 		/// <summary>
 		/// Sets a setting (null removes it); <see cref="Save"/> writes it.
 		/// </summary>
-		public void SetSetting(string name, string value)
+		public virtual void SetSetting(string name, string value)
 		{
 			if (value == null)
 				root.Element(name)?.Remove();
@@ -172,6 +172,12 @@ namespace Paratext.Data.ProjectSettingsAccess
 		/// an empty id when not set.
 		/// </summary>
 		public LanguageId LanguageID => new LanguageId(GetSetting("LanguageIsoCode", null));
+
+		/// <summary>
+		/// True when the DBL metadata of a zipped resource must be checked on opening
+		/// (setting RequiresDBLCheck, "T"; not by default).
+		/// </summary>
+		public bool RequiresDBLCheck => GetSetting("RequiresDBLCheck", "F") == "T";
 
 		/// <summary>True for a study Bible additions project.</summary>
 		public bool IsStudyBibleAdditions => TranslationInfo.Type == ProjectType.StudyBibleAdditions;
