@@ -207,5 +207,12 @@ namespace Paratext.Data.ProjectSettingsAccess
 		/// </summary>
 		public List<string> WordSuffixesList =>
 			GetSetting("WordSuffixes", "").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+
+		/// <summary>
+		/// The biblical terms list the project uses, from setting BiblicalTermsListSetting
+		/// ("type:project:file"); the Major list when not set.
+		/// </summary>
+		public Terms.BiblicalTermsInfo BiblicalTermsListInfo =>
+			new Terms.BiblicalTermsInfo(scrText, GetSetting("BiblicalTermsListSetting", "Major::BiblicalTerms.xml"));
 	}
 }
