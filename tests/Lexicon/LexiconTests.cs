@@ -22,9 +22,10 @@ namespace Tests.Lexicon
 	public class LexiconTests
 	{
 		/// <summary>Writes the project's pending changes of a file by asking for its write lock.</summary>
-		private static void Flush(ScrText scrText, string relPath)
+		private static void Flush(ScrText scrText, params string[] relPaths)
 		{
-			WriteLockManager.Default.ObtainLock(WriteScope.ProjectFile(scrText, relPath), "test").Release();
+			foreach (string relPath in relPaths)
+				WriteLockManager.Default.ObtainLock(WriteScope.ProjectFile(scrText, relPath), "test").Release();
 			PersistedProjectFile.ClearCacheForProject(scrText);
 		}
 
@@ -33,7 +34,7 @@ namespace Tests.Lexicon
 		{
 			using (var project = new TestProject())
 			{
-				ScrText scrText = project.Open();
+				ScrText scrText = ScrTextCollection.Get("TPJ");
 				LexiconV2 lexicon = LexiconManager.GetFileLexicon(scrText);
 				Lexeme run = lexicon.CreateLexeme(LexemeType.Stem, "run");
 				var added = new List<string>();
@@ -65,11 +66,44 @@ namespace Tests.Lexicon
 		}
 
 		[Fact]
+		public void WordAnalysesMoveFromLexiconToTheirFileAndAreReadBack()
+		{
+			using (var project = new TestProject())
+			{
+				// The collection's own project object: files of other objects drop out of the cache on changes.
+				ScrText scrText = ScrTextCollection.Get("TPJ");
+				LexiconData lexicon = XmlLexicon.Get(scrText);
+				Lexeme walk = lexicon.CreateLexeme(LexemeType.Stem, "walk");
+				walk.AddSense();
+				Lexeme ed = lexicon.CreateLexeme(LexemeType.Suffix, "ed");
+				ed.AddSense();
+				lexicon.AddWordAnalysis(lexicon.CreateWordAnalysis("walked", new[] { walk, ed }));
+
+				WordAnalyses analyses = WordAnalysesManager.Get(scrText);
+				Assert.Empty(lexicon.WordAnalyses);
+				analyses.AddWordAnalysis(analyses.CreateWordAnalysis("walked", new[] { walk }));
+				Assert.Equal(new[] { "Stem:walk Suffix:ed", "Stem:walk" },
+					analyses.GetWordAnalyses("walked").Select(a => string.Join(" ", a.Select(l => l.Id))));
+
+				Flush(scrText, "Lexicon.xml", WordAnalysesFile.fileName);
+				ScrText again = project.Open();
+				LexiconData readLexicon = XmlLexicon.Get(again);
+				Assert.Empty(readLexicon.WordAnalyses);
+				WordAnalysesFile read = WordAnalysesFile.Get(again, readLexicon);
+				Assert.Equal(2, read.GetWordAnalyses("walked").Count());
+
+				// An analysis whose lexeme is no longer in the lexicon is dropped.
+				readLexicon.RemoveLexeme(readLexicon["Suffix:ed"]);
+				Assert.Equal("Stem:walk", read.GetWordAnalyses("walked").Single().Single().Id);
+			}
+		}
+
+		[Fact]
 		public void CleanLexiconOrdersEntriesAndKeepsThem()
 		{
 			using (var project = new TestProject())
 			{
-				ScrText scrText = project.Open();
+				ScrText scrText = ScrTextCollection.Get("TPJ");
 				LexiconData lexicon = XmlLexicon.Get(scrText);
 				lexicon.CreateLexeme(LexemeType.Word, "zeta").AddSense();
 				lexicon.CreateLexeme(LexemeType.Word, "alpha").AddSense();
@@ -139,7 +173,7 @@ namespace Tests.Lexicon
 
 				using (var project = new TestProject())
 				{
-					ScrText scrText = project.Open();
+					ScrText scrText = ScrTextCollection.Get("TPJ");
 					string projectId = "P" + Guid.NewGuid().ToString("N");
 					scrText.Settings.SetSetting("AssociatedLexicalProject", "TestApp:" + projectId);
 					Assert.NotNull(LexiconManager.GetAssociatedLexicon(scrText));
@@ -163,7 +197,7 @@ namespace Tests.Lexicon
 		{
 			using (var project = new TestProject())
 			{
-				ScrText scrText = project.Open();
+				ScrText scrText = ScrTextCollection.Get("TPJ");
 				var verse = new VerseRef(1, 1, 1, scrText.Settings.Versification);
 				InterlinearDataFile file = InterlinearDataFile.Get(scrText, "en", "GEN");
 				var data = new VerseData { Hash = VerseData.ComputeHash("\\v 1 In the beginning.") };
@@ -193,7 +227,7 @@ namespace Tests.Lexicon
 		{
 			using (var project = new TestProject())
 			{
-				ScrText scrText = project.Open();
+				ScrText scrText = ScrTextCollection.Get("TPJ");
 				var verse = new VerseRef(1, 1, 1, scrText.Settings.Versification);
 				LexiconData lexicon = XmlLexicon.Get(scrText);
 				lexicon.CreateLexeme(LexemeType.Word, "In").AddSense().AddGloss("en", "in");
@@ -231,7 +265,7 @@ namespace Tests.Lexicon
 			{
 				File.WriteAllText(Path.Combine(project.Dir, "01GENTPJ.SFM"), "\\id GEN\r\n\\c 1\r\n\\p\r\n" +
 					"\\v 1 \\rb 漢字|gloss=\"かん:じ\"\\rb*は\\rb 漢字|gloss=\"かん:じ\"\\rb*。\r\n\\v 2 \\rb 漢字|gloss=\"おとこ:\"\\rb*\r\n");
-				ScrText scrText = project.Open();
+				ScrText scrText = ScrTextCollection.Get("TPJ");
 				RubyGlossing ruby = RubyGlossing.Get(scrText);
 				ruby.AddMeaning("漢字", "おとこ:");
 				ruby.AddMeaning("漢字", "かん:じ");
@@ -257,7 +291,7 @@ namespace Tests.Lexicon
 				File.WriteAllText(Path.Combine(project.Dir, Hyphenation.fileName), "#Hyphenated Word List\r\n" +
 					"SoftHyphen = \"~\"\r\nSoftHyphenOut = \"|\"\r\nHyphenatedMarkers = \"p  q\"\r\n" +
 					"*be~gin~ning\r\nHea~ven\r\nhea~ve~n\r\n*ea~rth\r\n");
-				ScrText scrText = project.Open();
+				ScrText scrText = ScrTextCollection.Get("TPJ");
 				Hyphenation hyphenation = Hyphenation.Get(scrText);
 				Assert.Equal('|', hyphenation.SoftHyphenOut);
 				Assert.Equal(new[] { "p", "q" }, hyphenation.HyphenatedMarkers);
@@ -299,7 +333,7 @@ namespace Tests.Lexicon
 		{
 			using (var project = new TestProject())
 			{
-				ScrText scrText = project.Open();
+				ScrText scrText = ScrTextCollection.Get("TPJ");
 				scrText.Settings.SetSetting("WordSuffixes", "ed ing");
 				scrText.Settings.SetSetting("WordPrefixes", "re");
 				const string text = "The dog walked; they rewalk, walking to the big brown dog.";
