@@ -348,6 +348,13 @@ namespace Paratext.Data
 		/// The ruby glosses of the project's text (RubyGlosses.xml).
 		/// </summary>
 		public Ruby.RubyGlossing RubyGlossing => Ruby.RubyGlossing.Get(this);
+
+		private StudyBible.StudyBibleOperations studyBibleOperations;
+		/// <summary>
+		/// The study-bible additions of the project (StudyBibleAdditions.xml), read once.
+		/// </summary>
+		public StudyBible.StudyBibleOperations StudyBibleOperations =>
+			studyBibleOperations ?? (studyBibleOperations = new StudyBible.StudyBibleOperations(this));
 	}
 
 	public static class ScrTextCollectionExtensions
