@@ -118,7 +118,7 @@ namespace Paratext.Data
 		public ProjectFileManager FileManager => fileManager;
 
 		/// <summary>Reads the project's text by verse (one parser per project, caching tokens).</summary>
-		public ScrParser Parser => parser ?? (parser = new ScrParser(this));
+		public virtual ScrParser Parser => parser ?? (parser = new ScrParser(this));
 
 		/// <summary>True for a resource (read-only text from a zip).</summary>
 		public virtual bool IsResourceProject => false;
@@ -178,6 +178,8 @@ namespace Paratext.Data
 		/// </summary>
 		public virtual string GetText(VerseRef vref, bool singleChapter, bool doMapIn)
 		{
+			if (Settings.IsStudyBibleAdditions && !Settings.LocalBooksPresentSet.IsSelected(vref.BookNum))
+				return Settings.TranslationInfo.BaseScrText?.GetText(vref, singleChapter, doMapIn) ?? "";
 			string fileName = Settings.BookFileName(vref.BookNum);
 			if (!FileManager.Exists(fileName))
 				return "";
@@ -349,12 +351,13 @@ namespace Paratext.Data
 		/// </summary>
 		public Ruby.RubyGlossing RubyGlossing => Ruby.RubyGlossing.Get(this);
 
-		private StudyBible.StudyBibleOperations studyBibleOperations;
+		/// <summary>The project's study-bible additions, once read.</summary>
+		protected StudyBible.StudyBibleOperations _studyBibleOperations;
 		/// <summary>
 		/// The study-bible additions of the project (StudyBibleAdditions.xml), read once.
 		/// </summary>
 		public StudyBible.StudyBibleOperations StudyBibleOperations =>
-			studyBibleOperations ?? (studyBibleOperations = new StudyBible.StudyBibleOperations(this));
+			_studyBibleOperations ?? (_studyBibleOperations = new StudyBible.StudyBibleOperations(this));
 	}
 
 	public static class ScrTextCollectionExtensions

@@ -130,5 +130,12 @@ namespace Paratext.Data
 				ContextAfter = ContextAfter.Substring(end);
 			}
 		}
+
+		/// <summary>
+		/// A selection of nothing, in no verse yet.
+		/// </summary>
+		public ScriptureSelection() : this(new VerseRef())
+		{
+		}
 	}
 }

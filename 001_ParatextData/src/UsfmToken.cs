@@ -487,5 +487,25 @@ namespace Paratext.Data
 			return Type + " " + ToUsfm(false, true);
 		}
 		#endregion
+
+		/// <summary>
+		/// The USFM of the tokens, each as <see cref="ToUsfm(bool, bool)"/> gives it (no new lines,
+		/// a space after each start marker).
+		/// </summary>
+		public static string ToUsfm(List<UsfmToken> tokens)
+		{
+			var sb = new StringBuilder();
+			foreach (UsfmToken token in tokens)
+				sb.Append(token.ToUsfm(false, true));
+			return sb.ToString();
+		}
+
+		/// <summary>
+		/// The text of the text tokens, with a space for each other token.
+		/// </summary>
+		public static string JoinTextReplacingNonTextTokensWithSpaces(List<UsfmToken> tokens)
+		{
+			return string.Concat(tokens.Select(token => token.Type == UsfmTokenType.Text ? token.Text : " "));
+		}
 	}
 }

@@ -214,5 +214,29 @@ namespace Paratext.Data.ProjectSettingsAccess
 		/// </summary>
 		public Terms.BiblicalTermsInfo BiblicalTermsListInfo =>
 			new Terms.BiblicalTermsInfo(scrText, GetSetting("BiblicalTermsListSetting", "Major::BiblicalTerms.xml"));
+
+		/// <summary>
+		/// The books whose files are in the project's own folder (a study-bible additions project
+		/// takes the others from its base project).
+		/// </summary>
+		public BookSet LocalBooksPresentSet =>
+			new BookSet(Canon.AllBookNumbers.Where(book => scrText.FileManager.Exists(BookFileName(book))));
+
+		/// <summary>
+		/// The Unicode normalization form of the project's text (setting NormalizationForm; NFC
+		/// when not set).
+		/// </summary>
+		public PtxUtils.ProjectNormalization NormalizationForm =>
+			Enum.TryParse(GetSetting("NormalizationForm", "NFC"), out PtxUtils.ProjectNormalization form) ? form : PtxUtils.ProjectNormalization.NFC;
+
+		/// <summary>
+		/// The books whose parallel passages are checked (setting ParallelPassagesBooks); none
+		/// means all.
+		/// </summary>
+		public BookSet ParallelPassagesBooks
+		{
+			get { return new BookSet(GetSetting("ParallelPassagesBooks", "")); }
+			set { SetSetting("ParallelPassagesBooks", value.Books); }
+		}
 	}
 }
