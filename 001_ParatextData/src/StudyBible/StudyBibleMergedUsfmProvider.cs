@@ -193,12 +193,11 @@ namespace Paratext.Data.StudyBible
                 if (!ScrText.TrySplitIntoChapters(usfm, out var chapterUsfms))
                     return;
 
-                // Chapter numbers are taken from list position starting at 1, so a null chapter
-                // slot is cached as an empty string.
-                for (int i = 1; i <= chapterUsfms.Count; i++)
+                // Item i of the split is chapter i (item 0 the heading, which goes with chapter 1).
+                for (int i = 1; i < chapterUsfms.Count; i++)
                 {
                     int chapterKey = bookNum * 1000 + i;
-                    _usfmCache[chapterKey] = chapterUsfms[i - 1] ?? "";
+                    _usfmCache[chapterKey] = _scrText.ProcessBookOrChapterText(usfm, chapterUsfms, true, i);
                 }
             }
         }

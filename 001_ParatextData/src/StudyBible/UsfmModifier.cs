@@ -8,8 +8,7 @@ namespace Paratext.Data.StudyBible
 {
 	/// <summary>
 	/// Called when an addition cannot be applied. Setting <paramref name="handled"/> lets
-	/// <see cref="UsfmModifier.Apply"/> go on without the addition (or with it, when
-	/// <paramref name="success"/> is set); otherwise Apply gives up and returns null.
+	/// <see cref="UsfmModifier.Apply"/> go on without the addition; otherwise Apply throws.
 	/// </summary>
 	public delegate void UsfmModifyFailureHandler(UsfmModify modify, VerseTokens verseTokens, string errorString,
 		ref bool handled, ref bool success);
@@ -92,28 +91,27 @@ namespace Paratext.Data.StudyBible
 		/// <summary>
 		/// The USFM of book <paramref name="bookNum"/> (or of one of its chapters) with the
 		/// additions of its verses applied (hidden and replaced paragraphs and notes first), in
-		/// normalized form; null when an addition fails and no handler of <see cref="Failure"/>
-		/// handles it.
+		/// normalized form. Throws InvalidOperationException when an addition fails and no handler
+		/// of <see cref="Failure"/> handles it.
 		/// </summary>
 		public string Apply(string usfm, int bookNum, bool singleChapter)
 		{
 			ScrStylesheet stylesheet = scrText.ScrStylesheet(bookNum);
 			List<UsfmToken> bookTokens = UsfmToken.Tokenize(stylesheet, usfm, false);
 			foreach (UsfmModify modify in GetFilteredAdditions(bookNum).OrderBy(a => a.Type < ModificationType.HideParagraph).ToList())
-			{
-				if (!Apply(bookTokens, bookNum, modify))
-					return null;
-			}
+				Apply(bookTokens, modify);
 			return UsfmToken.NormalizeUsfm(stylesheet, UsfmToken.ToUsfm(bookTokens), false, scrText);
 		}
 
-		/// <summary>Applies one addition; false when it failed and was not handled.</summary>
-		private bool Apply(List<UsfmToken> bookTokens, int bookNum, UsfmModify modify)
+		/// <summary>Applies one addition.</summary>
+		private void Apply(List<UsfmToken> bookTokens, UsfmModify modify)
 		{
 			VerseRef vref = modify.Attachment.GetVerseRef(scrText);
 			if (!FindVerse(bookTokens, vref, out int start, out int count, out bool chapterFound))
 			{
-				return !chapterFound || Failed(modify, new VerseTokens(vref), $"Verse {vref} not found");
+				if (chapterFound)
+					Failed(modify, new VerseTokens(vref), $"Verse {vref} not found");
+				return;
 			}
 
 			List<UsfmToken> verse = bookTokens.GetRange(start, count);
@@ -126,19 +124,19 @@ namespace Paratext.Data.StudyBible
 			catch (Exception e) when (e is ArgumentException || e is InvalidOperationException ||
 				e is NotImplementedException)
 			{
-				return Failed(modify, new VerseTokens(vref, verse), e.Message);
+				Failed(modify, new VerseTokens(vref, verse), e.Message);
+				return;
 			}
 			if (!applied)
 			{
-				return Failed(modify, new VerseTokens(vref, verse),
+				Failed(modify, new VerseTokens(vref, verse),
 					$"Could not apply {modify.Type} at {modify.Attachment.Type} in {vref}");
 			}
-			if (writeBack)
+			else if (writeBack)
 			{
 				bookTokens.RemoveRange(start, count);
 				bookTokens.InsertRange(start, verse);
 			}
-			return true;
 		}
 
 		private bool Apply(List<UsfmToken> bookTokens, List<UsfmToken> verse, VerseRef vref, UsfmModify modify,
@@ -195,14 +193,15 @@ namespace Paratext.Data.StudyBible
 		}
 
 		/// <summary>
-		/// Raises <see cref="Failure"/>; true when a handler handled it.
+		/// Raises <see cref="Failure"/>; throws when no handler handled it.
 		/// </summary>
-		private bool Failed(UsfmModify modify, VerseTokens verseTokens, string error)
+		private void Failed(UsfmModify modify, VerseTokens verseTokens, string error)
 		{
 			bool handled = false;
 			bool success = false;
 			Failure?.Invoke(modify, verseTokens, error, ref handled, ref success);
-			return handled;
+			if (!handled)
+				throw new InvalidOperationException(error);
 		}
 
 		/// <summary>
