@@ -129,7 +129,7 @@ namespace Paratext.Data.DerivedTranslation
 				if (storedVerse != null)
 				{
 					var storedBase = storedVerse.BaseText.Normalize().RemoveDirectionMarkers();
-					var currentHash = derivedText.FindHashBase64(hashMaxCharCount);
+					var currentHash = derivedText.TrimEnd().FindHashBase64(hashMaxCharCount);
 
 					if (storedVerse.DerivedHash == currentHash)
 					{

@@ -43,10 +43,8 @@ namespace Paratext.Data.SafeMode
 		public static IEnumerable<string> GetSimplifiedMenusToBeSent(ParatextUser user)
 		{
 			var myFile = GetFileNameForUser(user.Name);
-			// Contains is a substring test on the full path, so any file whose path includes this
-			// user's file name is excluded, not only an exact match. With user "Ann",
-			// "SimplifiedUi_Ann.xml" is dropped, and so is "SimplifiedUi_JoAnn.xml" (it contains
-			// "Ann.xml"); "SimplifiedUi_Anna.xml" is kept.
+			// Contains is a substring test on the full path; as the name holds the prefix, only this
+			// user's file is excluded: with user "Ann", "SimplifiedUi_JoAnn.xml" is kept.
 			return GetAllFiles().Where(file => !file.Contains(myFile));
 		}
 
