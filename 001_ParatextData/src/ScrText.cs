@@ -351,6 +351,22 @@ namespace Paratext.Data
 		/// </summary>
 		public Ruby.RubyGlossing RubyGlossing => Ruby.RubyGlossing.Get(this);
 
+		private ProjectProgress.ProjectProgressInfo progress;
+
+		/// <summary>
+		/// The project's progress plan and its progress (ProjectProgress.xml), read once.
+		/// </summary>
+		public ProjectProgress.ProjectProgressInfo Progress => progress ?? (progress = new ProjectProgress.ProjectProgressInfo(this));
+
+		/// <summary>
+		/// The last chapter of the book that a user can be given to edit: the book's last chapter in
+		/// the project's versification.
+		/// </summary>
+		public int GetLastChapterEditableByAnyUser(int bookNum)
+		{
+			return Settings.Versification.GetLastChapter(bookNum);
+		}
+
 		/// <summary>The project's study-bible additions, once read.</summary>
 		protected StudyBible.StudyBibleOperations _studyBibleOperations;
 		/// <summary>

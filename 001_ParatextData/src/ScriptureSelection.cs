@@ -132,9 +132,9 @@ namespace Paratext.Data
 		}
 
 		/// <summary>
-		/// A selection of nothing, in no verse yet.
+		/// A selection of nothing at no verse, for reading a selection from XML.
 		/// </summary>
-		public ScriptureSelection() : this(new VerseRef())
+		public ScriptureSelection() : this(new VerseRef(), "", 0)
 		{
 		}
 	}
