@@ -3,6 +3,7 @@ using System.IO;
 using Paratext.Data;
 using Paratext.Data.DerivedTranslation;
 using Paratext.Data.CMS;
+using Paratext.Data.ParallelPassages;
 using Paratext.Data.SafeMode;
 using Paratext.Data.StudyBible;
 using Paratext.Data.Users;
@@ -101,6 +102,29 @@ namespace Tests.StudyBible
 				Assert.True(TranslationStatus.Outdated.IsUnfinished());
 				file.ClearStatus(vref);
 				Assert.Equal(TranslationStatus.Unfinished, file.GetStatus(vref, "Derived. ", "Base.", true, true));
+			}
+		}
+
+		[Fact]
+		public void ParallelPassageStateSavedThenOutdatedWhenTextChanges()
+		{
+			using (var project = new TestProject())
+			{
+				ScrText scrText = project.Open();
+				var head = new VerseRef("GEN 1:1", scrText.Settings.Versification);
+				var verses = new List<VerseRef> { new VerseRef("EXO 1:1", scrText.Settings.Versification) };
+				var statuses = ParallelPassageStatuses.Get(scrText);
+				Assert.Equal(PassageStates.Unfinished, statuses.GetPassageState(head, verses));
+				statuses.SetPassageState(head, verses, PassageStates.Finished);
+				Assert.Contains("passageKey=\"GEN 1:1;EXO 1:1\"", File.ReadAllText(Path.Combine(project.Dir, ParallelPassageStatuses.fileName)));
+				Assert.Equal(PassageStates.Finished, statuses.GetPassageState(head, verses));
+				Assert.Equal(PassageStates.Unfinished, statuses.GetPassageState(head, new List<VerseRef>()));
+
+				scrText.PutText(1, 0, false, TestProject.Genesis.Replace("In the beginning", "At first"), null);
+				ParallelPassageStatuses reread = ParallelPassageStatuses.Get(project.Open());
+				Assert.Equal(PassageStates.Outdated, reread.GetPassageState(head, verses));
+				Assert.Equal(PassageStates.MissingText, reread.GetPassageState(
+					new VerseRef("LEV 1:1", scrText.Settings.Versification), verses));
 			}
 		}
 
