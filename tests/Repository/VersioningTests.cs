@@ -91,6 +91,48 @@ namespace Tests.Repository
 		}
 
 		[Fact]
+		public void SendReceiveBetweenTwoClones()
+		{
+			versionedText.Commit("Start", true, false);
+			string remoteFolder = Path.Combine(project.Folder, "remote");
+			string bobRepo = Path.Combine(remoteFolder, "TPJ");
+			Hg.Default.Clone(project.Dir, bobRepo);
+			string bobGenesis = TestProject.Genesis.Replace("The earth.", "The land.");
+			string bobExodus = "\\id EXO\r\n\\c 1\r\n\\p\r\n\\v 1 Names.\r\n";
+			File.WriteAllText(Path.Combine(bobRepo, "01GENTPJ.SFM"), bobGenesis);
+			File.WriteAllText(Path.Combine(bobRepo, "02EXOTPJ.SFM"), bobExodus);
+			Hg.Default.Commit(bobRepo, "Bob", "Bob's changes");
+			string annGenesis = TestProject.Genesis.Replace("In the beginning.", "At first.");
+			File.WriteAllText(GenesisPath, annGenesis);
+			versionedText.Commit("Ann's change", true, false);
+
+			var source = new FolderSource(remoteFolder);
+			var sharedRepo = new SharedRepository("TPJ", scrText.Guid, RepositoryType.Paratext8);
+			// Sending before receiving would make a second head in the other clone.
+			Assert.Throws<HgPushConflictException>(() => source.Push(project.Dir, sharedRepo));
+
+			string[] received = source.Pull(project.Dir, sharedRepo);
+			Assert.Equal(new[] { Hg.Default.GetLogWithLimit(bobRepo, 1)[0].Id }, received);
+
+			// Exodus, changed by Bob only, is merged by Mercurial; Genesis, changed by both, keeps
+			// Ann's text and gets the parent's and Bob's texts beside it for the library's mergers.
+			Hg.Default.Merge(project.Dir, received[0]);
+			Assert.Equal(bobExodus, File.ReadAllText(Path.Combine(project.Dir, "02EXOTPJ.SFM")));
+			Assert.Equal(annGenesis, File.ReadAllText(GenesisPath));
+			Assert.Equal(TestProject.Genesis, File.ReadAllText(GenesisPath + ".parent"));
+			Assert.Equal(bobGenesis, File.ReadAllText(GenesisPath + ".theirs"));
+
+			File.Delete(GenesisPath + ".parent");
+			File.Delete(GenesisPath + ".theirs");
+			Assert.True(versionedText.Commit("Merged", true, false));
+			source.Push(project.Dir, sharedRepo);
+			Hg.Default.Update(bobRepo);
+			Assert.Equal(bobExodus, File.ReadAllText(Path.Combine(bobRepo, "02EXOTPJ.SFM")));
+			Assert.Equal(annGenesis, File.ReadAllText(Path.Combine(bobRepo, "01GENTPJ.SFM")));
+			Assert.Equal(2, Hg.Default.GetLogWithLimit(bobRepo, 1)[0].ParentRevNumbers.Count);
+		}
+
+		[Fact]
 		public void RevisionGraphHeadsAndRoots()
 		{
 			var json = JArray.Parse("[{id:'a', parents:[]}, {id:'b', parents:['a']}, {id:'c', parents:['a']}," +
