@@ -391,6 +391,11 @@ namespace Paratext.Data
 		{
 			return usfm.Replace('\u00A0', '~');
 		}
+
+		/// <summary>
+		/// True when the project is shared with others: its permissions name its users.
+		/// </summary>
+		public bool IsProjectShared => Permissions.HasPermissionsDefined;
 	}
 
 	public static class ScrTextCollectionExtensions

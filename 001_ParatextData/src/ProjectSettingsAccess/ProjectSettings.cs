@@ -256,5 +256,25 @@ namespace Paratext.Data.ProjectSettingsAccess
 			/// <summary>UTF-8.</summary>
 			public const int UTF8 = 65001;
 		}
+	
+
+		/// <summary>
+		/// The project these settings belong to.
+		/// </summary>
+		public ScrText ScrText => scrText;
+
+		/// <summary>
+		/// The number of the book whose file (as <see cref="BookFileName(int)"/> names it, case
+		/// ignored) is <paramref name="fileName"/>; 0 when it is no book's file.
+		/// </summary>
+		public int GetBookNumberFromFilename(string fileName)
+		{
+			return Canon.AllBookNumbers.FirstOrDefault(book => string.Equals(BookFileName(book), fileName, StringComparison.OrdinalIgnoreCase));
+		}
+
+		/// <summary>
+		/// True for the settings of a resource read from an XML resource file.
+		/// </summary>
+		public bool IsXmlResource => scrText is XmlResourceScrText;
 	}
 }
