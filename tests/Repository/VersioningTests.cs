@@ -33,6 +33,7 @@ namespace Tests.Repository
 		[Fact]
 		public void CommitLogAndTextAtRevision()
 		{
+			using var pipe = new EnableHgPipeMode();
 			Assert.True(versionedText.Commit("Start", true, false));
 			File.WriteAllText(GenesisPath, TestProject.Genesis.Replace("In the beginning.", "At first."));
 			Assert.True(versionedText.Commit("Genesis 1:1 changed", true, false));

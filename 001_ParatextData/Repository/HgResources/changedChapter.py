@@ -1,6 +1,7 @@
 """Mercurial extension adding the command `changedChapter -c N FILE`: prints the id of each
 revision (oldest first) in which chapter N of the USFM file FILE differs from its text in the
-revision's first parent."""
+revision's first parent. FILE is relative to the repository's root (or absolute)."""
+import os
 import re
 
 from mercurial import registrar, scmutil
@@ -28,7 +29,7 @@ def filetext(ctx, path):
 @command(b'changedChapter', [(b'c', b'chapter', 0, b'chapter number')], b'-c N FILE')
 def changedchapter(ui, repo, file, **opts):
     chapter = int(opts.get('chapter'))
-    path = scmutil.match(repo[None], [file]).files()[0]
+    path = scmutil.match(repo[None], [os.path.join(repo.root, file)]).files()[0]
     for rev in repo.revs(b'file(%s)', b'path:' + path):
         ctx = repo[rev]
         if chaptertext(filetext(ctx, path), chapter) != chaptertext(filetext(ctx.p1(), path), chapter):
