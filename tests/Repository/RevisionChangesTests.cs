@@ -22,6 +22,7 @@ namespace Tests.Repository
 
 		public RevisionsFixture()
 		{
+			using var pipe = new EnableHgPipeMode();
 			VersioningManager.Reset();
 			ScrText = Project.Open();
 			VersionedText versionedText = VersioningManager.Get(ScrText);
@@ -29,7 +30,7 @@ namespace Tests.Repository
 			File.WriteAllText(Path.Combine(Project.Dir, "01GENTPJ.SFM"),
 				TestProject.Genesis.Replace("In the beginning.", "At first.").Replace("Thus.", "So.") + "\\c 3\r\n\\p\r\n\\v 1 Now.\r\n");
 			versionedText.Commit("Genesis reworded", true, false);
-			Hg.Default.Remove(Project.Dir, "02EXOTPJ.SFM");
+			Hg.Default.Remove(Project.Dir, Path.Combine(Project.Dir, "02EXOTPJ.SFM"));
 			Hg.Default.Commit(Project.Dir, "Bob", new RevisionSummary("Exodus removed").ToXmlString());
 			Revisions = Hg.Default.GetLog(Project.Dir, null, null).Select(r => new RevisionChangeInfo(versionedText, r)).ToArray();
 		}

@@ -67,6 +67,7 @@ namespace Tests.Repository
 		[Fact]
 		public void MementoKeepsTipIdsAndSeesMyChanges()
 		{
+			using var pipe = new EnableHgPipeMode();
 			versionedText.Commit("Start", true, false);
 			HgRevision start = Hg.Default.GetLogWithLimit(project.Dir, 1)[0];
 			var source = new FolderSource(Path.GetTempPath());
@@ -94,6 +95,7 @@ namespace Tests.Repository
 		[Fact]
 		public void SendReceiveBetweenTwoClones()
 		{
+			using var pipe = new EnableHgPipeMode();
 			versionedText.Commit("Start", true, false);
 			string remoteFolder = Path.Combine(project.Folder, "remote");
 			string bobRepo = Path.Combine(remoteFolder, "TPJ");
@@ -131,6 +133,33 @@ namespace Tests.Repository
 			Assert.Equal(bobExodus, File.ReadAllText(Path.Combine(bobRepo, "02EXOTPJ.SFM")));
 			Assert.Equal(annGenesis, File.ReadAllText(Path.Combine(bobRepo, "01GENTPJ.SFM")));
 			Assert.Equal(2, Hg.Default.GetLogWithLimit(bobRepo, 1)[0].ParentRevNumbers.Count);
+		}
+
+		[Fact]
+		public void PullNewProject()
+		{
+			using var pipe = new EnableHgPipeMode();
+			string remoteFolder = Path.Combine(project.Folder, "remote");
+			string otherRepo = Path.Combine(remoteFolder, "TPK");
+			const string otherId = "1123456789abcdef0123456789abcdef01234567";
+			Directory.CreateDirectory(otherRepo);
+			File.WriteAllText(Path.Combine(otherRepo, "Settings.xml"),
+				File.ReadAllText(Path.Combine(project.Dir, "Settings.xml")).Replace("TPJ", "TPK").Replace(TestProject.Id, otherId));
+			File.WriteAllText(Path.Combine(otherRepo, "01GENTPK.SFM"), TestProject.Genesis);
+			Hg.Default.Init(otherRepo);
+			Hg.Default.AddRemove(otherRepo);
+			Hg.Default.Commit(otherRepo, "Bob", "New project");
+			var source = new FolderSource(remoteFolder);
+
+			Assert.True(source.PullNewProject(new SharedRepository("TPK", HexId.FromStr(otherId), RepositoryType.Paratext8)));
+			ScrText pulled = ScrTextCollection.Find("TPK");
+			Assert.Equal(TestProject.Genesis, pulled.GetText(1));
+			Assert.True(VersioningManager.IsTextVersioned(pulled));
+
+			// A repository that holds no project gives none, and leaves no folder.
+			Hg.Default.Init(Path.Combine(remoteFolder, "NONE"));
+			Assert.False(source.PullNewProject(new SharedRepository("NONE", HexId.CreateNew(), RepositoryType.Paratext8)));
+			Assert.False(Directory.Exists(Path.Combine(project.Folder, "NONE")));
 		}
 
 		[Fact]
