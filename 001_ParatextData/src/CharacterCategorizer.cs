@@ -125,5 +125,15 @@ namespace Paratext.Data
 			}
 			return regex.ToString();
 		}
+
+		/// <summary>
+		/// Where the words of a text are: the start and the length of each run of word-forming
+		/// characters (see <see cref="WordRegex"/>), in order.
+		/// </summary>
+		public IEnumerable<(int Offset, int WordLength)> FindWords(string text)
+		{
+			foreach (Match match in Regex.Matches(text, WordRegex))
+				yield return (match.Index, match.Length);
+		}
 	}
 }

@@ -128,5 +128,11 @@ namespace Paratext.Data
 			return ScrTexts(includeResources ? IncludeProjects.AllAccessible : IncludeProjects.NoResources)
 				.GroupBy(s => s.DisplayLanguageName).Select(g => g.First());
 		}
+
+		/// <summary>
+		/// The folder of the glossing data (corpus caches, gloss corrections), within the projects
+		/// folder.
+		/// </summary>
+		public static string GlossingDirectory => SettingsDirectory == null ? null : Path.Combine(SettingsDirectory, "_Glossing");
 	}
 }

@@ -52,7 +52,7 @@ namespace Paratext.Data.Linguistics
             // An analysis is dropped entirely if any of its lexeme ids no longer resolves in the
             // lexicon, rather than being kept with gaps; the word itself may be null.
             return analyses
-                .Select(a => new SimpleWordAnalysis(word, a.SimpleLexemes.Select(s => lexicon[s])))
+                .Select(a => new SimpleWordAnalysis(word, a.LexemeIds.Select(s => lexicon[s])))
                 .Where(a => a.All(l => l is not null));
         }
 

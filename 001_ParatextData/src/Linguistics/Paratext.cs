@@ -48,7 +48,7 @@ namespace Paratext.Data.Linguistics
                 {
                     if (Canon.IsCanonical(bookNum))
                     {
-                        string fileName = scrText.Settings.BookFileName(bookNum, false);
+                        string fileName = scrText.Settings.BookFileName(bookNum);
 
                         // A book listed as present but with no file does not mark the cache stale.
                         if (scrText.FileManager.Exists(fileName) && scrText.FileManager.GetLastWriteTime(fileName) > lastCacheUpdate)

@@ -29,7 +29,7 @@ namespace Paratext.Data.Linguistics
                 DateTime lastWriteTIme = DateTime.Now.AddYears(-10);
                 foreach (int bookNum in scrText.Settings.BooksPresentSet.SelectedBookNumbers)
                 {
-                    string bookFile = scrText.Settings.BookFileName(bookNum, false);
+                    string bookFile = scrText.Settings.BookFileName(bookNum);
                     if (scrText.FileManager.Exists(bookFile) &&
                         scrText.FileManager.GetLastWriteTime(bookFile) > lastWriteTIme)
                     {

@@ -5,7 +5,7 @@ namespace Paratext.Data.Linguistics
 	/// <summary>
 	/// An item of a text that is a string, such as a word.
 	/// </summary>
-	public class StringItem
+	public class StringItem : Item
 	{
 		/// <summary>
 		/// The string.
@@ -26,6 +26,30 @@ namespace Paratext.Data.Linguistics
 		public StringItem(string str)
 		{
 			Str = str;
+		}
+
+		/// <summary>
+		/// The string.
+		/// </summary>
+		public override string ToString()
+		{
+			return Str;
+		}
+
+		/// <summary>
+		/// Equal to an item of the same kind with the same string.
+		/// </summary>
+		public override bool Equals(object obj)
+		{
+			return obj != null && obj.GetType() == GetType() && ((StringItem)obj).Str == Str;
+		}
+
+		/// <summary>
+		/// Hash of the string.
+		/// </summary>
+		public override int GetHashCode()
+		{
+			return Str == null ? 0 : Str.GetHashCode();
 		}
 	}
 }

@@ -214,5 +214,11 @@ namespace Paratext.Data.ProjectSettingsAccess
 		/// </summary>
 		public Terms.BiblicalTermsInfo BiblicalTermsListInfo =>
 			new Terms.BiblicalTermsInfo(scrText, GetSetting("BiblicalTermsListSetting", "Major::BiblicalTerms.xml"));
+
+		/// <summary>
+		/// The name of the project's file describing its language (LDML): the language id with
+		/// the extension ".ldml".
+		/// </summary>
+		public string LdmlFileName => LanguageID.Id + ".ldml";
 	}
 }
