@@ -81,9 +81,9 @@ namespace Paratext.Data.Linguistics
 			// Counts surface forms ignoring the prefix: 10 analyses over 5 distinct stem+suffix
 			// forms gives 10/5 - 1 = 1.0, so each form averages one extra prefixed variant.
 			double affixProb = (double) analyses.Count / analyses.Select(a => a.Stem + a.Suffix).Distinct().Count() - 1;
-			// Counts prefixes (or the stem where there is none): a high ratio means many words
-			// share a start and vary only at the end.
-			double stemProb = (double) analyses.Count / analyses.Select(a => a.Prefix ?? a.Stem ?? "").Distinct().Count() - 1;
+			// Counts surface forms ignoring the suffix: a high ratio means many words share a start
+			// and vary only at the end.
+			double stemProb = (double) analyses.Count / analyses.Select(a => a.Prefix + a.Stem).Distinct().Count() - 1;
 			if (affixProb > 0.4 && stemProb > 0.4)
 				return MorphTypes.Affix;
 			if (affixProb > 0.4)

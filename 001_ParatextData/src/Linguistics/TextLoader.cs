@@ -182,9 +182,10 @@ namespace Paratext.Data.Linguistics
 
 		/// <summary>
 		/// The best cut of each word that has one. An affix is one that at least three stems take
-		/// beside another ending; a cut is made at an affix, and it scores by how many stems take
-		/// the endings its stem has (the stem needs two such endings, the bare stem counting as
-		/// one). The best score wins, then the longer stem.
+		/// beside another ending (the bare stem counts as an empty ending); a cut is made at an
+		/// affix, or not at all (the whole word as stem), and it scores by how many stems take the
+		/// endings its stem has (the stem needs two such endings). The best score wins, then the
+		/// longer stem; a word is cut only where that is better than keeping it whole.
 		/// </summary>
 		private static Dictionary<string, (string Stem, string Affix)> FindCuts(List<string> words, bool prefixes)
 		{
@@ -210,18 +211,21 @@ namespace Paratext.Data.Linguistics
 			foreach (string word in words)
 			{
 				int bestScore = 0;
+				(string Stem, string Affix)? best = null;
 				foreach (var cut in Cuts(word, prefixes))
 				{
-					if (cut.Affix.Length == 0 || !affixes.Contains(cut.Affix))
+					if (cut.Affix.Length > 0 && !affixes.Contains(cut.Affix))
 						continue;
 					var stemEndings = endings[cut.Stem].Where(affixes.Contains).ToList();
 					int score = stemEndings.Sum(a => stemsOfAffix[a]);
 					if (stemEndings.Count >= 2 && score >= bestScore)
 					{
 						bestScore = score;
-						result[word] = cut;
+						best = cut;
 					}
 				}
+				if (best != null && best.Value.Affix.Length > 0)
+					result[word] = best.Value;
 			}
 			return result;
 		}
