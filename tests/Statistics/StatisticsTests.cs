@@ -176,6 +176,26 @@ namespace Tests.Statistics
 			}
 		}
 
+		[Fact]
+		public void GlossCorrectionList_IsSavedAndReadBackWithItsItems()
+		{
+			using (var project = new TestProject())
+			{
+				Directory.CreateDirectory(ScrTextCollection.GlossingDirectory);
+				var corrections = new GlossCorrectionList("en", "sw");
+				corrections.Add(new GlossCorrection(new WordItem("lion"), new WordItem("simba"), 0.9));
+				corrections.Add(new GlossCorrection(new PhraseItem("father Abraham"), new StemItem("ibrahim"), 1.0));
+				corrections.SaveGlossCorrectionList();
+
+				GlossCorrectionList read = GlossCorrectionList.LoadGlossCorrectionList("en", "sw");
+
+				Assert.Equal(new WordItem("simba"), read[new WordItem("lion")].TrgtItem);
+				Assert.Equal(0.9, read[new WordItem("lion")].Score);
+				Assert.Equal(new StemItem("ibrahim"), read[new PhraseItem("father Abraham")].TrgtItem);
+				Assert.Null(read[new WordItem("simba")]);
+			}
+		}
+
 		private static readonly string[] stems = { "bado", "kemu", "lisa", "tonu", "ravi", "mepo", "gatu", "sola", "fina",
 			"dure", "hoki", "janu", "polo", "wema", "zuri", "nake", "biro", "cate", "vumo", "yeli" };
 		private static readonly string[] affixes = { "mi", "ta", "nko", "le", "sa" };

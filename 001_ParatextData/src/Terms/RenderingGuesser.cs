@@ -347,9 +347,9 @@ namespace Paratext.Data.Terms
                     if (foundIdx >= 0)
                     {
                         // found it!, now verify that it's an actual word (or word sequence)
-                        if ((foundIdx == 0 || !charCat.IsWordFormingCharacter(verseText[foundIdx - 1])) &&
+                        if ((foundIdx == 0 || !charCat.IsWordFormingCharacter(verseText[foundIdx - 1], true)) &&
                             (foundIdx + glossItemStr.Length == verseText.Length ||
-                             !charCat.IsWordFormingCharacter(verseText[foundIdx + glossItemStr.Length])))
+                             !charCat.IsWordFormingCharacter(verseText[foundIdx + glossItemStr.Length], true)))
                         {
                             // verified, so return the version of the word with the proper case
                             return verseText.Substring(foundIdx, glossItemStr.Length);
