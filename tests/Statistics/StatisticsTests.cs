@@ -27,8 +27,8 @@ namespace Tests.Statistics
 		private static readonly string[] trgtFillers = { "mtu", "mke", "nyumba", "njia", "mkate", "shamba", "mji", "jiwe",
 			"mti", "mto", "kilima", "mbuzi", "kondoo", "lango", "ukuta", "mashua", "samaki", "upanga", "hema", "kisima",
 			"wingu", "mbegu", "ngombe", "mlango" };
-		private static readonly int[] lionVerses = { 2, 7, 13, 20, 29 };
-		private static readonly int[] abrahamVerses = { 4, 11, 17, 25, 33 };
+		internal static readonly int[] lionVerses = { 2, 7, 13, 20, 29 };
+		internal static readonly int[] abrahamVerses = { 4, 11, 17, 25, 33 };
 
 		/// <summary>A book of Genesis with 12 verses a chapter.</summary>
 		private static string Book(IList<string> verses)
@@ -44,7 +44,7 @@ namespace Tests.Statistics
 		}
 
 		/// <summary>Writes the parallel texts: GEN of TPJ (the translation) and project SRC.</summary>
-		private static void WriteParallelProjects(TestProject project)
+		internal static void WriteParallelProjects(TestProject project)
 		{
 			var rand = new Random(1);
 			var src = new List<string>();
