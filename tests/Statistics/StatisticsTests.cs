@@ -230,6 +230,10 @@ namespace Tests.Statistics
 					analysis.Select(l => (l.Type, l.LexicalForm)));
 				Assert.Equal(new[] { (LexemeType.Stem, "kemu") }, guesses["kemu"].Single().Select(l => (l.Type, l.LexicalForm)));
 				Assert.Equal(stems.Length * (affixes.Length + 1), guesses.Count);
+
+				// The morphology is cached: a text edited since (within three weeks) still gets it.
+				File.WriteAllText(Path.Combine(project.Dir, "01GENTPJ.SFM"), Book(new[] { "Other words." }));
+				Assert.Equal(guesses.Keys, StatisticalMorphGuesser.FindGuesses(project.Open(), lexicon, lexicon).Keys);
 			}
 		}
 	}
