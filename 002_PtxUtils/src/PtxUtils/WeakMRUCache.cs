@@ -32,7 +32,7 @@ namespace PtxUtils
 
 		/// <summary>
 		/// The value for the key: the cached one if it is still alive, else the one create makes
-		/// (which is then cached).
+		/// (which is then cached); with no create, default when none is cached.
 		/// </summary>
 		public V Get(K key, Func<K, V> create)
 		{
@@ -40,6 +40,8 @@ namespace PtxUtils
 			{
 				if (!entries.TryGetValue(key, out WeakReference<V> weak) || !weak.TryGetTarget(out V value))
 				{
+					if (create == null)
+						return default;
 					value = create(key);
 					entries[key] = new WeakReference<V>(value);
 				}
