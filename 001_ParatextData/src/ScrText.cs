@@ -343,6 +343,11 @@ namespace Paratext.Data
 		{
 			return GetText(new VerseRef(bookNum, 0, 0, Settings.Versification), false, false);
 		}
+
+		/// <summary>
+		/// The ruby glosses of the project's text (RubyGlosses.xml).
+		/// </summary>
+		public Ruby.RubyGlossing RubyGlossing => Ruby.RubyGlossing.Get(this);
 	}
 
 	public static class ScrTextCollectionExtensions

@@ -130,5 +130,12 @@ namespace Paratext.Data
 				ContextAfter = ContextAfter.Substring(end);
 			}
 		}
+
+		/// <summary>
+		/// A selection of nothing at no verse, for reading a selection from XML.
+		/// </summary>
+		public ScriptureSelection() : this(new VerseRef(), "", 0)
+		{
+		}
 	}
 }

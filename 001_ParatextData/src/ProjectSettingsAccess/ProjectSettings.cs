@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -51,7 +52,7 @@ namespace Paratext.Data.ProjectSettingsAccess
 		/// <summary>
 		/// Sets a setting (null removes it); <see cref="Save"/> writes it.
 		/// </summary>
-		public void SetSetting(string name, string value)
+		public virtual void SetSetting(string name, string value)
 		{
 			if (value == null)
 				root.Element(name)?.Remove();
@@ -172,6 +173,12 @@ namespace Paratext.Data.ProjectSettingsAccess
 		/// </summary>
 		public LanguageId LanguageID => new LanguageId(GetSetting("LanguageIsoCode", null));
 
+		/// <summary>
+		/// True when the DBL metadata of a zipped resource must be checked on opening
+		/// (setting RequiresDBLCheck, "T"; not by default).
+		/// </summary>
+		public bool RequiresDBLCheck => GetSetting("RequiresDBLCheck", "F") == "T";
+
 		/// <summary>True for a study Bible additions project.</summary>
 		public bool IsStudyBibleAdditions => TranslationInfo.Type == ProjectType.StudyBibleAdditions;
 
@@ -180,5 +187,32 @@ namespace Paratext.Data.ProjectSettingsAccess
 
 		/// <summary>The mark between chapter and verse (setting ChapterVerseSeparator, ":").</summary>
 		public string ChapterVerseSeparator => GetSetting("ChapterVerseSeparator", ":");
+
+		/// <summary>
+		/// The lexical project (of another application) this project is associated with.
+		/// </summary>
+		public AssociatedLexicalProject AssociatedLexicalProject =>
+			new AssociatedLexicalProject(GetSetting("AssociatedLexicalProject", ""));
+
+		/// <summary>
+		/// The word prefixes of the language (setting WordPrefixes, separated by spaces); a prefix
+		/// may list alternatives separated by "/".
+		/// </summary>
+		public List<string> WordPrefixesList =>
+			GetSetting("WordPrefixes", "").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+
+		/// <summary>
+		/// The word suffixes of the language (setting WordSuffixes, separated by spaces); a suffix
+		/// may list alternatives separated by "/", or be a rule with "&amp;" standing for the word.
+		/// </summary>
+		public List<string> WordSuffixesList =>
+			GetSetting("WordSuffixes", "").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+
+		/// <summary>
+		/// The biblical terms list the project uses, from setting BiblicalTermsListSetting
+		/// ("type:project:file"); the Major list when not set.
+		/// </summary>
+		public Terms.BiblicalTermsInfo BiblicalTermsListInfo =>
+			new Terms.BiblicalTermsInfo(scrText, GetSetting("BiblicalTermsListSetting", "Major::BiblicalTerms.xml"));
 	}
 }
