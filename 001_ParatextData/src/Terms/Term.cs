@@ -173,5 +173,11 @@ namespace Paratext.Data.Terms
 		{
 			return Id;
 		}
+
+		/// <summary>
+		/// Gets or sets the lemma written in the Latin alphabet (shown in the heading of a term note).
+		/// </summary>
+		[XmlElement("Transliteration")]
+		public string Transliteration { get; set; }
 	}
 }
