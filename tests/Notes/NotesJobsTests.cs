@@ -240,5 +240,43 @@ namespace Tests.Notes
 				CommentManager.RemoveCommentManager(ann);
 			}
 		}
+
+		[Fact]
+		public void CopiesAndFilesOfAnotherUserAreNotLoaded()
+		{
+			using (var project = new TestProject())
+			{
+				ScrText ann = project.Open();
+				NewThread(ann, "Mine");
+				CommentManager.RemoveCommentManager(ann);
+				string notes = File.ReadAllText(Path.Combine(project.Dir, "Notes_Ann.xml"));
+				File.WriteAllText(Path.Combine(project.Dir, "Notes_Ann(2).xml"), notes);
+				File.WriteAllText(Path.Combine(project.Dir, "Notes_Ann_copy1.xml"), notes);
+				File.WriteAllText(Path.Combine(project.Dir, "Notes_Carl.xml"), notes);
+
+				Assert.Equal(new[] { "Ann" }, CommentManager.UsersWithComments(ann));
+				Assert.Single(CommentManager.Get(ann).AllComments);
+				CommentManager.RemoveCommentManager(ann);
+			}
+		}
+
+		[Fact]
+		public void ReplyMakesAReadThreadUnread()
+		{
+			using (var project = new TestProject())
+			{
+				ScrText ann = project.Open();
+				var thread = NewThread(ann, "Question");
+				ThreadStatus.MarkThreadRead(thread);
+				Assert.True(ThreadStatus.IsThreadRead(thread));
+
+				var reply = thread.AddNewComment();
+				reply.AddTextToContent("Answer", false);
+				Assert.False(ThreadStatus.IsThreadRead(thread));
+				ThreadStatus.MarkThreadRead(thread);
+				Assert.True(ThreadStatus.IsThreadRead(thread));
+				CommentManager.RemoveCommentManager(ann);
+			}
+		}
 	}
 }
