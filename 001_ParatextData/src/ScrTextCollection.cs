@@ -94,10 +94,14 @@ namespace Paratext.Data
 		}
 
 		/// <summary>
-		/// The project of that id, or null.
+		/// The project of that id (of that short name when <paramref name="id"/> is null), or
+		/// null. This collection holds only the existing projects of its folder: it clones and
+		/// creates none, whatever the flags the callers pass.
 		/// </summary>
-		public static ScrText FindById(HexId id)
+		public static ScrText FindById(HexId id, string name, bool allowClone, bool allowCreate, bool existingOnly)
 		{
+			if (id == null)
+				return Find(name);
 			lock (syncHandle)
 				return scrTexts?.Values.FirstOrDefault(s => id.Equals(s.Guid));
 		}
@@ -127,6 +131,14 @@ namespace Paratext.Data
 		{
 			return ScrTexts(includeResources ? IncludeProjects.AllAccessible : IncludeProjects.NoResources)
 				.GroupBy(s => s.DisplayLanguageName).Select(g => g.First());
+		}
+
+		/// <summary>
+		/// True when a project of that id is in the collection.
+		/// </summary>
+		public static bool IsPresentById(HexId id)
+		{
+			return FindById(id, null, false, false, true) != null;
 		}
 	}
 }

@@ -31,7 +31,7 @@ namespace Paratext.Data
 		/// <summary>
 		/// The base project when it is in the collection, else null.
 		/// </summary>
-		public ScrText BaseScrText => BaseProjectGuid != null ? ScrTextCollection.FindById(BaseProjectGuid) :
+		public ScrText BaseScrText => BaseProjectGuid != null ? ScrTextCollection.FindById(BaseProjectGuid, null, false, false, true) :
 			BaseProjectName != null ? ScrTextCollection.Find(BaseProjectName) : null;
 
 		/// <summary>

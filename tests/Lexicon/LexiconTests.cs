@@ -259,6 +259,66 @@ namespace Tests.Lexicon
 		}
 
 		[Fact]
+		public void InterlinearSetupIsAddedUpdatedAndRemovedAndReadBack()
+		{
+			using (var project = new TestProject())
+			{
+				ScrText scrText = ScrTextCollection.Get("TPJ");
+				var setups = new InterlinearSetups(scrText);
+				setups.AddSetup(new InterlinearSetup(InterlinearType.Glossing)
+					{ LanguageId = "en", FontName = "Arial", FontSize = 14, MdlScrTextName = "TPJ", MdlScrTextId = scrText.Guid });
+				setups.AddSetup(new InterlinearSetup(InterlinearType.BackTranslation) { LanguageId = "en" });
+				setups.AddSetup(new InterlinearSetup(InterlinearType.Glossing) { LanguageId = "fr" });
+				Flush(scrText, InterlinearSetups.fileName);
+
+				var read = new InterlinearSetups(project.Open());
+				Assert.Equal(new[] { "en", "fr" }, read.DefinedInterlinears.Select(s => s.LanguageId));
+				InterlinearSetup en = read.FindByLanguage("en");
+				Assert.Equal(InterlinearType.Glossing, en.Type);
+				Assert.Equal(14, en.FontSize);
+				Assert.True(en.SetupComplete);
+				Assert.False(read.FindByLanguage("fr").ModelSetupComplete);
+
+				read.UpdateSetup(en, new InterlinearSetup(InterlinearType.Adaptation) { LanguageId = "de" });
+				read.RemoveSetup(read.FindByLanguage("fr"));
+				Flush(read.ScrText, InterlinearSetups.fileName);
+				InterlinearSetup de = new InterlinearSetups(project.Open()).DefinedInterlinears.Single();
+				Assert.Equal("de", de.LanguageId);
+				Assert.Equal(InterlinearType.Adaptation, de.Type);
+			}
+		}
+
+		[Fact]
+		public void OldInterlinearSettingsBecomeSetupsOncePerUser()
+		{
+			using (var project = new TestProject())
+			{
+				string model = Path.Combine(project.Folder, "MDL");
+				Directory.CreateDirectory(model);
+				File.WriteAllText(Path.Combine(model, "Settings.xml"), "<ScriptureText><Name>MDL</Name><Guid>" + new string('a', 40) +
+					"</Guid><LanguageIsoCode>grc:::</LanguageIsoCode><TranslationInfo>Standard::</TranslationInfo></ScriptureText>");
+				ScrTextCollection.Initialize(project.Folder);
+				ScrText scrText = ScrTextCollection.Get("TPJ");
+				scrText.Settings.SetSetting("InterlinearRelatedLanguages.MDL", "true");
+				scrText.Settings.SetSetting("InterlinearExportOnApprove.MDL", "False");
+				scrText.Settings.SetSetting("InterlinearRelatedLanguages.GONE", "True");
+
+				var setups = new InterlinearSetups(scrText);
+				InterlinearSetup grc = setups.DefinedInterlinears.Single();
+				Assert.Equal("grc", grc.LanguageId);
+				Assert.Equal(InterlinearType.Glossing, grc.Type);
+				Assert.Equal(ScrTextCollection.Get("MDL").Guid, grc.MdlScrTextId);
+				Assert.True(grc.RelatedLanguages);
+				Assert.False(grc.ExportOnApprove);
+				Assert.True(InterlinearSetups.FindByModelProject(project.Open(), grc.MdlScrTextId) != null);
+
+				setups.RemoveSetup(grc);
+				Flush(scrText, InterlinearSetups.fileName);
+				Assert.Empty(new InterlinearSetups(project.Open()).DefinedInterlinears);
+			}
+		}
+
+		[Fact]
 		public void RubyMeaningsAreCountedInTextAndGiveGlossLine()
 		{
 			using (var project = new TestProject())

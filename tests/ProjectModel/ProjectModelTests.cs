@@ -18,7 +18,7 @@ namespace Tests.ProjectModel
 			{
 				ScrText byName = ScrTextCollection.Find("TPJ");
 				Assert.Equal("Test project", byName.FullName);
-				Assert.Same(byName, ScrTextCollection.FindById(HexId.FromStr(TestProject.Id)));
+				Assert.Same(byName, ScrTextCollection.FindById(HexId.FromStr(TestProject.Id), null, false, false, true));
 				Assert.Null(ScrTextCollection.Find("NotAProject"));
 				Assert.Single(ScrTextCollection.ScrTexts(IncludeProjects.AllAccessible));
 			}

@@ -144,7 +144,7 @@ namespace Paratext.Data.Interlinear
 			// the model's language ID.
 			if (scrText.Permissions.HaveRoleNotObserver &&
 			    !string.IsNullOrEmpty(scrText.Settings.InterlinearModelText) &&
-			    ScrTextCollection.IsPresent(scrText.Settings.InterlinearModelText, false))
+			    ScrTextCollection.Find(scrText.Settings.InterlinearModelText) != null)
 			{
 				ProjectProgress.ProjectProgressInfo info = scrText.Progress;
 				ProjectProgress.Check check = null;
@@ -157,7 +157,7 @@ namespace Paratext.Data.Interlinear
 				}
 				if (check != null && string.IsNullOrEmpty(check.Details))
 				{
-					var scrTextModel = ScrTextCollection.Get(scrText.Settings.InterlinearModelText, false);
+					var scrTextModel = ScrTextCollection.Get(scrText.Settings.InterlinearModelText);
 					var langId = scrTextModel.Settings.LanguageID.Id;
 					using (info.UpdateLock(true))
 					{
@@ -195,7 +195,7 @@ namespace Paratext.Data.Interlinear
 				var name2 = XmlConvert.DecodeName(name);
 				// Models that cannot be found are skipped, as are those whose language already has
 				// a setup, so each language is set up only once.
-				var modelText = ScrTextCollection.Find(name2, false);
+				var modelText = ScrTextCollection.Find(name2);
 				if (modelText != null && !setupList.InterlinearSetups.Any(s => s.LanguageId == modelText.Settings.LanguageID.Id))
 				{
 					var setup = new InterlinearSetup
@@ -204,8 +204,8 @@ namespace Paratext.Data.Interlinear
 						MdlScrTextId = modelText.Guid,
 						MdlIsResource = modelText.IsResourceProject,
 						LanguageId = modelText.Settings.LanguageID.Id,
-						ExportScrTextName = scrText.Settings.GetSetting("InterlinearExportText." + name, "", true),
-						ExportScrTextId = HexId.FromStr(scrText.Settings.GetSetting("InterlinearExportTextId." + name, "", true)),
+						ExportScrTextName = scrText.Settings.GetSetting("InterlinearExportText." + name, ""),
+						ExportScrTextId = HexId.FromStr(scrText.Settings.GetSetting("InterlinearExportTextId." + name, "")),
 					};
 					var exportScrText = ScrTextCollection.FindById(setup.ExportScrTextId, setup.ExportScrTextName, false, false, true);
 					if (exportScrText != null)
@@ -232,8 +232,8 @@ namespace Paratext.Data.Interlinear
 					}
 					// Any value starting with "T" in any case counts as true, for example "True"
 					// or "t".
-					setup.RelatedLanguages = scrText.Settings.GetSetting("InterlinearRelatedLanguages." + name, "", true).StartsWith("T", StringComparison.OrdinalIgnoreCase);
-					setup.ExportOnApprove = scrText.Settings.GetSetting("InterlinearExportOnApprove." + name, "", true).StartsWith("T", StringComparison.OrdinalIgnoreCase);
+					setup.RelatedLanguages = scrText.Settings.GetSetting("InterlinearRelatedLanguages." + name, "").StartsWith("T", StringComparison.OrdinalIgnoreCase);
+					setup.ExportOnApprove = scrText.Settings.GetSetting("InterlinearExportOnApprove." + name, "").StartsWith("T", StringComparison.OrdinalIgnoreCase);
 					setupList.InterlinearSetups.Add(setup);
 				}
 			}
@@ -375,10 +375,10 @@ namespace Paratext.Data.Interlinear
 					{
 						// These settings are read with exact "True" matching, unlike
 						// CreateDataFromSettings, which accepts any value starting with "T".
-						RelatedLanguages = prjScrText.Settings.GetSetting("InterlinearRelatedLanguages." + XmlConvert.EncodeLocalName(MdlScrTextName), "", true) == "True";
-						ExportScrTextName = prjScrText.Settings.GetSetting("InterlinearExportText." + XmlConvert.EncodeLocalName(MdlScrTextName), "", true);
-						ExportScrTextId = HexId.FromStr(prjScrText.Settings.GetSetting("InterlinearExportTextId." + XmlConvert.EncodeLocalName(MdlScrTextName), "", true));
-						ExportOnApprove = prjScrText.Settings.GetSetting("InterlinearExportOnApprove." + XmlConvert.EncodeLocalName(MdlScrTextName), "", true) == "True";
+						RelatedLanguages = prjScrText.Settings.GetSetting("InterlinearRelatedLanguages." + XmlConvert.EncodeLocalName(MdlScrTextName), "") == "True";
+						ExportScrTextName = prjScrText.Settings.GetSetting("InterlinearExportText." + XmlConvert.EncodeLocalName(MdlScrTextName), "");
+						ExportScrTextId = HexId.FromStr(prjScrText.Settings.GetSetting("InterlinearExportTextId." + XmlConvert.EncodeLocalName(MdlScrTextName), ""));
+						ExportOnApprove = prjScrText.Settings.GetSetting("InterlinearExportOnApprove." + XmlConvert.EncodeLocalName(MdlScrTextName), "") == "True";
 						// The type is worked out again from the export settings: no export ID
 						// means glossing, an export name equal to the model name means adaptation,
 						// and anything else means back translation.

@@ -214,5 +214,42 @@ namespace Paratext.Data.ProjectSettingsAccess
 		/// </summary>
 		public Terms.BiblicalTermsInfo BiblicalTermsListInfo =>
 			new Terms.BiblicalTermsInfo(scrText, GetSetting("BiblicalTermsListSetting", "Major::BiblicalTerms.xml"));
+
+		/// <summary>
+		/// The short name of the model project of the interlinear glosses (setting InterlinearModelText).
+		/// </summary>
+		public string InterlinearModelText
+		{
+			get => GetSetting("InterlinearModelText", "");
+			set => SetSetting("InterlinearModelText", value);
+		}
+
+		/// <summary>
+		/// The id of the model project of the interlinear glosses (setting InterlinearModelTextId).
+		/// </summary>
+		public HexId InterlinearModelTextId
+		{
+			get => HexId.FromStrSafe(GetSetting("InterlinearModelTextId", null));
+			set => SetSetting("InterlinearModelTextId", value?.ToString());
+		}
+
+		/// <summary>
+		/// The users whose old interlinear settings have been turned into interlinear setups
+		/// (setting InterlinearConversionCompletedBy, names separated by ","). Changing the list
+		/// returned changes no setting: assign it back.
+		/// </summary>
+		public List<string> InterlinearConversionCompletedBy
+		{
+			get => GetSetting("InterlinearConversionCompletedBy", "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+			set => SetSetting("InterlinearConversionCompletedBy", string.Join(",", value));
+		}
+
+		/// <summary>
+		/// The names of the settings that start with <paramref name="prefix"/>.
+		/// </summary>
+		public IEnumerable<string> GetSettingNamesMatchingPrefix(string prefix)
+		{
+			return root.Elements().Select(e => e.Name.LocalName).Where(n => n.StartsWith(prefix, StringComparison.Ordinal)).ToList();
+		}
 	}
 }

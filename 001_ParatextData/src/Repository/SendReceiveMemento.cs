@@ -79,7 +79,7 @@ namespace Paratext.Data.Repository
                 // If ScrText loaded then it's a more "current" view, otherwise use the tip id
                 // of the shared project's repository.
                 string tipId = null;
-                ScrText scrText = ScrTextCollection.FindById(project.SendReceiveId);
+                ScrText scrText = ScrTextCollection.FindById(project.SendReceiveId, null, false, false, true);
 
                 if (scrText != null)
                     tipId = Hg.Default.GetTipId(scrText.Directory);
