@@ -125,5 +125,34 @@ namespace Paratext.Data
 			}
 			return regex.ToString();
 		}
+
+		/// <summary>
+		/// The words of a text, each with the punctuation and spaces that follow it (up to the next
+		/// word) and its offset in the text. Text before the first word comes as an item with an
+		/// empty word at offset 0. A word is made of letters and digits, with
+		/// <paramref name="includeMarks"/> also combining marks, and with
+		/// <paramref name="includeWildcards"/> also "*" and "/" (as in <see cref="SplitWords"/>).
+		/// </summary>
+		public IEnumerable<WordAndPunct> WordAndPuncts(string text, bool includeMarks, bool includeWildcards)
+		{
+			int i = 0;
+			while (i < text.Length)
+			{
+				int wordStart = i;
+				while (i < text.Length && IsWordChar(text[i], includeMarks, includeWildcards))
+					i++;
+				int punctStart = i;
+				while (i < text.Length && !IsWordChar(text[i], includeMarks, includeWildcards))
+					i++;
+				yield return new WordAndPunct(text.Substring(wordStart, punctStart - wordStart),
+					text.Substring(punctStart, i - punctStart), wordStart);
+			}
+		}
+
+		private bool IsWordChar(char c, bool includeMarks, bool includeWildcards)
+		{
+			return char.IsLetterOrDigit(c) || IsWordFormingCharacter(c, includeMarks) ||
+				(includeWildcards && (c == WildcardString[0] || c == '/'));
+		}
 	}
 }

@@ -43,5 +43,21 @@ namespace Paratext.Data.Languages
 		/// <summary>The letters that mark parts of a verse (setting VerseSegments, separated by spaces).</summary>
 		public IEnumerable<string> VerseSegmentList =>
 			ScrText.Settings.GetSetting("VerseSegments", "").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+
+		/// <summary>
+		/// The character sequences of a text, in order: with <paramref name="includeMarks"/> each
+		/// character together with the combining marks that follow it, else each character alone.
+		/// </summary>
+		public IEnumerable<string> CharacterSequences(string text, bool includeMarks)
+		{
+			int i = 0;
+			while (i < text.Length)
+			{
+				int start = i++;
+				while (includeMarks && i < text.Length && CharacterCategorizer.IsDiacritic(text[i]))
+					i++;
+				yield return text.Substring(start, i - start);
+			}
+		}
 	}
 }
