@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Paratext.Data.Languages;
@@ -127,6 +128,21 @@ namespace Paratext.Data
 		{
 			return ScrTexts(includeResources ? IncludeProjects.AllAccessible : IncludeProjects.NoResources)
 				.GroupBy(s => s.DisplayLanguageName).Select(g => g.First());
+		}
+
+		/// <summary>
+		/// The project of that short name; when there is none, throws
+		/// <see cref="ProjectNotFoundException"/> if <paramref name="throwIfNotFound"/>, otherwise
+		/// gives null (with a trace warning if <paramref name="traceIfNotFound"/>).
+		/// </summary>
+		public static ScrText Get(string name, bool throwIfNotFound, bool traceIfNotFound)
+		{
+			ScrText scrText = Find(name);
+			if (scrText == null && traceIfNotFound)
+				Trace.TraceWarning("Project {0} not found", name);
+			if (scrText == null && throwIfNotFound)
+				throw new ProjectNotFoundException(name);
+			return scrText;
 		}
 	}
 }

@@ -7,5 +7,7 @@ namespace Paratext.PluginInterfaces
 	/// </summary>
 	public interface IReadOnlyProject
 	{
+		/// <summary>The USFM of a chapter of a book (chapter 0: the whole book); "" if the book is missing.</summary>
+		string GetUSFM(int bookNum, int chapterNum);
 	}
 }

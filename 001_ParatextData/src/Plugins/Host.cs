@@ -80,7 +80,7 @@ namespace Paratext.Data.Plugins
 				// The strict rule is used only when the plugin asks for it; every other case
 				// merges in relaxed order.
 				Merger.ElementMergeOrderRule = mergeInfo.RequiresStrictMergeOrder ?
-					MergeUtils.MergeOrderRules.Strict : MergeUtils.MergeOrderRules.Relaxed;
+					MergeUtils.MergeOrderRules.Rule1StrictOrder : MergeUtils.MergeOrderRules.Rule0MergeElementsWithoutRegardToOrder;
 			}
 
 			/// <summary>

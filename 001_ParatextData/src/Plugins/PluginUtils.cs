@@ -6,7 +6,7 @@ using System.Linq;
 using System.Reflection;
 using Paratext.Data.Feedback;
 using Paratext.Data.Find;
-using Paratext.Data.ProblemReporter;
+using Paratext.Data.ErrorReporting;
 using Paratext.Data.Terms;
 using Paratext.Data.Users;
 using Paratext.PluginInterfaces;
@@ -229,7 +229,7 @@ namespace Paratext.Data.Plugins
         /// Converts from user permissions type to project data type.
         /// </summary>
         /// <param name="permission">permission to convert</param>
-        public static DataType Convert(this Enum<PermissionType> permission)
+        public static DataType Convert(this PermissionType permission)
         {
             // Permission types with no matching data type, including Spellings, fall through to
             // Renderings rather than throwing. The reverse conversion maps Spelling to Spellings,
@@ -251,7 +251,7 @@ namespace Paratext.Data.Plugins
         /// Converts from project data type to user permissions type.
         /// </summary>
         /// <param name="type">data type to convert</param>
-        public static Enum<PermissionType> Convert(this Paratext.PluginInterfaces.DataType type)
+        public static PermissionType Convert(this Paratext.PluginInterfaces.DataType type)
         {
             switch (type)
             {
@@ -786,12 +786,12 @@ namespace Paratext.Data.Plugins
             switch (normalizationType)
             {
                 case NormalizationType.Form_D:
-                    return ProjectNormalization.Form_D;
+                    return ProjectNormalization.NFD;
                 case NormalizationType.Form_C:
-                    return ProjectNormalization.Form_C;
+                    return ProjectNormalization.NFC;
                 // Unknown is mapped through explicitly and is not treated as an error.
                 case NormalizationType.Unknown:
-                    return ProjectNormalization.Unknown;
+                    return ProjectNormalization.Undefined;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(normalizationType), normalizationType, null);
             }

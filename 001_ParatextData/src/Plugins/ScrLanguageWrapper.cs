@@ -31,7 +31,7 @@ namespace Paratext.Data.Plugins
 		/// <summary>Gets a comparer for strings in this language.</summary>
 		[ExcludeFromCodeCoverage]
 		public IComparer<string> StringComparer => ParatextStringCollator.CreateStringCollator(
-			ScrLanguage, false);
+			ScrLanguage.ScrText, false);
 
 		/// <summary>
 		/// Gets an object containing information about quotation marks in this language.

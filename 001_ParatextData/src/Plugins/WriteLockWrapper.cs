@@ -1,7 +1,7 @@
 using System;
 namespace Paratext.Data.Plugins {
     internal class WriteLockWrapper : global::Paratext.PluginInterfaces.IWriteLock {
-        public Paratext.Data.Plugins.WriteLock Lock { get; private set; }
+        public Paratext.Data.WriteLock Lock { get; private set; }
         private Paratext.Data.WriteScope scopeOfChanges;
         #region Methods
         public static Paratext.Data.Plugins.WriteLockWrapper ObtainLock(PluginInterfaces.IPluginObject obj, WriteScope scope, System.Action<global::Paratext.PluginInterfaces.IWriteLock> releaseRequested) {
@@ -24,7 +24,7 @@ namespace Paratext.Data.Plugins {
             };
             return wrapper;
         }
-        private WriteLockWrapper(Paratext.Data.Plugins.WriteLock writeLock) {
+        private WriteLockWrapper(Paratext.Data.WriteLock writeLock) {
             Lock = writeLock ?? throw new System.ArgumentNullException(nameof(writeLock));
         }
         public void SetDataModified(Paratext.Data.WriteScope scope) {

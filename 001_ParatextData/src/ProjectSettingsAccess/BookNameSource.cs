@@ -8,6 +8,8 @@ namespace Paratext.Data.ProjectSettingsAccess
 		/// <summary>The abbreviation (attribute abbr of BookNames.xml).</summary>
 		Abbreviation,
 		/// <summary>The short name (attribute short of BookNames.xml).</summary>
-		ShortName
+		ShortName,
+		/// <summary>The long name (attribute long of BookNames.xml).</summary>
+		LongName
 	}
 }
