@@ -127,5 +127,8 @@ namespace Paratext.Data
 
 		/// <summary>True when the style is italic.</summary>
 		public bool Italic => RawItalic == true;
+
+		/// <summary>The color (\Color); black when the stylesheet gives none.</summary>
+		public ScrTagColor Color => new ScrTagColor(RawColor ?? 0);
 	}
 }
