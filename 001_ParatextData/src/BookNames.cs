@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
+using System.Xml.Serialization;
 using Paratext.Data.ProjectSettingsAccess;
-using SIL.Scripture;
 
 namespace Paratext.Data
 {
@@ -14,7 +14,8 @@ namespace Paratext.Data
 	public class BookNames
 	{
 		private const string fileName = "BookNames.xml";
-		private readonly List<XElement> books;
+		private static readonly XmlSerializer bookSerializer = new XmlSerializer(typeof(BookNameInfo), new XmlRootAttribute("book"));
+		private readonly List<BookNameInfo> books;
 
 		/// <summary>
 		/// The book names of the project; none when it has no BookNames.xml.
@@ -22,8 +23,9 @@ namespace Paratext.Data
 		public BookNames(ScrText scrText)
 		{
 			books = scrText.FileManager.Exists(fileName)
-				? XElement.Parse(scrText.FileManager.ReadAllText(fileName)).Elements("book").ToList()
-				: new List<XElement>();
+				? XElement.Parse(scrText.FileManager.ReadAllText(fileName)).Elements("book")
+					.Select(b => (BookNameInfo)bookSerializer.Deserialize(b.CreateReader())).ToList()
+				: new List<BookNameInfo>();
 		}
 
 		/// <summary>
@@ -31,7 +33,7 @@ namespace Paratext.Data
 		/// </summary>
 		public IEnumerable<string> GetBookNames(BookNameSource source)
 		{
-			return books.Select(b => (string)b.Attribute(AttributeName(source)) ?? "");
+			return books.Select(b => b.GetNameForSource(source) ?? "");
 		}
 
 		/// <summary>
@@ -40,13 +42,8 @@ namespace Paratext.Data
 		public int GetBookNumFromName(string name, bool caseSensitive, BookNameSource source)
 		{
 			var comparison = caseSensitive ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase;
-			var book = books.FirstOrDefault(b => string.Equals((string)b.Attribute(AttributeName(source)), name, comparison));
-			return book == null ? 0 : Canon.BookIdToNumber((string)book.Attribute("code"));
-		}
-
-		private static string AttributeName(BookNameSource source)
-		{
-			return source == BookNameSource.Abbreviation ? "abbr" : "short";
+			var book = books.FirstOrDefault(b => string.Equals(b.GetNameForSource(source), name, comparison));
+			return book == null ? 0 : book.BookNum;
 		}
 	}
 }

@@ -10,6 +10,12 @@ namespace Paratext.Data.ProjectSettingsAccess
 		/// <summary>The short name (attribute short of BookNames.xml).</summary>
 		ShortName,
 		/// <summary>The long name (attribute long of BookNames.xml).</summary>
-		LongName
+		LongName,
+		/// <summary>The abbreviation in the language of wider communication (attribute abbrlwc).</summary>
+		AbbreviationLWC,
+		/// <summary>The short name in the language of wider communication (attribute shortlwc).</summary>
+		ShortNameLWC,
+		/// <summary>The long name in the language of wider communication (attribute longlwc).</summary>
+		LongNameLWC
 	}
 }
