@@ -8,6 +8,14 @@ namespace Paratext.Data.ProjectSettingsAccess
 		/// <summary>The abbreviation (attribute abbr of BookNames.xml).</summary>
 		Abbreviation,
 		/// <summary>The short name (attribute short of BookNames.xml).</summary>
-		ShortName
+		ShortName,
+		/// <summary>The long name (attribute long of BookNames.xml).</summary>
+		LongName,
+		/// <summary>The abbreviation in the language of wider communication (attribute abbrlwc).</summary>
+		AbbreviationLWC,
+		/// <summary>The short name in the language of wider communication (attribute shortlwc).</summary>
+		ShortNameLWC,
+		/// <summary>The long name in the language of wider communication (attribute longlwc).</summary>
+		LongNameLWC
 	}
 }
