@@ -95,10 +95,14 @@ namespace Paratext.Data
 		}
 
 		/// <summary>
-		/// The project of that id, or null.
+		/// The project of that id (of that short name when <paramref name="id"/> is null), or
+		/// null. This collection holds only the existing projects of its folder: it clones and
+		/// creates none, whatever the flags the callers pass.
 		/// </summary>
-		public static ScrText FindById(HexId id)
+		public static ScrText FindById(HexId id, string name, bool allowClone, bool allowCreate, bool existingOnly)
 		{
+			if (id == null)
+				return Find(name);
 			lock (syncHandle)
 				return scrTexts?.Values.FirstOrDefault(s => id.Equals(s.Guid));
 		}
@@ -144,5 +148,19 @@ namespace Paratext.Data
 				throw new ProjectNotFoundException(name);
 			return scrText;
 		}
+
+		/// <summary>
+		/// True when a project of that id is in the collection.
+		/// </summary>
+		public static bool IsPresentById(HexId id)
+		{
+			return FindById(id, null, false, false, true) != null;
+		}
+
+		/// <summary>
+		/// The folder of the glossing data (corpus caches, gloss corrections), within the projects
+		/// folder.
+		/// </summary>
+		public static string GlossingDirectory => SettingsDirectory == null ? null : Path.Combine(SettingsDirectory, "_Glossing");
 	}
 }
