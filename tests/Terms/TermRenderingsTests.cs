@@ -20,26 +20,31 @@ namespace Tests.Terms
 		private readonly TestProject project = new TestProject();
 		private readonly ScrText scrText;
 		private readonly Term earth;
+		// Held for the whole test: the cache keeps a file with unsaved changes only weakly.
+		private readonly TermRenderings renderings;
 
 		public TermRenderingsTests()
 		{
 			scrText = project.Open();
 			earth = BiblicalTerms.GetBiblicalTerms(scrText.Settings).Get(Earth);
+			renderings = TermRenderings.GetTermRenderings(scrText);
 		}
 
 		public void Dispose()
 		{
+			// Drops the lock left by unsaved changes (the next test's project has the same id).
+			renderings.CancelChanges();
 			project.Dispose();
 		}
 
 		private TermRendering SetRendering(params string[] entries)
 		{
-			TermRenderings renderings = TermRenderings.GetTermRenderings(scrText);
 			using (renderings.UpdateLock())
 			{
 				TermRendering rendering = renderings.GetRendering(Earth);
 				rendering.RenderingsEntries = entries;
 				rendering.Denials.Add(1002001);
+				rendering.Notes = "The dry land.";
 				return rendering;
 			}
 		}
@@ -48,12 +53,12 @@ namespace Tests.Terms
 		public void RenderingsAreSavedReadBackAndCancelled()
 		{
 			SetRendering("earth (the ground)", "land");
-			TermRenderings renderings = TermRenderings.GetTermRenderings(scrText);
 			renderings.Save();
 
 			var read = Memento.GetXml<TermRenderingsList>(Path.Combine(project.Dir, "TermRenderings.xml")).GetRendering(Earth);
 			Assert.Equal(new[] { "earth (the ground)", "land" }, read.RenderingsEntries);
 			Assert.Equal(new[] { 1002001 }, read.Denials);
+			Assert.Equal("The dry land.", read.Notes);
 			Assert.Equal("earth", TermRendering.RemoveNotesFromRenderingEntry(read.RenderingsEntries.First(), out string note));
 			Assert.Equal("the ground", note);
 

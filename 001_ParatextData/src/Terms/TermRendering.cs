@@ -247,12 +247,14 @@ namespace Paratext.Data.Terms
 				if (ch == '(')
 				{
 					parenNestingLevel++;
-					sbNote.Append(ch);
+					if (parenNestingLevel > 1)
+						sbNote.Append(ch);
 				}
 				else if (ch == ')')
 				{
 					parenNestingLevel--;
-					sbNote.Append(ch);
+					if (parenNestingLevel > 0)
+						sbNote.Append(ch);
 					if (parenNestingLevel < 0)
 					{
 						throw new ArgumentException(Localizer.Str("TermRendering_4", "Too many right parentheses."));
@@ -273,7 +275,7 @@ namespace Paratext.Data.Terms
 			}
 
 			note = sbNote.ToString();
-			// Runs of whitespace collapse to one space, so "a  (n) b" yields "a b" and note "(n)".
+			// Runs of whitespace collapse to one space, so "a  (n) b" yields "a b" and note "n".
 			return whitespaceReplacer.Replace(sbWord.ToString(), " ").Trim();
 		}
 
