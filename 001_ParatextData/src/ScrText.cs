@@ -217,7 +217,7 @@ namespace Paratext.Data
 		public static List<string> SplitIntoChapters(string name, int bookNum, string usfm)
 		{
 			if (!TrySplitIntoChapters(usfm, out List<string> chapters))
-				throw new InvalidDataException($"Chapters out of order in {Canon.BookNumberToId(bookNum)} of {name}");
+				throw new ChapterizationException($"Chapters out of order in {Canon.BookNumberToId(bookNum)} of {name}");
 			return chapters;
 		}
 
@@ -374,6 +374,14 @@ namespace Paratext.Data
 		/// </summary>
 		public StudyBible.StudyBibleOperations StudyBibleOperations =>
 			_studyBibleOperations ?? (_studyBibleOperations = new StudyBible.StudyBibleOperations(this));
+
+		/// <summary>
+		/// The USFM with each no-break space character written as USFM's no-break space "~".
+		/// </summary>
+		public string FixNBSP(string usfm)
+		{
+			return usfm.Replace('\u00A0', '~');
+		}
 	}
 
 	public static class ScrTextCollectionExtensions

@@ -507,5 +507,18 @@ namespace Paratext.Data
 		{
 			return string.Concat(tokens.Select(token => token.Type == UsfmTokenType.Text ? token.Text : " "));
 		}
+
+		/// <summary>
+		/// The USFM of a project's book as a USFM 2 (Paratext 7) project keeps it: the USFM 3
+		/// attributes of markers (after "|") dropped, the rest normalized as
+		/// <see cref="NormalizeUsfm(ScrText, int, string)"/> does.
+		/// </summary>
+		public static string ConvertToParatext7Format(ScrText scrText, int bookNum, string usfm)
+		{
+			List<UsfmToken> tokens = Tokenize(scrText, bookNum, usfm);
+			foreach (UsfmToken token in tokens)
+				token.Attributes = null;
+			return NormalizeUsfm(scrText, bookNum, string.Concat(tokens.Select(token => token.ToUsfm(true, true))));
+		}
 	}
 }

@@ -238,5 +238,34 @@ namespace Paratext.Data.ProjectSettingsAccess
 			get { return new BookSet(GetSetting("ParallelPassagesBooks", "")); }
 			set { SetSetting("ParallelPassagesBooks", value.Books); }
 		}
+
+		/// <summary>The project these settings belong to.</summary>
+		public ScrText ScrText => scrText;
+
+		/// <summary>
+		/// The number of the book whose file (<see cref="BookFileName"/>) has the name of
+		/// <paramref name="fileName"/> (its folder ignored, case ignored); 0 when none has.
+		/// </summary>
+		public int GetBookNumberFromFilename(string fileName)
+		{
+			string name = Path.GetFileName(fileName);
+			return Enumerable.Range(1, Canon.LastBook).FirstOrDefault(book =>
+				string.Equals(BookFileName(book), name, StringComparison.OrdinalIgnoreCase));
+		}
+
+		/// <summary>True when the project is an XML resource.</summary>
+		public bool IsXmlResource => scrText is XmlResourceScrText;
+
+		/// <summary>The versions of USFM a project's text can follow.</summary>
+		public enum Usfm
+		{
+			/// <summary>USFM 2 (the text as Paratext 7 kept it).</summary>
+			Version2 = 2,
+			/// <summary>USFM 3.</summary>
+			Version3 = 3
+		}
+
+		/// <summary>The version of USFM of the project's text (setting UsfmVersion; 3 when not set).</summary>
+		public Usfm UsfmVersion => GetSetting("UsfmVersion", "3") == "2" ? Usfm.Version2 : Usfm.Version3;
 	}
 }

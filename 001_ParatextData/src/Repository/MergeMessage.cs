@@ -7,6 +7,7 @@ namespace Paratext.Data.Repository
 	/// </summary>
 	[XmlInclude(typeof(BookFileMergeMessage))]
 	[XmlInclude(typeof(SimpleMergeMessage))]
+	[XmlInclude(typeof(StudyBibleAdditionsMergeMessage))]
 	public abstract class MergeMessage
 	{
 	}

@@ -219,5 +219,38 @@ namespace Paratext.Data.StudyBible
 				$"Guid: {modify.Guid}, Type: {modify.Type}, Content: {modify.UsfmContent}\n" +
 				$"Verse: {verseTokens?.Usfm}\nAdditions in chapter: {chapterAdditions.Count}");
 		}
+
+		/// <summary>
+		/// Each addition that hides or replaces paragraphs, with the others (at least one) that
+		/// hide or replace a paragraph of it in the same verse: the same run of paragraphs
+		/// (first marker and occurrence), or a run whose first marker is among the later markers
+		/// of the other ("p q1" overlaps "q1"). Each overlap is reported for both additions.
+		/// </summary>
+		public static IEnumerable<Tuple<UsfmModify, IEnumerable<UsfmModify>>> GetOverlappingParagraphAttachments(
+			IEnumerable<UsfmModify> modifications)
+		{
+			List<UsfmModify> paragraphChanges = modifications.Where(modify =>
+				modify.Type == ModificationType.HideParagraph || modify.Type == ModificationType.ReplaceParagraph).ToList();
+			foreach (UsfmModify modify in paragraphChanges)
+			{
+				List<UsfmModify> overlapping = paragraphChanges.Where(other =>
+					!ReferenceEquals(other, modify) && ParagraphsOverlap(modify.Attachment, other.Attachment)).ToList();
+				if (overlapping.Count > 0)
+					yield return Tuple.Create(modify, (IEnumerable<UsfmModify>)overlapping);
+			}
+		}
+
+		private static bool ParagraphsOverlap(UsfmAttachment first, UsfmAttachment second)
+		{
+			if (first.Reference != second.Reference)
+				return false;
+			string firstMarker = first.UsfmMarker;
+			List<string> firstMarkers = GetMarkers(ref firstMarker).ToList();
+			string secondMarker = second.UsfmMarker;
+			List<string> secondMarkers = GetMarkers(ref secondMarker).ToList();
+			if (firstMarker == secondMarker)
+				return first.DuplicatesIndexs == second.DuplicatesIndexs;
+			return firstMarkers.Skip(1).Contains(secondMarker) || secondMarkers.Skip(1).Contains(firstMarker);
+		}
 	}
 }

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 using Paratext.Data.ProjectComments;
+using Paratext.Data.ProjectSettingsAccess;
 using Paratext.Data.Users;
 using Paratext.Data.UsfmDiff;
 using SIL.Scripture;
@@ -364,7 +365,7 @@ namespace Paratext.Data.Repository.Mergers
 
 			// This chapter (now) only has USFM for the Bible (no intro sections)
 			// so everything gets processed
-			VerseUsfms vus = scrParser.VerseUsfm(allTokens, bookNum, false);
+			var vus = scrParser.VerseUsfm(allTokens, bookNum, false);
 			verseUsfmList.AddRange(vus);
 
 			return verseUsfmList;

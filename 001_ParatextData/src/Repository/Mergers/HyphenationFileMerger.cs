@@ -1,5 +1,5 @@
 using System.Linq;
-using Paratext.Data.Linguistics;
+using Paratext.Data.TextBoundaries;
 using PtxUtils;
 
 namespace Paratext.Data.Repository.Mergers

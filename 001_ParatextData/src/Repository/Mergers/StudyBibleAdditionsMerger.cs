@@ -29,7 +29,7 @@ namespace Paratext.Data.Repository.Mergers
 			mine.UsfmModifyList = Merge(mergeData, parent.UsfmModifyList, mine.UsfmModifyList,
 				theirs.UsfmModifyList);
 
-			mergeData.Mine.Text = mine.ToXmlString(true, false);
+			mergeData.Mine.Text = Memento.ToXmlString(mine, true, false);
 		}
 
 
