@@ -239,21 +239,23 @@ namespace Paratext.Data.ProjectSettingsAccess
 			set { SetSetting("ParallelPassagesBooks", value.Books); }
 		}
 
-		/// <summary>The project these settings belong to.</summary>
+		/// <summary>
+		/// The project these settings belong to.
+		/// </summary>
 		public ScrText ScrText => scrText;
 
 		/// <summary>
-		/// The number of the book whose file (<see cref="BookFileName"/>) has the name of
-		/// <paramref name="fileName"/> (its folder ignored, case ignored); 0 when none has.
+		/// The number of the book whose file (as <see cref="BookFileName(int)"/> names it, case
+		/// ignored) is <paramref name="fileName"/> (its folder ignored); 0 when it is no book's file.
 		/// </summary>
 		public int GetBookNumberFromFilename(string fileName)
 		{
-			string name = Path.GetFileName(fileName);
-			return Enumerable.Range(1, Canon.LastBook).FirstOrDefault(book =>
-				string.Equals(BookFileName(book), name, StringComparison.OrdinalIgnoreCase));
+			return Canon.AllBookNumbers.FirstOrDefault(book => string.Equals(BookFileName(book), Path.GetFileName(fileName), StringComparison.OrdinalIgnoreCase));
 		}
 
-		/// <summary>True when the project is an XML resource.</summary>
+		/// <summary>
+		/// True for the settings of a resource read from an XML resource file.
+		/// </summary>
 		public bool IsXmlResource => scrText is XmlResourceScrText;
 
 		/// <summary>The versions of USFM a project's text can follow.</summary>

@@ -30,5 +30,20 @@ namespace Paratext.Data.TextBoundaries
 		/// True when the hyphenation is a guess; false when a user approved it.
 		/// </summary>
 		public bool Guess { get; }
+
+		/// <summary>
+		/// True when both have the same word, hyphenation and guess flag (a merge sees an
+		/// unchanged entry as equal to its parent's).
+		/// </summary>
+		public override bool Equals(object obj)
+		{
+			return obj is HyphenationDataEntry other && Word == other.Word && Hyphenation == other.Hyphenation && Guess == other.Guess;
+		}
+
+		/// <summary>Hash of the word.</summary>
+		public override int GetHashCode()
+		{
+			return Word.GetHashCode();
+		}
 	}
 }
