@@ -156,5 +156,11 @@ namespace Paratext.Data
 		{
 			return FindById(id, null, false, false, true) != null;
 		}
+
+		/// <summary>
+		/// The folder of the glossing data (corpus caches, gloss corrections), within the projects
+		/// folder.
+		/// </summary>
+		public static string GlossingDirectory => SettingsDirectory == null ? null : Path.Combine(SettingsDirectory, "_Glossing");
 	}
 }

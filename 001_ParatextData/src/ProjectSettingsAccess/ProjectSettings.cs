@@ -277,6 +277,12 @@ namespace Paratext.Data.ProjectSettingsAccess
 		}
 
 		/// <summary>
+		/// The name of the project's file describing its language (LDML): the language id with
+		/// the extension ".ldml".
+		/// </summary>
+		public string LdmlFileName => LanguageID.Id + ".ldml";
+
+		/// <summary>
 		/// The project these settings belong to.
 		/// </summary>
 		public ScrText ScrText => scrText;
