@@ -281,5 +281,36 @@ namespace Paratext.Data.ProjectSettingsAccess
 		/// the extension ".ldml".
 		/// </summary>
 		public string LdmlFileName => LanguageID.Id + ".ldml";
+
+		/// <summary>
+		/// The project these settings belong to.
+		/// </summary>
+		public ScrText ScrText => scrText;
+
+		/// <summary>
+		/// The number of the book whose file (as <see cref="BookFileName(int)"/> names it, case
+		/// ignored) is <paramref name="fileName"/> (its folder ignored); 0 when it is no book's file.
+		/// </summary>
+		public int GetBookNumberFromFilename(string fileName)
+		{
+			return Canon.AllBookNumbers.FirstOrDefault(book => string.Equals(BookFileName(book), Path.GetFileName(fileName), StringComparison.OrdinalIgnoreCase));
+		}
+
+		/// <summary>
+		/// True for the settings of a resource read from an XML resource file.
+		/// </summary>
+		public bool IsXmlResource => scrText is XmlResourceScrText;
+
+		/// <summary>The versions of USFM a project's text can follow.</summary>
+		public enum Usfm
+		{
+			/// <summary>USFM 2 (the text as Paratext 7 kept it).</summary>
+			Version2 = 2,
+			/// <summary>USFM 3.</summary>
+			Version3 = 3
+		}
+
+		/// <summary>The version of USFM of the project's text (setting UsfmVersion; 3 when not set).</summary>
+		public Usfm UsfmVersion => GetSetting("UsfmVersion", "3") == "2" ? Usfm.Version2 : Usfm.Version3;
 	}
 }
