@@ -44,8 +44,9 @@ namespace Tests.Repository
 			Hg.Default.Update(bobRepo);
 
 			string both = TestProject.Genesis.Replace("In the beginning.", "At first.").Replace("The earth.", "The land.");
-			Assert.Equal(both, File.ReadAllText(annGenesis));
-			Assert.Equal(both, File.ReadAllText(bobGenesis));
+			// (The book merger writes the book without its final line break.)
+			Assert.Equal(both.TrimEnd(), File.ReadAllText(annGenesis));
+			Assert.Equal(File.ReadAllText(annGenesis), File.ReadAllText(bobGenesis));
 		}
 
 		/// <summary>
