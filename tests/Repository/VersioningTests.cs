@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using Newtonsoft.Json.Linq;
 using Paratext.Data;
 using Paratext.Data.Repository;
+using Paratext.Data.Repository.Mergers;
 using PtxUtils;
 using SIL.Scripture;
 using Tests.ProjectModel;
@@ -118,20 +120,23 @@ namespace Tests.Repository
 			Assert.Equal(new[] { Hg.Default.GetLogWithLimit(bobRepo, 1)[0].Id }, received);
 
 			// Exodus, changed by Bob only, is merged by Mercurial; Genesis, changed by both, keeps
-			// Ann's text and gets the parent's and Bob's texts beside it for the library's mergers.
+			// Ann's text and gets the parent's and Bob's texts beside it, which the caller merges
+			// with the library's mergers.
 			Hg.Default.Merge(project.Dir, received[0]);
 			Assert.Equal(bobExodus, File.ReadAllText(Path.Combine(project.Dir, "02EXOTPJ.SFM")));
 			Assert.Equal(annGenesis, File.ReadAllText(GenesisPath));
 			Assert.Equal(TestProject.Genesis, File.ReadAllText(GenesisPath + ".parent"));
 			Assert.Equal(bobGenesis, File.ReadAllText(GenesisPath + ".theirs"));
 
-			File.Delete(GenesisPath + ".parent");
-			File.Delete(GenesisPath + ".theirs");
+			MergeFilesChangedOnBothSides(scrText, "Bob");
 			Assert.True(versionedText.Commit("Merged", true, false));
 			source.Push(project.Dir, sharedRepo);
 			Hg.Default.Update(bobRepo);
+			// Both clones have both changes (the book merger writes the book without its final line break).
+			string both = annGenesis.Replace("The earth.", "The land.").TrimEnd();
+			Assert.Equal(both, File.ReadAllText(GenesisPath));
+			Assert.Equal(both, File.ReadAllText(Path.Combine(bobRepo, "01GENTPJ.SFM")));
 			Assert.Equal(bobExodus, File.ReadAllText(Path.Combine(bobRepo, "02EXOTPJ.SFM")));
-			Assert.Equal(annGenesis, File.ReadAllText(Path.Combine(bobRepo, "01GENTPJ.SFM")));
 			Assert.Equal(2, Hg.Default.GetLogWithLimit(bobRepo, 1)[0].ParentRevNumbers.Count);
 		}
 
@@ -174,6 +179,34 @@ namespace Tests.Repository
 			Assert.True(list.FindById("e").MissingParents);
 			Assert.False(list.FindById("a").MissingParents);
 			Assert.Equal(new[] { "b", "c" }, list.FindById("a").Children.Select(r => r.RevisionId).OrderBy(id => id));
+		}
+
+		/// <summary>
+		/// The caller's part of a send/receive merge: each file the merge tool left with its
+		/// parent's and their versions beside it is merged by the library's merger for its kind.
+		/// </summary>
+		private static void MergeFilesChangedOnBothSides(ScrText scrText, string theirName)
+		{
+			foreach (string theirsPath in Directory.GetFiles(scrText.Directory, "*.theirs", SearchOption.AllDirectories))
+			{
+				string path = theirsPath.Substring(0, theirsPath.Length - ".theirs".Length);
+				string relPath = Path.GetRelativePath(scrText.Directory, path).Replace('\\', '/');
+				ProjectFileClassifier Load(string file)
+				{
+					ProjectFileClassifier classifier = ProjectFileClassifier.Get(relPath, scrText);
+					classifier.Read(file);
+					return classifier;
+				}
+
+				ProjectFileClassifier mine = Load(path);
+				var messages = new List<MergeMessage>();
+				mine.GetMerger().Merge(new ProjectFileMergeData(mine, Load(path + ".parent"), Load(theirsPath),
+					scrText.User.Name, theirName, messages));
+				mine.Write(path);
+				mine.AfterMerge(messages);
+				File.Delete(path + ".parent");
+				File.Delete(theirsPath);
+			}
 		}
 	}
 
