@@ -204,15 +204,15 @@ namespace Paratext.Data
 		{
 			if (!singleChapter || chapterNum == 0)
 				return usfm;
-			if (chapterNum > chapters.Count)
+			if (chapterNum >= chapters.Count)
 				return "";
-			return chapters[chapterNum - 1];
+			return chapterNum == 1 ? chapters[0] + chapters[1] : chapters[chapterNum];
 		}
 
 		/// <summary>
-		/// Splits a book at its \c markers: item n-1 is the text of chapter n ("" for a chapter
-		/// the book lacks); item 0 includes the text before the first chapter. Throws when the
-		/// chapters are out of order.
+		/// Splits a book at its \c markers: item 0 is the text before the first chapter, item
+		/// n the text of chapter n ("" for a chapter the book lacks). Throws when the chapters
+		/// are out of order.
 		/// </summary>
 		public static List<string> SplitIntoChapters(string name, int bookNum, string usfm)
 		{
@@ -240,11 +240,6 @@ namespace Paratext.Data
 				start = match.Index;
 			}
 			chapters.Add(usfm.Substring(start));
-			if (chapters.Count > 1)
-			{
-				chapters[1] = chapters[0] + chapters[1];
-				chapters.RemoveAt(0);
-			}
 			return true;
 		}
 
@@ -266,9 +261,11 @@ namespace Paratext.Data
 				{
 					List<string> chapters = SplitIntoChapters(Name, bookNum,
 						GetText(new VerseRef(bookNum, 1, 0, Settings.Versification), false, false));
-					while (chapters.Count < chapterNum)
+					while (chapters.Count <= chapterNum)
 						chapters.Add("");
-					chapters[chapterNum - 1] = text;
+					if (chapterNum == 1)
+						chapters[0] = "";
+					chapters[chapterNum] = text;
 					book = string.Concat(chapters);
 				}
 				string fileName = Settings.BookFileName(bookNum);

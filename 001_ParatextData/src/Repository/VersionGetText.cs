@@ -82,11 +82,11 @@ namespace Paratext.Data.Repository
 					// returns "".
 					chapters = new List<string>();
 				}
-				// Chapter numbers are 1-based: chapter 1 is chapters[0], and chapter 0 or past the
-				// end yields "".
-				if (vref.ChapterNum > 0 && vref.ChapterNum <= chapters.Count)
+				// Chapter numbers are 1-based: item n of the split is chapter n (item 0, the heading,
+				// goes with chapter 1), and chapter 0 or past the end yields "".
+				if (vref.ChapterNum > 0 && vref.ChapterNum < chapters.Count)
 				{
-					return chapters[vref.ChapterNum - 1];
+					return versionedText.ScrText.ProcessBookOrChapterText(bookUsfm, chapters, true, vref.ChapterNum);
 				}
 				else
 				{
