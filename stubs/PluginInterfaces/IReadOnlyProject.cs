@@ -9,5 +9,8 @@ namespace Paratext.PluginInterfaces
 	{
 		/// <summary>The USFM of a chapter of a book (chapter 0: the whole book); "" if the book is missing.</summary>
 		string GetUSFM(int bookNum, int chapterNum);
+
+		/// <summary>The renderings of a biblical term; guessed ones when none are stored and guesses are asked for.</summary>
+		IBiblicalTermRenderings GetBiblicalTermRenderings(IBiblicalTerm term, bool fallbackToGuesses);
 	}
 }

@@ -136,6 +136,16 @@ namespace Tests.Plugins
 			Assert.Equal(inner.References.Select(r => r.VerseRef.BBBCCCVVV), term.Occurrences.Select(r => r.BBBCCCVVV));
 			Assert.True(((IEquatable<IBiblicalTerm>)term).Equals(PluginUtils.Convert(inner)));
 
+			IReadOnlyProject tpj = host.GetAllProjects().Single();
+			Assert.Empty(tpj.GetBiblicalTermRenderings(term, true).Renderings);
+			TermRenderings renderings = TermRenderings.GetTermRenderings(PluginUtils.Convert(tpj));
+			using (renderings.UpdateLock())
+				renderings.GetRendering(inner.Id).RenderingsEntries = new[] { "dunia" };
+			IBiblicalTermRenderings stored = tpj.GetBiblicalTermRenderings(term, false);
+			Assert.Equal(new[] { "dunia" }, stored.Renderings);
+			Assert.False(stored.IsGuess);
+			renderings.CancelChanges();
+
 			ScriptureSelection selection = new ScriptureSelection(new VerseRef("GEN 1:1", ScrVers.English),
 				new VerseRef("GEN 1:2", ScrVers.English), "beginning", 7, "In the ", ".");
 			IScriptureTextSelection pluginSelection = PluginUtils.Convert(selection);
@@ -200,6 +210,7 @@ namespace Tests.Plugins
 		private sealed class ForeignProject : IReadOnlyProject
 		{
 			public string GetUSFM(int bookNum, int chapterNum) => "";
+			public IBiblicalTermRenderings GetBiblicalTermRenderings(IBiblicalTerm term, bool fallbackToGuesses) => null;
 		}
 
 		private sealed class ForeignLock : IWriteLock

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using Paratext.Data.Terms;
 using Paratext.PluginInterfaces;
@@ -101,6 +102,17 @@ namespace Paratext.Data.Plugins
 		public string GetUSFM(int bookNum, int chapterNum)
 		{
 			return ScrText.GetText(new VerseRef(bookNum, chapterNum, 0, ScrText.Settings.Versification), true, true);
+		}
+
+		/// <inheritdoc />
+		public IBiblicalTermRenderings GetBiblicalTermRenderings(IBiblicalTerm term, bool fallbackToGuesses)
+		{
+			Term libTerm = term.Convert();
+			TermRendering rendering = TermRenderings.GetTermRenderings(ScrText).GetRendering(libTerm.Id);
+			if (rendering != null && rendering.HasRenderingsDefined)
+				return new BiblicalTermRenderings(libTerm.Lemma, rendering.Guess, rendering.RenderingsEntries.ToList());
+			List<string> guesses = fallbackToGuesses ? RenderingsGuesserFactory?.Invoke(ScrText)?.GetGuessesForTerm(libTerm) : null;
+			return new BiblicalTermRenderings(libTerm.Lemma, true, guesses ?? new List<string>());
 		}
 		#endregion
 
