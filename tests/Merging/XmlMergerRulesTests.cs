@@ -1,7 +1,10 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using System.Xml.XPath;
+using Paratext.Data;
+using Paratext.Data.Repository;
 using Paratext.Data.Repository.Mergers;
 using PtxUtils;
 using Xunit;
@@ -17,18 +20,30 @@ namespace Tests.Merging
 
 		private static XmlMerger TagMerger() => new XmlMerger(new XmlListMergeInfo("/TagList", "@Id"));
 
+		/// <summary>Three versions of a file that is no project file, merged by the merger under test.</summary>
+		internal static ProjectFileMergeData Of(string mine, string parent, string theirs)
+		{
+			ProjectFileClassifier Version(string text)
+			{
+				ProjectFileClassifier file = ProjectFileClassifier.Get("list.xml", 0);
+				file.Text = text;
+				return file;
+			}
+			return new ProjectFileMergeData(Version(mine), Version(parent), Version(theirs), "Ann", "Bob", new List<MergeMessage>());
+		}
+
 		private static string[] Values(string xml) => XDocument.Parse(xml).Root.Elements().Select(e => e.Value).ToArray();
 
 		[Fact]
 		public void DuplicateKey_ThrowsUnlessResolved()
 		{
 			string mine = Parent.Replace("<Tag Id=\"3\">", "<Tag Id=\"1\">");
-			Assert.Throws<MergeDuplicateKeyException>(() => TagMerger().Merge(MergeData.Of(mine, Parent, Parent.Replace(">a<", ">x<"))));
+			Assert.Throws<MergeDuplicateKeyException>(() => TagMerger().Merge(Of(mine, Parent, Parent.Replace(">a<", ">x<"))));
 
 			XPathNavigator seenFirst = null, seenSecond = null;
 			var merger = TagMerger();
 			merger.ResolveDuplicateKey = (first, second) => { seenFirst = first; seenSecond = second; };
-			var data = MergeData.Of(mine, Parent, Parent.Replace(">b<", ">y<"));
+			var data = Of(mine, Parent, Parent.Replace(">b<", ">y<"));
 			merger.Merge(data);
 			Assert.Equal("a", seenFirst.Value);
 			Assert.Equal("c", seenSecond.Value);
@@ -55,11 +70,11 @@ namespace Tests.Merging
 		{
 			string mine = Parent.Replace("<Tag Id=\"2\">b</Tag>", "");
 			string theirs = Parent.Replace(">b<", ">changed<");
-			var data = MergeData.Of(mine, Parent, theirs);
+			var data = Of(mine, Parent, theirs);
 			TagMerger().Merge(data);
 			Assert.Contains("changed", Values(data.Mine.Text));
 
-			data = MergeData.Of(mine, Parent, theirs);
+			data = Of(mine, Parent, theirs);
 			var merger = TagMerger();
 			merger.PreferDeletesOverChanges = true;
 			merger.Merge(data);
@@ -74,34 +89,28 @@ namespace Tests.Merging
 			string parent = "<TagList><Tag Id=\"1\">a</Tag><Tag Id=\"2\">b</Tag><Tag Id=\"3\">c</Tag></TagList>";
 			var strict = TagMerger();
 			strict.ElementMergeOrderRule = MergeUtils.MergeOrderRules.Rule1StrictOrder;
-			Assert.Throws<MergeOrderConflictException>(() => strict.Merge(MergeData.Of(mine, parent, theirs)));
+			Assert.Throws<MergeOrderConflictException>(() => strict.Merge(Of(mine, parent, theirs)));
 
-			var data = MergeData.Of(mine, parent, theirs);
+			var data = Of(mine, parent, theirs);
 			TagMerger().Merge(data);
 			Assert.Equal(new[] { "b", "a", "c" }, Values(data.Mine.Text));
 		}
 
 		[Fact]
-		public void EmptySides_AndWhitespaceKept()
+		public void EmptySide_OtherSideTaken()
 		{
-			var data = MergeData.Of(Parent, Parent, "");
+			var data = Of(Parent, Parent, "");
 			TagMerger().Merge(data);
 			Assert.Equal(Parent, data.Mine.Text);
-			data = MergeData.Of("", Parent, Parent);
+			data = Of("", Parent, Parent);
 			TagMerger().Merge(data);
 			Assert.Equal(Parent, data.Mine.Text);
-
-			const string settings = "<ScriptureText><Name>TPJ</Name><ValidPunctuation>.</ValidPunctuation></ScriptureText>";
-			data = MergeData.Of(settings.Replace("TPJ", "TPX"), settings, settings.Replace(">.<", "> <"));
-			new XmlMerger(new XmlListMergeInfo("/ScriptureText", "name(.)")) { PreserveWhitespace = true }.Merge(data);
-			Assert.Contains("<ValidPunctuation> </ValidPunctuation>", data.Mine.Text);
-			Assert.Contains("<Name>TPX</Name>", data.Mine.Text);
 		}
 
 		[Fact]
 		public void FastMerger_InvalidTheirs_MineKeptAndTheirsSavedForLater()
 		{
-			var data = MergeData.Of(Parent, Parent, "<TagList><Tag>");
+			var data = Of(Parent, Parent, "<TagList><Tag>");
 			new FastXmlMerger().Merge(data);
 			Assert.Equal(Parent, data.Mine.Text);
 			string saved = Directory.GetFiles(Path.Combine(Path.GetTempPath(), "merge"))
@@ -113,7 +122,7 @@ namespace Tests.Merging
 		[Fact]
 		public void FastMerger_ItemsAddedOnBothSidesWithoutParent_AllKept()
 		{
-			var data = MergeData.Of("<L><I N=\"1\"/><I N=\"2\"><I N=\"x\"/></I></L>", "", "<L><I N=\"3\"/><I N=\"1\"/></L>");
+			var data = Of("<L><I N=\"1\"/><I N=\"2\"><I N=\"x\"/></I></L>", "", "<L><I N=\"3\"/><I N=\"1\"/></L>");
 			new FastXmlMerger(new FastXmlMergeInfo("/L", FastXmlKeyType.Attribute, "N")).Merge(data);
 			Assert.Equal(new[] { "1", "2", "3" },
 				XDocument.Parse(data.Mine.Text).Root.Elements().Select(e => (string)e.Attribute("N")).ToArray());

@@ -7,7 +7,7 @@ namespace PtxUtils
 {
 	/// <summary>
 	/// A dictionary that XmlSerializer can write and read: each pair is an "item" element holding
-	/// a "key" and a "value" element.
+	/// the key's element and then the value's element.
 	/// </summary>
 	[XmlRoot("dictionary")]
 	public class SerializableDictionary<TKey, TValue> : Dictionary<TKey, TValue>, IXmlSerializable
@@ -36,12 +36,8 @@ namespace PtxUtils
 			while (reader.NodeType != XmlNodeType.EndElement)
 			{
 				reader.ReadStartElement("item");
-				reader.ReadStartElement("key");
 				var key = (TKey)keySerializer.Deserialize(reader);
-				reader.ReadEndElement();
-				reader.ReadStartElement("value");
 				var value = (TValue)valueSerializer.Deserialize(reader);
-				reader.ReadEndElement();
 				reader.ReadEndElement();
 				this[key] = value;
 				reader.MoveToContent();
@@ -59,12 +55,8 @@ namespace PtxUtils
 			foreach (var pair in this)
 			{
 				writer.WriteStartElement("item");
-				writer.WriteStartElement("key");
 				keySerializer.Serialize(writer, pair.Key);
-				writer.WriteEndElement();
-				writer.WriteStartElement("value");
 				valueSerializer.Serialize(writer, pair.Value);
-				writer.WriteEndElement();
 				writer.WriteEndElement();
 			}
 		}
