@@ -94,7 +94,7 @@ namespace Tests.Checking
 			using (var project = new TestProject())
 			{
 				File.WriteAllText(Path.Combine(project.Dir, ProjectLicense.licenseFileName),
-					"{\"signature\":\"AAAA\",\"licensedToParatextId\":\"" + TestProject.Id + "\",\"type\":\"translator\"}");
+					"{\"signature\":\"AAAA\",\"licensedToParatextId\":\"" + project.Id + "\",\"type\":\"translator\"}");
 				var e = Assert.Throws<TypeInitializationException>(() => new ProjectLicense(project.Open()));
 				Assert.IsAssignableFrom<CryptographicException>(e.InnerException);
 			}

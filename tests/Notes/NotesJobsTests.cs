@@ -174,7 +174,7 @@ namespace Tests.Notes
 				string dir2 = Path.Combine(project.Folder, "TP2");
 				Directory.CreateDirectory(dir2);
 				File.WriteAllText(Path.Combine(dir2, "Settings.xml"), File.ReadAllText(Path.Combine(project.Dir, "Settings.xml"))
-					.Replace("TPJ", "TP2").Replace(TestProject.Id, "1123456789abcdef0123456789abcdef01234567"));
+					.Replace("TPJ", "TP2").Replace(project.Id, "1123456789abcdef0123456789abcdef01234567"));
 				File.Copy(Path.Combine(project.Dir, "01GENTPJ.SFM"), Path.Combine(dir2, "01GENTP2.SFM"));
 				ScrTextCollection.Initialize(project.Folder);
 				ScrText ann = project.Open();

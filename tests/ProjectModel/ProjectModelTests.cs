@@ -14,11 +14,11 @@ namespace Tests.ProjectModel
 		[Fact]
 		public void ProjectsFolderFindsProjectByNameAndIdAndSkipsFolderWithoutSettings()
 		{
-			using (new TestProject())
+			using (var project = new TestProject())
 			{
 				ScrText byName = ScrTextCollection.Find("TPJ");
 				Assert.Equal("Test project", byName.FullName);
-				Assert.Same(byName, ScrTextCollection.FindById(HexId.FromStr(TestProject.Id), null, false, false, true));
+				Assert.Same(byName, ScrTextCollection.FindById(HexId.FromStr(project.Id), null, false, false, true));
 				Assert.Null(ScrTextCollection.Find("NotAProject"));
 				Assert.Single(ScrTextCollection.ScrTexts(IncludeProjects.AllAccessible));
 			}

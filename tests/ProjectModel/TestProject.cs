@@ -12,7 +12,8 @@ namespace Tests.ProjectModel
 	/// </summary>
 	public sealed class TestProject : IDisposable
 	{
-		public const string Id = "0123456789abcdef0123456789abcdef01234567";
+		/// <summary>A new id for each project, so that no lock or cached file of one test reaches another.</summary>
+		public readonly string Id = HexId.CreateNew().ToString();
 		public const string Genesis = "\\id GEN Test\r\n\\c 1\r\n\\p\r\n\\v 1 In the beginning.\r\n\\v 2 The earth.\r\n\\c 2\r\n\\p\r\n\\v 1 Thus.\r\n";
 		public static readonly ParatextUser Ann = new ParatextUser("Ann", false);
 

@@ -149,7 +149,7 @@ namespace Tests.Repository
 			const string otherId = "1123456789abcdef0123456789abcdef01234567";
 			Directory.CreateDirectory(otherRepo);
 			File.WriteAllText(Path.Combine(otherRepo, "Settings.xml"),
-				File.ReadAllText(Path.Combine(project.Dir, "Settings.xml")).Replace("TPJ", "TPK").Replace(TestProject.Id, otherId));
+				File.ReadAllText(Path.Combine(project.Dir, "Settings.xml")).Replace("TPJ", "TPK").Replace(project.Id, otherId));
 			File.WriteAllText(Path.Combine(otherRepo, "01GENTPK.SFM"), TestProject.Genesis);
 			Hg.Default.Init(otherRepo);
 			Hg.Default.AddRemove(otherRepo);

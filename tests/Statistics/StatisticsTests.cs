@@ -72,7 +72,7 @@ namespace Tests.Statistics
 			string srcDir = Path.Combine(project.Folder, "SRC");
 			Directory.CreateDirectory(srcDir);
 			File.WriteAllText(Path.Combine(srcDir, "Settings.xml"), File.ReadAllText(Path.Combine(project.Dir, "Settings.xml"))
-				.Replace("TPJ", "SRC").Replace(TestProject.Id, srcId));
+				.Replace("TPJ", "SRC").Replace(project.Id, srcId));
 			File.WriteAllText(Path.Combine(srcDir, "01GENSRC.SFM"), Book(src));
 			ScrTextCollection.Initialize(project.Folder);
 		}
@@ -155,7 +155,7 @@ namespace Tests.Statistics
 				Corpus built = Paratext.Data.Linguistics.Paratext.CreateCorpus(scrText, cacheDir);
 				Corpus cached = Paratext.Data.Linguistics.Paratext.CreateCorpus(scrText, cacheDir);
 
-				Assert.True(File.Exists(Path.Combine(cacheDir, TestProject.Id + ".dat")));
+				Assert.True(File.Exists(Path.Combine(cacheDir, project.Id + ".dat")));
 				Assert.Equal(37, built.Verses.Count); // GEN and EXO 1:1
 				Assert.Equal("GEN 1:1", built.Verses[0].VerseRef);
 				Assert.Equal(built.LastModified, cached.LastModified);

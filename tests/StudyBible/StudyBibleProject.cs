@@ -22,7 +22,7 @@ namespace Tests.StudyBible
 			File.WriteAllText(Path.Combine(Dir, "Settings.xml"), "<ScriptureText><Name>SBA</Name><Guid>" +
 				Guid.NewGuid().ToString("N") + "01234567</Guid><Versification>4</Versification>" +
 				"<FileNamePostPart>SBA.SFM</FileNamePostPart><Encoding>65001</Encoding>" +
-				"<TranslationInfo>StudyBibleAdditions:TPJ:" + TestProject.Id + "</TranslationInfo></ScriptureText>");
+				"<TranslationInfo>StudyBibleAdditions:TPJ:" + Base.Id + "</TranslationInfo></ScriptureText>");
 			ScrTextCollection.Initialize(Base.Folder);
 		}
 
