@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Paratext.Data;
+using Paratext.Data.Users;
 using Paratext.Data.Filters;
 using Paratext.Data.ProjectProgress;
 using SIL.Scripture;
@@ -154,6 +155,13 @@ namespace Tests.Filters
 				adapter.Initialize();
 				Assert.Equal("First", adapter.CurrentLocationFilter.Description);
 				Assert.Equal("GEN 2:1, GEN 3:1, EXO 1:1", Accepted(adapter));
+
+				// Chapters I can edit: Ann may edit GEN 2 only.
+				var permissions = (ProjectPermissionManager)scrText.Permissions;
+				permissions.CreateUser("Ann", UserRoles.TeamMember);
+				permissions.SetPermission("Ann", 1, 2, ScrVers.English, PermissionSet.Manual, true);
+				adapter.FactoryLocationFilter = FactoryLocationFilterType.AssignedToMe;
+				Assert.Equal("GEN 2:1", Accepted(adapter));
 			}
 		}
 

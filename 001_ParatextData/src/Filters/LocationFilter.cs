@@ -749,9 +749,8 @@ namespace Paratext.Data.Filters
 					return true;
 
 				var bbbccc = editableBBBCCCMap[scrTextId];
-				// Both lookups pass values whose scale differs from the stored BBBCCC000 and
-				// BBB000000 keys, so they rely on how VerseRef reports BookNum and BBBCCC.
-				return (bbbccc.Contains(verseRef.BookNum) || bbbccc.Contains(verseRef.BBBCCC));
+				// The keys are BBB000000 for a whole book and BBBCCC000 for a chapter.
+				return (bbbccc.Contains(verseRef.BookNum * 1000000) || bbbccc.Contains(verseRef.BBBCCC * 1000));
 			}
 		}
 	}
