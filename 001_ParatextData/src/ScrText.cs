@@ -141,7 +141,7 @@ namespace Paratext.Data
 		/// <summary>The path of a book's file.</summary>
 		public string BookFilePath(int bookNum)
 		{
-			return Path.Combine(Directory, Settings.BookFileName(bookNum));
+			return Settings.BookFileName(bookNum, true);
 		}
 
 		/// <summary>

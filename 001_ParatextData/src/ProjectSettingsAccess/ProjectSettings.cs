@@ -128,13 +128,15 @@ namespace Paratext.Data.ProjectSettingsAccess
 
 		/// <summary>
 		/// The file name of a book: FileNamePrePart, then FileNameBookNameForm with its book
-		/// number ("41") and book id ("MAT") put in, then FileNamePostPart.
+		/// number ("41") and book id ("MAT") put in, then FileNamePostPart; with
+		/// <paramref name="fullPath"/>, its full path in the project's folder.
 		/// </summary>
-		public string BookFileName(int bookNum)
+		public string BookFileName(int bookNum, bool fullPath = false)
 		{
 			string form = GetSetting("FileNameBookNameForm", "41MAT");
 			string name = form.Replace("MAT", Canon.BookNumberToId(bookNum)).Replace("41", BookFileNumber(bookNum));
-			return GetSetting("FileNamePrePart", "") + name + GetSetting("FileNamePostPart", ".SFM");
+			name = GetSetting("FileNamePrePart", "") + name + GetSetting("FileNamePostPart", ".SFM");
+			return fullPath ? Path.Combine(scrText.Directory, name) : name;
 		}
 
 		/// <summary>The project's translation kind and base project.</summary>
@@ -283,15 +285,6 @@ namespace Paratext.Data.ProjectSettingsAccess
 		public string LdmlFileName => LanguageID.Id + ".ldml";
 
 		/// <summary>
-		/// The file name of a book as <see cref="BookFileName(int)"/>; with
-		/// <paramref name="fullPath"/>, its full path in the project's folder.
-		/// </summary>
-		public string BookFileName(int bookNum, bool fullPath)
-		{
-			return fullPath ? Path.Combine(scrText.Directory, BookFileName(bookNum)) : BookFileName(bookNum);
-		}
-
-		/// <summary>
 		/// Code pages of text encodings, to compare with <see cref="Encoder"/>.
 		/// </summary>
 		public static class Encode
@@ -306,7 +299,7 @@ namespace Paratext.Data.ProjectSettingsAccess
 		public ScrText ScrText => scrText;
 
 		/// <summary>
-		/// The number of the book whose file (as <see cref="BookFileName(int)"/> names it, case
+		/// The number of the book whose file (as <see cref="BookFileName"/> names it, case
 		/// ignored) is <paramref name="fileName"/> (its folder ignored); 0 when it is no book's file.
 		/// </summary>
 		public int GetBookNumberFromFilename(string fileName)
