@@ -6,13 +6,12 @@ namespace Paratext.Data.Users
 	public class ParatextUser : IUser
 	{
 		/// <summary>
-		/// Creates a user; <paramref name="isDummy"/> marks one made up by the program rather
-		/// than registered.
+		/// Creates a user (<paramref name="isDummy"/>, true for one made up by the program, is not kept:
+		/// such a user is a <see cref="DummyParatextUser"/>).
 		/// </summary>
 		public ParatextUser(string userName, bool isDummy)
 		{
 			Name = userName;
-			IsDummy = isDummy;
 		}
 
 		/// <summary>
@@ -23,12 +22,7 @@ namespace Paratext.Data.Users
 		/// <summary>
 		/// The user's e-mail address, empty when unknown.
 		/// </summary>
-		public string EmailAddress { get; set; } = "";
-
-		/// <summary>
-		/// True for a user made up by the program.
-		/// </summary>
-		public bool IsDummy { get; }
+		public string EmailAddress { get; } = "";
 
 		/// <summary>
 		/// Users are equal when their names are.
