@@ -212,7 +212,7 @@ namespace Paratext.Data.Users
 		/// </summary>
 		public bool CanEdit(PermissionType type)
 		{
-			return !RoleAlwaysReadonly(GetRole(null));
+			return CanEdit(type, null);
 		}
 
 		/// <summary>
