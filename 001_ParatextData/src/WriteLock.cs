@@ -28,11 +28,6 @@ namespace Paratext.Data
 		void ReleaseAndNotify(WriteScope subscope = null);
 
 		/// <summary>
-		/// Tells listeners that the data of the whole scope changed; the lock stays held.
-		/// </summary>
-		void NotifyChange();
-
-		/// <summary>
 		/// Tells listeners that the data of <paramref name="writeScope"/> changed; it must lie
 		/// within the lock's scope.
 		/// </summary>
