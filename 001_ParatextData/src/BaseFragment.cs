@@ -8,13 +8,12 @@ namespace Paratext.Data
 	public abstract class BaseFragment : IFragment
 	{
 		/// <summary>
-		/// A fragment of the given text at the given USFM offset, from the given node.
+		/// A fragment of the given text at the given USFM offset, from the given node (not kept).
 		/// </summary>
 		protected BaseFragment(string text, int offset, XPathNavigator nav)
 		{
 			Text = text;
 			Offset = offset;
-			Navigator = nav;
 		}
 
 		/// <summary>The text as written in the USFM.</summary>
@@ -22,9 +21,6 @@ namespace Paratext.Data
 
 		/// <summary>The offset of the text in the USFM.</summary>
 		public int Offset { get; }
-
-		/// <summary>The USX node the text comes from.</summary>
-		public XPathNavigator Navigator { get; }
 
 		/// <summary>True when the text is a text node (not an attribute value).</summary>
 		public abstract bool FragmentInTextNode { get; }

@@ -1,5 +1,3 @@
-using System.Xml.XPath;
-
 namespace Paratext.Data
 {
 	/// <summary>
@@ -13,9 +11,6 @@ namespace Paratext.Data
 
 		/// <summary>The offset of the text in the USFM.</summary>
 		int Offset { get; }
-
-		/// <summary>The USX node the text comes from.</summary>
-		XPathNavigator Navigator { get; }
 
 		/// <summary>True when the text is a text node (not an attribute value).</summary>
 		bool FragmentInTextNode { get; }
