@@ -10,10 +10,6 @@ namespace Paratext.Data.RegistryServerAccess
 		/// <summary>A resource, licensed with its distribution.</summary>
 		Resource,
 		/// <summary>The licence could not be read.</summary>
-		Inaccessible,
-		/// <summary>A licence for translating.</summary>
-		Translator,
-		/// <summary>A licence for publishing.</summary>
-		Publisher
+		Inaccessible
 	}
 }

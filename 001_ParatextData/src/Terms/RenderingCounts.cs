@@ -47,11 +47,6 @@ namespace Paratext.Data.Terms
 		}
 
 		/// <summary>
-		/// Gets the count of terms that are handled (Found or Denied) in this current Project
-		/// </summary>
-		public int Handled => Found + Denied;
-
-		/// <summary>
 		/// Gets the total number of Biblical Terms
 		/// </summary>
 		public int Total => Found + Denied + Missing;

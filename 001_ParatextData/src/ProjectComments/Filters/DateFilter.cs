@@ -54,11 +54,6 @@ namespace Paratext.Data.ProjectComments.Filters
             get { return endDate; }
         }
 
-        public DateTimeOffset EndDateEndOfDay
-        {
-            get { return endDateEndOfDay; }
-        }
-
         public override int Priority
         {
             get { return 60; }
