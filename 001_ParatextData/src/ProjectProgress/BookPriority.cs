@@ -62,14 +62,7 @@ namespace Paratext.Data.ProjectProgress
 		{
 			if (AllChaptersSelected)
 				return Enumerable.Range(1, System.Math.Max(lastChapter, 0)).ToList();
-			var chapters = new List<int>();
-			foreach (string range in SelectedChapters.Split(','))
-			{
-				string[] parts = range.Split('-');
-				int first = int.Parse(parts[0]);
-				chapters.AddRange(Enumerable.Range(first, int.Parse(parts[parts.Length - 1]) - first + 1));
-			}
-			return chapters;
+			return ListUtils.ParseIntegerList(SelectedChapters);
 		}
 
 		/// <summary>
