@@ -11,7 +11,7 @@ namespace NetLoc
 		/// <summary>
 		/// The localizer of the application.
 		/// </summary>
-		public static Localizer Default { get; set; } = new Localizer("en");
+		public static Localizer Default { get; } = new Localizer("en");
 
 		/// <summary>
 		/// Creates a localizer for the given language, with no translations loaded.

@@ -306,7 +306,7 @@ namespace PtxUtils
 		/// cantillation marks and meteg, which the terms lists don't have. The language is not
 		/// used by these rules.
 		/// </summary>
-		public static string NormalizeLemma(string lemma, string language = null, bool lemmaIsFromER = false)
+		public static string NormalizeLemma(string lemma, string language, bool lemmaIsFromER = false)
 		{
 			if (string.IsNullOrEmpty(lemma))
 				return lemma;

@@ -4,7 +4,7 @@ namespace PtxUtils.Progress
 	/// One task of the progress manager: its text, steps and whether it was cancelled. Ending
 	/// (Dispose) takes it off the manager's tasks of this thread.
 	/// </summary>
-	internal sealed class ProgressSession : IProgressSession, IIndefiniteProgressSession
+	internal sealed class ProgressSession : IProgressSession
 	{
 		private readonly Progress manager;
 		private bool cancelled;
@@ -50,19 +50,11 @@ namespace PtxUtils.Progress
 		/// <summary>
 		/// One step further (val negative), or val steps further.
 		/// </summary>
-		public void Incr(int val = -1)
+		public void Incr(int val)
 		{
 			Value += val < 0 ? 1 : val;
 			if (Max > Min && Value > Max)
 				Value = Max;
-		}
-
-		/// <summary>
-		/// One step further.
-		/// </summary>
-		public void Incr()
-		{
-			Incr(-1);
 		}
 
 		/// <summary>
