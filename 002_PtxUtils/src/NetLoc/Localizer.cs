@@ -24,7 +24,7 @@ namespace NetLoc
 		/// <summary>
 		/// The language of the UI.
 		/// </summary>
-		public LocLanguage LocLanguage { get; private set; }
+		public LocLanguage LocLanguage { get; }
 
 		/// <summary>
 		/// The id of the language of the UI.
