@@ -11,7 +11,7 @@ namespace NetLoc
 		/// <summary>
 		/// The localizer of the application.
 		/// </summary>
-		public static Localizer Default { get; set; } = new Localizer("en");
+		public static Localizer Default { get; } = new Localizer("en");
 
 		/// <summary>
 		/// Creates a localizer for the given language, with no translations loaded.
@@ -24,7 +24,7 @@ namespace NetLoc
 		/// <summary>
 		/// The language of the UI.
 		/// </summary>
-		public LocLanguage LocLanguage { get; private set; }
+		public LocLanguage LocLanguage { get; }
 
 		/// <summary>
 		/// The id of the language of the UI.
