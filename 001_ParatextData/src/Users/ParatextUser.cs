@@ -6,12 +6,13 @@ namespace Paratext.Data.Users
 	public class ParatextUser : IUser
 	{
 		/// <summary>
-		/// Creates a user (<paramref name="isDummy"/>, true for one made up by the program, is not kept:
-		/// such a user is a <see cref="DummyParatextUser"/>).
+		/// Creates a user; <paramref name="isDummy"/> marks one made up by the program rather
+		/// than registered.
 		/// </summary>
 		public ParatextUser(string userName, bool isDummy)
 		{
 			Name = userName;
+			IsDummy = isDummy;
 		}
 
 		/// <summary>
@@ -22,7 +23,12 @@ namespace Paratext.Data.Users
 		/// <summary>
 		/// The user's e-mail address, empty when unknown.
 		/// </summary>
-		public string EmailAddress { get; } = "";
+		public string EmailAddress { get; set; } = "";
+
+		/// <summary>
+		/// True for a user made up by the program.
+		/// </summary>
+		public bool IsDummy { get; }
 
 		/// <summary>
 		/// Users are equal when their names are.
