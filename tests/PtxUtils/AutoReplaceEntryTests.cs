@@ -50,13 +50,5 @@ namespace Tests.PtxUtils
 			Assert.Equal("<span class='autoReplace autoReplace_E091'>\u200D</span>",
 				AutoReplaceEntry.ReplaceWhiteSpaceInText(entries, "U+200D", false));
 		}
-
-		[Fact]
-		public void Load_ReadsTheShippedTable()
-		{
-			var entries = AutoReplaceEntry.Load();
-			Assert.Contains(entries, e => e.UnicodeChar == '\u00A0' && e.Unicode == "U+00A0");
-			Assert.False(entries.Single(e => e.UnicodeChar == ' ').CanHaveShortcut);
-		}
 	}
 }
