@@ -413,7 +413,7 @@ namespace Paratext.Data
                     }
                     else
                     {
-                        throw new WebException("Unexpected status code on response", WebExceptionStatus.ProtocolError);
+                        throw new WebException("Unexpected status code on response (" + (int)this.StatusCode + ")", WebExceptionStatus.ProtocolError);
                     }
                 }
                 else if (messageLine.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase))
