@@ -68,20 +68,21 @@ namespace SIL.Scripture
 		}
 
 		/// <summary>
-		/// Creates a reference from a BBBCCCVVV number, in the English versification.
+		/// Creates a reference from a BBBCCCVVV number, in the English versification. A number out of
+		/// range gives a reference that is not <see cref="Valid"/>.
 		/// </summary>
-		/// <exception cref="VerseRefException">The book, chapter or verse is out of range.</exception>
 		public VerseRef(int bbbcccvvv) : this(bbbcccvvv, ScrVers.English)
 		{
 		}
 
 		/// <summary>
-		/// Creates a reference from a BBBCCCVVV number (book * 1000000 + chapter * 1000 + verse).
+		/// Creates a reference from a BBBCCCVVV number (book * 1000000 + chapter * 1000 + verse). A
+		/// number out of range gives a reference that is not <see cref="Valid"/>.
 		/// </summary>
-		/// <exception cref="VerseRefException">The book, chapter or verse is out of range.</exception>
 		public VerseRef(int bbbcccvvv, ScrVers versification)
-			: this(bbbcccvvv / 1000000, bbbcccvvv / 1000 % 1000, bbbcccvvv % 1000, versification)
 		{
+			this.versification = versification;
+			SetVerse(bbbcccvvv, "");
 		}
 
 		/// <summary>

@@ -128,6 +128,14 @@ namespace Tests.Plugins
 		}
 
 		[Fact]
+		public void PluginReferenceToABookOutsideTheCanonIsRefused()
+		{
+			IVersification english = host.GetStandardVersification(StandardScrVersType.English);
+
+			Assert.Throws<ParatextPluginException>(() => PluginUtils.Convert(new ForeignVerseRef(200001001, english)));
+		}
+
+		[Fact]
 		public void TermsSelectionsAndForeignObjectsConvert()
 		{
 			IBiblicalTerm term = host.GetBiblicalTermList(BiblicalTermListType.Major).First();
