@@ -54,6 +54,11 @@ namespace Paratext.Data.ProjectComments.Filters
             get { return endDate; }
         }
 
+        public DateTimeOffset EndDateEndOfDay
+        {
+            get { return endDateEndOfDay; }
+        }
+
         public override int Priority
         {
             get { return 60; }

@@ -173,5 +173,19 @@ namespace Paratext.Data.ProjectComments.Filters
 			return user == "Team" ? teamStr :
 				user == "" ? unassignedStr : user;
 		}
+
+		/// <summary>
+		/// Converts from localized display name back to username token (swapping out "" and "Team" tokens)
+		/// </summary>
+		[StableAPI]
+		public static string GetUsernameFromLocalized(string localizedUser)
+		{
+			// Null or empty input gives null, not the empty unassigned token; only the localized
+			// unassigned label maps back to "".
+			if (String.IsNullOrEmpty(localizedUser))
+				return null;
+			return localizedUser == teamStr ? "Team" :
+				localizedUser == unassignedStr ? "" : localizedUser;
+		}
 	}
 }
