@@ -119,6 +119,28 @@ namespace Tests.Notes
 		}
 
 		[Fact]
+		public void ConflictThatCannotBeMergedLeavesTheVerse()
+		{
+			using (var project = new TestProject())
+			{
+				ScrText ann = project.Open();
+				var manager = CommentManager.Get(ann);
+				// Both sides changed "beginning", to "start" and to "origin": there is no merged text.
+				var conflict = new Comment(ann.User) { Thread = "conflict2", VerseRefStr = "GEN 1:1", Type = NoteType.Conflict };
+				var doc = new System.Xml.XmlDocument { PreserveWhitespace = true };
+				doc.LoadXml("<Contents><language><p>\\v 1 In the <strikethrough>beginning</strikethrough><bold>start</bold>.</p></language></Contents>");
+				conflict.Contents = doc.DocumentElement;
+				conflict.AcceptedChangeXmlStr = "<language><p>\\v 1 In the <strikethrough>beginning</strikethrough><bold>origin</bold>.</p></language>";
+				manager.AddComment(conflict);
+
+				CommentEditHelper.SaveEdits(null, manager, manager.FindThread("conflict2"), new ThreadEditState { ConflictResolution = "merged" }, true, out _, out _);
+				Assert.Contains("\\v 1 In the beginning.", ann.GetText(new VerseRef("GEN 1:1", ann.Settings.Versification), true, true));
+				Assert.NotEqual("merged", manager.FindThread("conflict2").LastComment.ConflictResolutionAction);
+				CommentManager.RemoveCommentManager(ann);
+			}
+		}
+
+		[Fact]
 		public void ContentsToAndFromHtml()
 		{
 			using (var project = new TestProject())

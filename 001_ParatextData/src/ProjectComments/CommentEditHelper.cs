@@ -464,9 +464,11 @@ namespace Paratext.Data.ProjectComments
 			int iVerseEnd = text.IndexOf("\\v ", iLoc + 1, StringComparison.Ordinal);
 			if (iVerseEnd == -1)
 				iVerseEnd = text.Length;
-			// GetMergedUsfm returns null on a mismatch, and string concatenation treats null as
-			// empty, so the verse span is then removed.
+			// GetMergedUsfm returns null when the texts can't be merged; the verse is then left as
+			// it is and no resolution action is recorded.
 			string mergedText = GetMergedUsfm(thread);
+			if (mergedText == null)
+				return;
 			text = text.Substring(0, iLoc) + mergedText + text.Substring(iVerseEnd);
 			scrChange.PutText(vChange.BookNum, vChange.ChapterNum, true, text, null);
 			thread.LastComment.ConflictResolutionAction = "merged";
