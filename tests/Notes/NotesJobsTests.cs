@@ -264,6 +264,32 @@ namespace Tests.Notes
 		}
 
 		[Fact]
+		public void TagAndDatePartsOfANotesFilterWorkThroughTheAdapter()
+		{
+			using (var project = new TestProject())
+			{
+				ScrText ann = project.Open();
+				var tags = CommentTags.Get(ann);
+				tags.AddOrUpdate(new CommentTag("Grammar", "04grammar1"));
+				tags.Save();
+				var grammar = tags.GetAllTags().Single(t => t.Name == "Grammar");
+				var plain = NewThread(ann, "Plain");
+				var tagged = NewThread(ann, "Tagged");
+				tagged.Comments[0].TagsAddedIds = new[] { grammar.Id };
+
+				using (var adapter = new ThreadFilterSelectionAdapter(ann))
+				{
+					var filter = new CompoundFilter<CommentThread>(false, null, "Grammar today", new TagFilter(new List<ScrText> { ann }, grammar),
+						new DateFilter(DateFilter.DateTypes.Created, DateTimeOffset.Now.Date, DateTimeOffset.Now.Date));
+					adapter.SetCompoundFilter(filter);
+					Assert.Equal(new[] { tagged.Id }, new[] { plain, tagged }.Where(adapter.Accept).Select(t => t.Id));
+					Assert.Equal(filter, adapter.ConvertToFilter(adapter.ConvertFromFilter(filter)));
+				}
+				CommentManager.RemoveCommentManager(ann);
+			}
+		}
+
+		[Fact]
 		public void CopiesAndFilesOfAnotherUserAreNotLoaded()
 		{
 			using (var project = new TestProject())

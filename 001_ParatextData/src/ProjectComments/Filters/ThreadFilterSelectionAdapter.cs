@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using NetLoc;
 using Paratext.Data.Filters;
@@ -9,13 +10,15 @@ namespace Paratext.Data.ProjectComments.Filters
 {
 	/// <summary>
 	/// Adapts the note-thread filters (status, user, tag, date, text) and the location filters to the
-	/// threads of a project; a custom filter keeps its status, text and user parts as settings.
+	/// threads of a project; a custom filter keeps its status, text, user, tag and date parts as settings.
 	/// </summary>
 	public class ThreadFilterSelectionAdapter : FilterSelectionAdapter<CommentThread>
 	{
 		private const string statusKey = "status";
 		private const string textKey = "text";
 		private const string userKey = "user";
+		private const string tagKey = "tag";
+		private const string dateKey = "date";
 
 		/// <summary>
 		/// Creates an adapter over the threads of one project.
@@ -63,7 +66,8 @@ namespace Paratext.Data.ProjectComments.Filters
 
 		/// <summary>
 		/// Settings: "status" (a StatusTypes name), "text" (the search text), "user" (action, then
-		/// the user names, separated by '|').
+		/// the user names), "tag" (icon and name of each tag), "date" (a DateTypes name, then the
+		/// start and end dates), the parts separated by '|'.
 		/// </summary>
 		public override CompoundFilter<CommentThread> ConvertToFilter(CustomCompoundFilter filter)
 		{
@@ -83,12 +87,23 @@ namespace Paratext.Data.ProjectComments.Filters
 						components.Add(new UserFilter((UserFilter.UserActionType)Enum.Parse(typeof(UserFilter.UserActionType), parts[0]),
 							parts.Skip(1).ToList()));
 						break;
+					case tagKey:
+						var tagParts = setting.Value.Split('|');
+						components.Add(new TagFilter(scrTexts, Enumerable.Range(0, tagParts.Length / 2)
+							.Select(i => new CommentTag(tagParts[2 * i + 1], tagParts[2 * i])).ToList()));
+						break;
+					case dateKey:
+						var dateParts = setting.Value.Split('|');
+						components.Add(new DateFilter((DateFilter.DateTypes)Enum.Parse(typeof(DateFilter.DateTypes), dateParts[0]),
+							DateTimeOffset.Parse(dateParts[1], null, DateTimeStyles.RoundtripKind),
+							DateTimeOffset.Parse(dateParts[2], null, DateTimeStyles.RoundtripKind)));
+						break;
 				}
 			}
 			return new CompoundFilter<CommentThread>(false, null, filter.Description, components);
 		}
 
-		/// <summary>Keeps the status, text and user parts of a filter (see <see cref="ConvertToFilter"/>).</summary>
+		/// <summary>Keeps the status, text, user, tag and date parts of a filter (see <see cref="ConvertToFilter"/>).</summary>
 		public override CustomCompoundFilter ConvertFromFilter(CompoundFilter<CommentThread> filter)
 		{
 			var customFilter = new CustomCompoundFilter();
@@ -102,7 +117,24 @@ namespace Paratext.Data.ProjectComments.Filters
 			var user = filter.GetFilterComponent<UserFilter>();
 			if (user != null)
 				customFilter.Settings.Add(new FilterSetting(userKey, string.Join("|", new[] { user.UserAction.ToString() }.Concat(user.UserNames))));
+			var tag = filter.GetFilterComponent<TagFilter>();
+			if (tag != null)
+				customFilter.Settings.Add(new FilterSetting(tagKey, string.Join("|", tag.Tags.SelectMany(t => new[] { t.Icon, t.Name }))));
+			var date = filter.GetFilterComponent<DateFilter>();
+			if (date != null)
+				customFilter.Settings.Add(new FilterSetting(dateKey, date.DateType + "|" + date.StartDate.ToString("o") + "|" + date.EndDate.ToString("o")));
 			return customFilter;
+		}
+
+		/// <summary>
+		/// Initializes the thread filters of the compound filter each time a filter is set (a tag
+		/// filter reads the tags of the projects), then tells the listeners.
+		/// </summary>
+		public override void OnFilterChanged()
+		{
+			foreach (ThreadFilter threadFilter in CompoundFilter.ActiveFilters.OfType<ThreadFilter>())
+				threadFilter.Initialize();
+			base.OnFilterChanged();
 		}
 
 		protected override HexId GetScrTextIdForItem(CommentThread item)
