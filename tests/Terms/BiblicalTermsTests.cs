@@ -80,6 +80,22 @@ namespace Tests.Terms
 		}
 
 		[Fact]
+		public void ReferenceLookupSeesTheListReadAgain()
+		{
+			ScrText tpj = ScrTextCollection.Get("TPJ");
+			BiblicalTerms own = BiblicalTerms.GetProjectBiblicalTerms(tpj);
+			Assert.Null(own.GetTermByReference("00100100100004"));
+
+			// Another writer puts the factory list there and releases its lock with notice.
+			WriteLock other = WriteLockManager.Default.ObtainLock(WriteScope.ProjectFile(tpj, "ProjectBiblicalTerms.xml"), "other");
+			File.Copy(BiblicalTerms.GetBiblicalTerms(scrText.Settings).Info.FullPath, Path.Combine(project.Dir, "ProjectBiblicalTerms.xml"));
+			other.ReleaseAndNotify();
+
+			Assert.Equal(4, own.Terms.Count());
+			Assert.Equal("God", own.GetTermByReference("00100100100004").Gloss);
+		}
+
+		[Fact]
 		public void ListIsExportedToAFile()
 		{
 			BiblicalTerms factory = BiblicalTerms.GetBiblicalTerms(scrText.Settings);

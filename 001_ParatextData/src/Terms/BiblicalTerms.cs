@@ -210,16 +210,17 @@ namespace Paratext.Data.Terms
 				btList = ReadXmlFile<BiblicalTermsList>(fileFullPath) ?? new BiblicalTermsList();
 				btList.UpdateIndexDictionary();
 				btList.UpdateTermVersifications();
-				// Clearing the lemma dictionary forces a rebuild after a reload; the reference
-				// dictionary is not cleared here, so it can still reflect the earlier contents.
+				// Clearing both dictionaries forces a rebuild after a reload.
 				lemmaDictionary = null;
+				referenceDictionary = null;
 			}
 
 			protected override void WriteToDisk()
 			{
-				// The lemma dictionary is dropped before writing so later lookups see edits made
+				// The dictionaries are dropped before writing so later lookups see edits made
 				// under the update lock.
 				lemmaDictionary = null;
+				referenceDictionary = null;
 				Memento.SetXml<BiblicalTermsList>(btList, fileFullPath);
 			}
 
@@ -293,11 +294,13 @@ namespace Paratext.Data.Terms
 				// stored file says.
 				btList.Versification = scrText.Settings.Versification;
 				lemmaDictionary = null;
+				referenceDictionary = null;
 			}
 
 			protected override void WriteToDisk()
 			{
 				lemmaDictionary = null;
+				referenceDictionary = null;
 				SaveFile(btList);
 			}
 
