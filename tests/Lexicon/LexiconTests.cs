@@ -48,7 +48,6 @@ namespace Tests.Lexicon
 				run2.AddSense().AddGloss("en", "manage");
 				Assert.Equal("Stem:run:2", run2.Id);
 				Assert.Equal(1, lexicon["Stem:run"].HomographNumber);
-				Assert.Equal(new[] { "Stem:run" }, lexicon.FindAllHomographs(LexemeType.Stem, "run").Select(l => l.Id));
 				Assert.Null(lexicon["Stem:walk"]);
 
 				var data = (LexiconData)lexicon;
@@ -62,6 +61,19 @@ namespace Tests.Lexicon
 				Assert.Equal("manage", sense.Glosses.Single().Text);
 				Assert.Equal("-ning", read.GetWordAnalyses("running").Single()[1].DisplayString);
 				Assert.Equal("Stem:run", read.FindClosestMatchingLexeme("run").Id);
+			}
+		}
+
+		[Fact]
+		public void EveryHomographOfAFormIsFound()
+		{
+			using (var project = new TestProject())
+			{
+				LexiconV2 lexicon = LexiconManager.GetFileLexicon(ScrTextCollection.Get("TPJ"));
+				lexicon.CreateLexeme(LexemeType.Stem, "bank").AddSense();
+				lexicon.CreateLexeme(LexemeType.Stem, "bank").AddSense();
+				Assert.Equal(new[] { "Stem:bank", "Stem:bank:2" },
+					lexicon.FindOrCreateHomographs(LexemeType.Stem, "bank").Select(l => l.Id));
 			}
 		}
 

@@ -114,12 +114,9 @@ namespace Paratext.Data.Linguistics
 		/// ------------------------------------------------------------------------------------
 		public IEnumerable<Lexeme> FindAllHomographs(LexemeType type, string lexicalForm)
 		{
-			// Only homograph 1 is looked up, so this yields at most one lexeme even if ":2" and
-			// higher exist.
-			LexemeKey key = new LexemeKey(ScrText, type, lexicalForm);
-			Lexeme lexeme = this[key.Id];
-			if (lexeme != null)
-				yield return lexeme;
+			// Every homograph of the type and form, in homograph order.
+			foreach (LexemeKey key in Entries.Keys.Where(k => k.Type == type && k.LexicalForm == lexicalForm).OrderBy(k => k.Homograph))
+				yield return new XmlLexeme(GetAuthoritativeLexiconData, key);
 		}
 
 		/// ------------------------------------------------------------------------------------
