@@ -204,6 +204,49 @@ namespace Tests.Lexicon
 			}
 		}
 
+		/// <summary>A caller's plug-in manager with a version-1 plug-in for "TestApp" and a version-2 one for "NewApp".</summary>
+		private sealed class CallerPluginManagerV2 : LexiconPluginManager
+		{
+			public readonly CallerPluginV2 Plugin = new CallerPluginV2();
+
+			protected override void InitializeWrapper()
+			{
+				lexiconPlugins["TestApp"] = new CallerPlugin();
+				lexiconPluginInfos.Add(new LexiconPluginInfo("TestApp", "Test application"));
+				lexiconPluginsV2["NewApp"] = Plugin;
+				lexiconPluginInfosV2.Add(new LexiconPluginInfo("NewApp", "New application"));
+			}
+		}
+
+		private sealed class CallerPluginV2 : LexiconPluginV2
+		{
+			public bool ChooseLexicalProject(out string projectId)
+			{
+				projectId = null;
+				return false;
+			}
+
+			public LexicalProjectValidationResult ValidateLexicalProject(string projectId, string langId) => LexicalProjectValidationResult.Valid;
+
+			public LexiconV2 GetLexicon(string scrTextName, string projectId, string langId) => null;
+
+			public WordAnalysesV2 GetWordAnalyses(string scrTextName, string projectId, string langId) => null;
+
+			public void Dispose()
+			{
+			}
+		}
+
+		[Fact]
+		public void VersionTwoPluginOfCallerIsFoundAndListedWithVersionOne()
+		{
+			var manager = new CallerPluginManagerV2();
+			Assert.True(manager.TryGetLexiconPluginV2("NewApp", out LexiconPluginV2 plugin));
+			Assert.Same(manager.Plugin, plugin);
+			Assert.Equal(new[] { "New application", "Test application" },
+				manager.LexiconPluginInfos.Select(i => i.DisplayName).OrderBy(n => n));
+		}
+
 		[Fact]
 		public void InterlinearVerseDataIsSavedPerBookAndReadBack()
 		{

@@ -56,7 +56,7 @@ namespace Paratext.Data.Linguistics
             get
             {
                 InitializeWrapper();
-                return lexiconPluginInfos;
+                return lexiconPluginInfos.Union(lexiconPluginInfosV2);
             }
         }
 
@@ -69,9 +69,10 @@ namespace Paratext.Data.Linguistics
         public bool TryGetLexiconPluginV2(string id, out LexiconPluginV2? lexiconPlugin)
         {
             InitializeWrapper();
-            lexiconPlugin = null;
-            // Only V1 plugins are looked up and each call returns a fresh wrapper, so callers do
-            // not share wrapper instances.
+            // The V2 table is looked up first; a V1 plugin gets a fresh wrapper on each call, so
+            // callers do not share wrapper instances.
+            if (lexiconPluginsV2.TryGetValue(id, out lexiconPlugin))
+                return true;
             if (!lexiconPlugins.TryGetValue(id, out var v1Plugin))
                 return false;
             lexiconPlugin = new LexiconPluginV1ToV2Wrapper(v1Plugin);
