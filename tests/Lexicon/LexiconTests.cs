@@ -399,6 +399,18 @@ namespace Tests.Lexicon
 		}
 
 		[Fact]
+		public void GlossGuessKeepsASlotForABaseTextNeverGlossed()
+		{
+			using (var project = new TestProject())
+			{
+				RubyGlossing ruby = RubyGlossing.Get(ScrTextCollection.Get("TPJ"));
+				ruby.AddMeaning("天地", "てん:ち");
+				ruby.SetMeaningStatus("神", MeaningStatusType.NeverGloss);
+				Assert.Equal("::てん:ち", ruby.GuessGloss("神と天地"));
+			}
+		}
+
+		[Fact]
 		public void HyphenationListIsReadChangedWrittenAndReadBack()
 		{
 			using (var project = new TestProject())

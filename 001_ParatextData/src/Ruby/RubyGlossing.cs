@@ -454,20 +454,20 @@ namespace Paratext.Data.Ruby
 			// phrase one slot per character, so the slots exactly fill baseText.Length. For "ABC"
 			// with a two-character gloss "x:y" on "AB" and nothing on "C", the result is "x:y:".
 			string[] glosses = new string[baseText.Length];
-			int glossIndex = 0;
-			// kanjiOnly is false so every character is covered and no slot is left null.
+			// kanjiOnly is false so every character is covered, except a base text never glossed:
+			// it has no location and its slots stay null, which Join writes as empty.
 			foreach (var location in rubyGlosses.FindRubyLocationsInText(baseText, false))
 			{
 				if (location.Ruby != null)
 				{
 					var ordered = GetMeaningsByCount(location.Ruby.BaseText).FirstOrDefault();
 					for (int i = 0; i < location.Ruby.BaseText.Length; i++)
-						glosses[glossIndex++] = ordered != null && ordered.Meaning.Glosses.Length > i ?
+						glosses[location.Offset + i] = ordered != null && ordered.Meaning.Glosses.Length > i ?
 							ordered.Meaning.Glosses[i] : "";
 				}
 				else
 				{
-					glosses[glossIndex++] = "";
+					glosses[location.Offset] = "";
 				}
 			}
 			return String.Join(":", glosses);
