@@ -48,7 +48,6 @@ namespace Tests.Lexicon
 				run2.AddSense().AddGloss("en", "manage");
 				Assert.Equal("Stem:run:2", run2.Id);
 				Assert.Equal(1, lexicon["Stem:run"].HomographNumber);
-				Assert.Equal(new[] { "Stem:run" }, lexicon.FindAllHomographs(LexemeType.Stem, "run").Select(l => l.Id));
 				Assert.Null(lexicon["Stem:walk"]);
 
 				var data = (LexiconData)lexicon;
@@ -62,6 +61,19 @@ namespace Tests.Lexicon
 				Assert.Equal("manage", sense.Glosses.Single().Text);
 				Assert.Equal("-ning", read.GetWordAnalyses("running").Single()[1].DisplayString);
 				Assert.Equal("Stem:run", read.FindClosestMatchingLexeme("run").Id);
+			}
+		}
+
+		[Fact]
+		public void EveryHomographOfAFormIsFound()
+		{
+			using (var project = new TestProject())
+			{
+				LexiconV2 lexicon = LexiconManager.GetFileLexicon(ScrTextCollection.Get("TPJ"));
+				lexicon.CreateLexeme(LexemeType.Stem, "bank").AddSense();
+				lexicon.CreateLexeme(LexemeType.Stem, "bank").AddSense();
+				Assert.Equal(new[] { "Stem:bank", "Stem:bank:2" },
+					lexicon.FindOrCreateHomographs(LexemeType.Stem, "bank").Select(l => l.Id));
 			}
 		}
 
@@ -190,6 +202,49 @@ namespace Tests.Lexicon
 			{
 				LexiconPluginManager.Default = before;
 			}
+		}
+
+		/// <summary>A caller's plug-in manager with a version-1 plug-in for "TestApp" and a version-2 one for "NewApp".</summary>
+		private sealed class CallerPluginManagerV2 : LexiconPluginManager
+		{
+			public readonly CallerPluginV2 Plugin = new CallerPluginV2();
+
+			protected override void InitializeWrapper()
+			{
+				lexiconPlugins["TestApp"] = new CallerPlugin();
+				lexiconPluginInfos.Add(new LexiconPluginInfo("TestApp", "Test application"));
+				lexiconPluginsV2["NewApp"] = Plugin;
+				lexiconPluginInfosV2.Add(new LexiconPluginInfo("NewApp", "New application"));
+			}
+		}
+
+		private sealed class CallerPluginV2 : LexiconPluginV2
+		{
+			public bool ChooseLexicalProject(out string projectId)
+			{
+				projectId = null;
+				return false;
+			}
+
+			public LexicalProjectValidationResult ValidateLexicalProject(string projectId, string langId) => LexicalProjectValidationResult.Valid;
+
+			public LexiconV2 GetLexicon(string scrTextName, string projectId, string langId) => null;
+
+			public WordAnalysesV2 GetWordAnalyses(string scrTextName, string projectId, string langId) => null;
+
+			public void Dispose()
+			{
+			}
+		}
+
+		[Fact]
+		public void VersionTwoPluginOfCallerIsFoundAndListedWithVersionOne()
+		{
+			var manager = new CallerPluginManagerV2();
+			Assert.True(manager.TryGetLexiconPluginV2("NewApp", out LexiconPluginV2 plugin));
+			Assert.Same(manager.Plugin, plugin);
+			Assert.Equal(new[] { "New application", "Test application" },
+				manager.LexiconPluginInfos.Select(i => i.DisplayName).OrderBy(n => n));
 		}
 
 		[Fact]
@@ -340,6 +395,18 @@ namespace Tests.Lexicon
 				Assert.Equal(new[] { "かん:じ", "おとこ:" }, ruby.GetMeaningsByCount("漢字").Select(m => m.Meaning.Text));
 				Assert.Equal("かん:じ:", ruby.GuessGloss("漢字は"));
 				Assert.Equal(new[] { 0, 3 }, ruby.FindRubyLocationsInText("漢字は漢字").Select(l => l.Offset));
+			}
+		}
+
+		[Fact]
+		public void GlossGuessKeepsASlotForABaseTextNeverGlossed()
+		{
+			using (var project = new TestProject())
+			{
+				RubyGlossing ruby = RubyGlossing.Get(ScrTextCollection.Get("TPJ"));
+				ruby.AddMeaning("天地", "てん:ち");
+				ruby.SetMeaningStatus("神", MeaningStatusType.NeverGloss);
+				Assert.Equal("::てん:ち", ruby.GuessGloss("神と天地"));
 			}
 		}
 
