@@ -52,8 +52,9 @@ namespace Tests.Merging
 			Assert.Equal("Books", ProjectFileType.Books.ToLocalizedString());
 			Assert.Equal("Properties and Settings", ProjectFileType.PropertiesAndSettings.ToLocalizedString());
 			Assert.Equal("", ProjectFileType.NotAProjectFile.ToLocalizedString());
+			Assert.Equal("", ProjectFileType.ChorusProjectSettings.ToLocalizedString());
 			Assert.All(Enum.GetValues(typeof(ProjectFileType)).Cast<ProjectFileType>()
-				.Except(new[] { ProjectFileType.NotAProjectFile, ProjectFileType.StudyBibleAdditions }),
+				.Except(new[] { ProjectFileType.NotAProjectFile, ProjectFileType.StudyBibleAdditions, ProjectFileType.ChorusProjectSettings }),
 				type => Assert.NotEqual("", type.ToLocalizedString()));
 		}
 	}

@@ -13,6 +13,7 @@ namespace Paratext.Data.Repository
 		Autoreplace,
 		BookNames,
 		Canons,
+		ChorusProjectSettings,
 		Denials,
 		Figures,
 		Hyphenation,

@@ -18,6 +18,9 @@ namespace Paratext.Data.Repository
 			localizedTypes.Add(ProjectFileType.Autoreplace, NetLoc.Localizer.Str("ProjectFileType_Autoreplace", "Autoreplace"));
 			localizedTypes.Add(ProjectFileType.BookNames, NetLoc.Localizer.Str("ProjectFileType_2", "Book Names"));
 			localizedTypes.Add(ProjectFileType.Books, NetLoc.Localizer.Str("ProjectFileType_1", "Books"));
+			// Some types map to an empty string so they have no visible name; they are still
+			// listed so the lookup finds them.
+			localizedTypes.Add(ProjectFileType.ChorusProjectSettings, "");
 			localizedTypes.Add(ProjectFileType.Canons, NetLoc.Localizer.Str("ProjectFileType_3", "Canons"));
 			localizedTypes.Add(ProjectFileType.Denials, NetLoc.Localizer.Str("ProjectFileType_4", "Denied Errors"));
 			localizedTypes.Add(ProjectFileType.Figures, NetLoc.Localizer.Str("ProjectFileType_5", "Figures"));
@@ -43,7 +46,6 @@ namespace Paratext.Data.Repository
 			localizedTypes.Add(ProjectFileType.Spelling, NetLoc.Localizer.Str("ProjectFileType_24", "Spelling"));
 			localizedTypes.Add(ProjectFileType.StatusCheckBoxes, NetLoc.Localizer.Str("ProjectFileType_25", "Status Check Boxes"));
 			localizedTypes.Add(ProjectFileType.StudyBibleAdditionBooks, NetLoc.Localizer.Str("ProjectFileType_26", "Study Bible Additions"));
-			// The data file of the additions has no visible name of its own.
 			localizedTypes.Add(ProjectFileType.StudyBibleAdditions, "");
 			localizedTypes.Add(ProjectFileType.Stylesheet, NetLoc.Localizer.Str("ProjectFileType_27", "Stylesheet"));
 			localizedTypes.Add(ProjectFileType.Terms, NetLoc.Localizer.Str("ProjectFileType_28", "Terms"));
