@@ -140,6 +140,19 @@ namespace Tests.Merging
 		}
 
 		[Fact]
+		public void ProjectUpdatesFile_CopiedUnderItsCasedName()
+		{
+			using (var project = new TestProject())
+			{
+				ScrText scrText = project.Open();
+				ProjectFileClassifier received = Version("projectupdates.xml", scrText, "<AppliedUpdates />");
+				received.ModificationDateTime = DateTime.Now;
+				ProjectFileClassifier.Get("projectupdates.xml", scrText).CopyFile(received, false);
+				Assert.True(File.Exists(Path.Combine(project.Dir, "ProjectUpdates.xml")));
+			}
+		}
+
+		[Fact]
 		public void SettingsFile_DifferentSettingsChanged_BothKept_CharacterListsMerged_NoHeader()
 		{
 			using (var project = new TestProject())

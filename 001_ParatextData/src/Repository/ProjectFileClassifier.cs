@@ -1821,7 +1821,7 @@ namespace Paratext.Data.Repository
 			public override IProjectFileMerger GetMerger() => new XmlMerger(
 				new XmlListMergeInfo("/AppliedUpdates", "text()"));
 
-			protected override string CasedFileName => "ProjectProgress.xml";
+			protected override string CasedFileName => "ProjectUpdates.xml";
 		}
 
 		private class ProjectProgressTsvFileClassifier : DefaultProjectFileClassifier
