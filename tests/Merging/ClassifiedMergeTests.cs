@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -215,6 +216,40 @@ namespace Tests.Merging
 				XElement root = XDocument.Parse(Merge(project.Open(), "Interlinear_en_GEN.xml", mine, parent, theirs)).Root;
 				Assert.Equal("en", (string)root.Attribute("GlossLanguage"));
 				Assert.Equal(new[] { "a-mine", "b-mine", "c > b" }, root.Descendants("VerseData").Select(v => (string)v.Attribute("Hash")).ToArray());
+			}
+		}
+
+		/// <summary>Turns a failed assertion into an exception (by default it ends the process).</summary>
+		private sealed class ThrowOnFail : TraceListener
+		{
+			public override void Write(string message) { }
+			public override void WriteLine(string message) { }
+			public override void Fail(string message, string detailMessage) => throw new InvalidOperationException(message);
+		}
+
+		[Fact]
+		public void InterlinearFile_TheirsWithTwoKindsOfRecord_FallbackMergeRuns()
+		{
+			using (var project = new TestProject())
+			{
+				const string parent = "<InterlinearData GlossLanguage=\"en\" BookId=\"GEN\"><Verses>" +
+					"<item><string>GEN 1:1</string><VerseData Hash=\"a\" /></item><item><string>GEN 1:2</string><VerseData Hash=\"b\" /></item>" +
+					"</Verses></InterlinearData>";
+				TraceListener[] listeners = Trace.Listeners.Cast<TraceListener>().ToArray();
+				Trace.Listeners.Clear();
+				Trace.Listeners.Add(new ThrowOnFail());
+				string merged;
+				try
+				{
+					merged = Merge(project.Open(), "Interlinear_en_GEN.xml", parent.Replace("\"a\"", "\"a-mine\""), parent,
+						parent.Replace("\"b\"", "\"b-theirs\"").Replace("</Verses>", "<other /></Verses>"));
+				}
+				finally
+				{
+					Trace.Listeners.Clear();
+					Trace.Listeners.AddRange(listeners);
+				}
+				Assert.Equal(new[] { "a-mine", "b-theirs" }, XDocument.Parse(merged).Root.Descendants("VerseData").Select(v => (string)v.Attribute("Hash")));
 			}
 		}
 

@@ -1252,7 +1252,7 @@ namespace Paratext.Data.Repository
 				{
 					// Falls back to the slower merger, keyed by element name and then by the verse
 					// string.
-					Trace.Fail("FastXmlMerger merger failed - retrying with standard merger", ex.Message);
+					Trace.TraceWarning("FastXmlMerger merger failed - retrying with standard merger: " + ex.Message);
 
 					var xmlMerger = new XmlMerger(
 						new XmlListMergeInfo("/InterlinearData", "name(.)"),
@@ -1396,9 +1396,8 @@ namespace Paratext.Data.Repository
 				}
 				catch (Exception ex)
 				{
-					// Trace.Fail raises a debug assertion in builds that listen for it, but the
-					// merge still continues with the standard merger.
-					Trace.Fail("FastXmlMerger merger failed - retrying with standard merger", ex.Message);
+					// The merge continues with the standard merger.
+					Trace.TraceWarning("FastXmlMerger merger failed - retrying with standard merger: " + ex.Message);
 
 					var xmlMerger = new XmlMerger(
 						new XmlListMergeInfo("/Lexicon", "name(.)"),

@@ -54,18 +54,25 @@ namespace Paratext.Data.Repository.Mergers
 				return;
 
 			string tempFile = Path.GetTempFileName();
-			outputStream = new FileStream(tempFile, FileMode.Create, FileAccess.Write);
-			// A parent with no child elements gives no useful ancestor, so the merge falls back to
-			// two-way and every record present on either side is kept.
-			if (parentData != null && !IsEmpty(parentData))
-				Merge3Way(rootElementPath, mergeData.Mine.Data, mergeData.Theirs.Data, parentData);
-			else
-				Merge2Way(rootElementPath, mergeData.Mine.Data, mergeData.Theirs.Data);
-			// The stream must be closed before the file is read back, or buffered bytes would be
-			// missing from Mine.
-			outputStream.Close();
-			mergeData.Mine.Read(tempFile);
-			RobustFile.Delete(tempFile);
+			try
+			{
+				outputStream = new FileStream(tempFile, FileMode.Create, FileAccess.Write);
+				// A parent with no child elements gives no useful ancestor, so the merge falls back to
+				// two-way and every record present on either side is kept.
+				if (parentData != null && !IsEmpty(parentData))
+					Merge3Way(rootElementPath, mergeData.Mine.Data, mergeData.Theirs.Data, parentData);
+				else
+					Merge2Way(rootElementPath, mergeData.Mine.Data, mergeData.Theirs.Data);
+				// The stream must be closed before the file is read back, or buffered bytes would be
+				// missing from Mine.
+				outputStream.Close();
+				mergeData.Mine.Read(tempFile);
+			}
+			finally
+			{
+				outputStream?.Close();
+				RobustFile.Delete(tempFile);
+			}
 		}
 
 		/// <summary>
