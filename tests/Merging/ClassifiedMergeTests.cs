@@ -141,6 +141,20 @@ namespace Tests.Merging
 		}
 
 		[Fact]
+		public void StudyBibleAdditions_MergedFile_ReadBackByTheProject()
+		{
+			using (var project = new StudyBibleProject())
+			{
+				ScrText scrText = project.Open();
+				Merge(Version("StudyBibleAdditions.xml", scrText, Additions(Addition("g2", "GEN 1:2", "mine"))),
+					Version("StudyBibleAdditions.xml", scrText, Additions()),
+					Version("StudyBibleAdditions.xml", scrText, Additions(Addition("g3", "GEN 2:1", "theirs"))), out ProjectFileClassifier mine);
+				mine.Write();
+				Assert.Equal(new[] { "g2", "g3" }, project.Open().StudyBibleOperations.ConnectedAdditions.Select(a => a.Guid).OrderBy(g => g));
+			}
+		}
+
+		[Fact]
 		public void ProjectUpdatesFile_CopiedUnderItsCasedName()
 		{
 			using (var project = new TestProject())

@@ -174,15 +174,25 @@ namespace PtxUtils
 		}
 
 		/// <summary>
-		/// The object as XML text, written as the given type (a base type of the object's).
+		/// The object as XML text, written as the given type (a base type of the object's). Its
+		/// declaration names UTF-8, the encoding the text is stored in.
 		/// </summary>
 		public static string ToXmlString(Type type, object obj, bool indent, bool omitXmlDeclaration)
 		{
 			var settings = new XmlWriterSettings { Indent = indent, OmitXmlDeclaration = omitXmlDeclaration };
 			var sb = new StringBuilder();
-			using (var writer = XmlWriter.Create(new StringWriter(sb), settings))
+			using (var writer = XmlWriter.Create(new Utf8StringWriter(sb), settings))
 				CreateXmlSerializer(type).Serialize(writer, obj, noNamespaces);
 			return sb.ToString();
+		}
+
+		private sealed class Utf8StringWriter : StringWriter
+		{
+			public Utf8StringWriter(StringBuilder sb) : base(sb)
+			{
+			}
+
+			public override Encoding Encoding => Encoding.UTF8;
 		}
 		#endregion
 
