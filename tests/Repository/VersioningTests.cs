@@ -60,6 +60,16 @@ namespace Tests.Repository
 		}
 
 		[Fact]
+		public void PipeMode_AddsProjectRelativePath()
+		{
+			using var pipe = new EnableHgPipeMode();
+			Hg.Default.Init(project.Dir);
+			Hg.Default.Add(project.Dir, "01GENTPJ.SFM");
+			Assert.True(Hg.Default.Commit(project.Dir, "Ann", "Genesis"));
+			Assert.Equal(new[] { "01GENTPJ.SFM" }, Hg.Default.GetFilesAvailableAtRevision(project.Dir, "tip"));
+		}
+
+		[Fact]
 		public void UnknownRevisionThrows()
 		{
 			versionedText.Commit(null, true, false);

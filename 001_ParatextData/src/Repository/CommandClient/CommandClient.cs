@@ -66,12 +66,15 @@ namespace Paratext.Data.Repository.CommandClient
 		/// <summary>
 		/// Runs one command (arguments written as on hg's command line) on
 		/// <paramref name="repository"/> (none when empty) and gives what it printed and returned.
+		/// Relative paths are taken from the repository's folder, when it exists.
 		/// </summary>
 		public CommandResult GetCommandOutput(string repository, string args)
 		{
 			List<string> argv = SplitArguments(args);
 			if (!string.IsNullOrEmpty(repository))
 				argv.InsertRange(0, new[] { "--repository", repository });
+			if (Directory.Exists(repository))
+				argv.InsertRange(0, new[] { "--cwd", repository });
 
 			MemoryStream output = new MemoryStream();
 			MemoryStream error = new MemoryStream();
