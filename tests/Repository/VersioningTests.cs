@@ -70,6 +70,16 @@ namespace Tests.Repository
 		}
 
 		[Fact]
+		public void Commit_VersionsOnlyProjectFiles_TakesOutMissingOnes()
+		{
+			File.WriteAllText(GenesisPath + ".bak", "old");
+			versionedText.Commit("Start", true, false);
+			File.Delete(Path.Combine(project.Dir, "02EXOTPJ.SFM"));
+			versionedText.Commit("Exodus deleted", true, false);
+			Assert.Equal(new[] { "01GENTPJ.SFM", "Settings.xml" }, Hg.Default.GetFilesAvailableAtRevision(project.Dir, "tip"));
+		}
+
+		[Fact]
 		public void UnknownRevisionThrows()
 		{
 			versionedText.Commit(null, true, false);

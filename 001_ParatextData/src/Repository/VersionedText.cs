@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using SIL.Scripture;
 
 namespace Paratext.Data.Repository
@@ -41,9 +42,9 @@ namespace Paratext.Data.Repository
 		/// <summary>
 		/// Commits the project's changes as its user, the comment kept in the revision's summary.
 		/// The project gets an id first when it has none, and its folder becomes a repository when
-		/// it is not one. With <paramref name="addNewFiles"/> new files are put under version
-		/// control and missing ones taken out; otherwise only changes to versioned files are
-		/// committed. False when there was nothing to commit.
+		/// it is not one. With <paramref name="addNewFiles"/> new project files (as the classifier
+		/// counts them) are put under version control and missing files taken out; otherwise only
+		/// changes to versioned files are committed. False when there was nothing to commit.
 		/// </summary>
 		public bool Commit(string comment, bool addNewFiles, bool isNormalizationChange)
 		{
@@ -56,7 +57,15 @@ namespace Paratext.Data.Repository
 			if (!Hg.Default.IsRepository(Repository))
 				Hg.Default.Init(Repository);
 			if (addNewFiles)
-				Hg.Default.AddRemove(Repository);
+			{
+				string[] newFiles = Hg.Default.GetUnknownFiles(Repository).Where(f => ProjectFileClassifier.Get(f, ScrText).IsProjectFile).ToArray();
+				if (newFiles.Length > 0)
+					Hg.Default.Add(Repository, newFiles);
+				string[] missingFiles = Hg.Default.GetStatuses(Repository, null, null)
+					.Where(s => s.Value == Hg.FileStatus.Deleted).Select(s => s.Key).ToArray();
+				if (missingFiles.Length > 0)
+					Hg.Default.Remove(Repository, missingFiles);
+			}
 
 			RevisionSummary summary = new RevisionSummary(comment)
 			{
