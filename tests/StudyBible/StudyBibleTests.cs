@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Paratext.Data;
+using Paratext.Data.Repository;
 using Paratext.Data.StudyBible;
 using PtxUtils;
 using SIL.Scripture;
@@ -42,6 +43,20 @@ namespace Tests.StudyBible
 				Assert.Contains("empty.\r\n\\esb\r\n\\p Sidebar text.\r\n\\esbe\r\n\\q1 It was dark.", chapter);
 				Assert.DoesNotContain("\\c 2", chapter);
 				Assert.Equal(chapter, new MergedStudyBible(sba).GetText(new VerseRef(1, 1, 0), true, true));
+			}
+		}
+
+		[Fact]
+		public void BaseBookAtRevision_HasThatRevisionsAdditions()
+		{
+			using (var project = new StudyBibleProject())
+			{
+				ScrText sba = project.Open();
+				sba.StudyBibleOperations.AddAddition(Addition(ModificationType.AddUsfm, "GEN 1:2", "\\ef - \\ft y\\ef*", AttachmentType.VerseEnd));
+				var versionedText = new VersionedText(sba);
+				versionedText.Commit("Addition", true, false);
+				string chapter = versionedText.GetVersion(Hg.Default.GetLogWithLimit(project.Dir, 1)[0].Id, true).GetText(new VerseRef(1, 1, 0), true, true);
+				Assert.Contains("\\ef - \\ft y\\ef*", chapter);
 			}
 		}
 

@@ -13,6 +13,7 @@ namespace Paratext.Data.Repository
 	{
 		private readonly string rev;
 		private readonly IGetText revisionText;
+		private readonly IGetText additionsRevisionText;
 
 		/// <summary>
 		/// The project's text as it is now.
@@ -27,6 +28,8 @@ namespace Paratext.Data.Repository
 		{
 			this.rev = rev;
 			revisionText = new VersionGetText(this, rev);
+			if (scrText.Settings.IsStudyBibleAdditions)
+				additionsRevisionText = new StudyBibleAdditionsVersionGetText(this, rev);
 		}
 
 		/// <summary>
@@ -100,11 +103,17 @@ namespace Paratext.Data.Repository
 		}
 
 		/// <summary>
-		/// The text of a book, a chapter or verses: as it is now, or at this version's revision.
+		/// The text of a book, a chapter or verses: as it is now, or at this version's revision (for
+		/// a book that a study-bible additions project does not hold itself, the base text with the
+		/// revision's additions).
 		/// </summary>
 		public string GetText(VerseRef vref, bool singleChapter, bool doMapIn)
 		{
-			return rev == null ? ScrText.GetText(vref, singleChapter, doMapIn) : revisionText.GetText(vref, singleChapter, doMapIn);
+			if (rev == null)
+				return ScrText.GetText(vref, singleChapter, doMapIn);
+			if (additionsRevisionText != null && !ScrText.Settings.LocalBooksPresentSet.IsSelected(vref.BookNum))
+				return additionsRevisionText.GetText(vref, singleChapter, doMapIn);
+			return revisionText.GetText(vref, singleChapter, doMapIn);
 		}
 
 		/// <summary>
