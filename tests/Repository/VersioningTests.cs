@@ -60,6 +60,26 @@ namespace Tests.Repository
 		}
 
 		[Fact]
+		public void PipeMode_AddsProjectRelativePath()
+		{
+			using var pipe = new EnableHgPipeMode();
+			Hg.Default.Init(project.Dir);
+			Hg.Default.Add(project.Dir, "01GENTPJ.SFM");
+			Assert.True(Hg.Default.Commit(project.Dir, "Ann", "Genesis"));
+			Assert.Equal(new[] { "01GENTPJ.SFM" }, Hg.Default.GetFilesAvailableAtRevision(project.Dir, "tip"));
+		}
+
+		[Fact]
+		public void Commit_VersionsOnlyProjectFiles_TakesOutMissingOnes()
+		{
+			File.WriteAllText(GenesisPath + ".bak", "old");
+			versionedText.Commit("Start", true, false);
+			File.Delete(Path.Combine(project.Dir, "02EXOTPJ.SFM"));
+			versionedText.Commit("Exodus deleted", true, false);
+			Assert.Equal(new[] { "01GENTPJ.SFM", "Settings.xml" }, Hg.Default.GetFilesAvailableAtRevision(project.Dir, "tip"));
+		}
+
+		[Fact]
 		public void UnknownRevisionThrows()
 		{
 			versionedText.Commit(null, true, false);

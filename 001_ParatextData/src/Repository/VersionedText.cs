@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using SIL.Scripture;
 
 namespace Paratext.Data.Repository
@@ -12,6 +13,7 @@ namespace Paratext.Data.Repository
 	{
 		private readonly string rev;
 		private readonly IGetText revisionText;
+		private readonly IGetText additionsRevisionText;
 
 		/// <summary>
 		/// The project's text as it is now.
@@ -26,6 +28,8 @@ namespace Paratext.Data.Repository
 		{
 			this.rev = rev;
 			revisionText = new VersionGetText(this, rev);
+			if (scrText.Settings.IsStudyBibleAdditions)
+				additionsRevisionText = new StudyBibleAdditionsVersionGetText(this, rev);
 		}
 
 		/// <summary>
@@ -41,9 +45,9 @@ namespace Paratext.Data.Repository
 		/// <summary>
 		/// Commits the project's changes as its user, the comment kept in the revision's summary.
 		/// The project gets an id first when it has none, and its folder becomes a repository when
-		/// it is not one. With <paramref name="addNewFiles"/> new files are put under version
-		/// control and missing ones taken out; otherwise only changes to versioned files are
-		/// committed. False when there was nothing to commit.
+		/// it is not one. With <paramref name="addNewFiles"/> new project files (as the classifier
+		/// counts them) are put under version control and missing files taken out; otherwise only
+		/// changes to versioned files are committed. False when there was nothing to commit.
 		/// </summary>
 		public bool Commit(string comment, bool addNewFiles, bool isNormalizationChange)
 		{
@@ -56,7 +60,15 @@ namespace Paratext.Data.Repository
 			if (!Hg.Default.IsRepository(Repository))
 				Hg.Default.Init(Repository);
 			if (addNewFiles)
-				Hg.Default.AddRemove(Repository);
+			{
+				string[] newFiles = Hg.Default.GetUnknownFiles(Repository).Where(f => ProjectFileClassifier.Get(f, ScrText).IsProjectFile).ToArray();
+				if (newFiles.Length > 0)
+					Hg.Default.Add(Repository, newFiles);
+				string[] missingFiles = Hg.Default.GetStatuses(Repository, null, null)
+					.Where(s => s.Value == Hg.FileStatus.Deleted).Select(s => s.Key).ToArray();
+				if (missingFiles.Length > 0)
+					Hg.Default.Remove(Repository, missingFiles);
+			}
 
 			RevisionSummary summary = new RevisionSummary(comment)
 			{
@@ -91,11 +103,17 @@ namespace Paratext.Data.Repository
 		}
 
 		/// <summary>
-		/// The text of a book, a chapter or verses: as it is now, or at this version's revision.
+		/// The text of a book, a chapter or verses: as it is now, or at this version's revision (for
+		/// a book that a study-bible additions project does not hold itself, the base text with the
+		/// revision's additions).
 		/// </summary>
 		public string GetText(VerseRef vref, bool singleChapter, bool doMapIn)
 		{
-			return rev == null ? ScrText.GetText(vref, singleChapter, doMapIn) : revisionText.GetText(vref, singleChapter, doMapIn);
+			if (rev == null)
+				return ScrText.GetText(vref, singleChapter, doMapIn);
+			if (additionsRevisionText != null && !ScrText.Settings.LocalBooksPresentSet.IsSelected(vref.BookNum))
+				return additionsRevisionText.GetText(vref, singleChapter, doMapIn);
+			return revisionText.GetText(vref, singleChapter, doMapIn);
 		}
 
 		/// <summary>
