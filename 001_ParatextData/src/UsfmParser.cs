@@ -127,7 +127,11 @@ namespace Paratext.Data
 					sink.Milestone(state, token.Marker, token.Type == UsfmTokenType.Milestone, token.Attributes);
 				break;
 			case UsfmTokenType.Text:
-				ReportText(token.Text);
+				// Unless the tokens keep all whitespace, the space of the line break before a book,
+				// chapter or paragraph marker is told as no text of the paragraph it ends.
+				UsfmTokenType? next = index + 1 < tokens.Count ? tokens[index + 1].Type : null;
+				bool lineEnd = next == UsfmTokenType.Book || next == UsfmTokenType.Chapter || next == UsfmTokenType.Paragraph;
+				ReportText(lineEnd && !tokensPreserveWhitespace ? token.Text.TrimEnd(' ') : token.Text);
 				break;
 			}
 

@@ -15,7 +15,7 @@ namespace Paratext.Data
 	public class UsfmToken
 	{
 		private static readonly Regex spacesRegex = new Regex(@"[ \t\r\n]+", RegexOptions.Compiled);
-		private static readonly Regex spacesBeforeNewLineRegex = new Regex(@" +\r\n", RegexOptions.Compiled);
+		private static readonly Regex spacesBeforeNewLineRegex = new Regex(@" +(\r\n|\z)", RegexOptions.Compiled);
 		private static readonly Regex attributeRegex = new Regex(@"\G\s*(?<name>[\w-]+)\s*=\s*""(?<value>[^""]*)""\s*",
 			RegexOptions.Compiled);
 
@@ -258,13 +258,6 @@ namespace Paratext.Data
 					index++;
 				}
 
-				// A line of its own: the space before a book, chapter or paragraph marker is dropped.
-				if (!preserveWhitespace && (type == UsfmTokenType.Book || type == UsfmTokenType.Chapter ||
-					type == UsfmTokenType.Paragraph))
-				{
-					TrimLastText(tokens);
-				}
-
 				var token = new UsfmToken(type, marker, null, endMarker, data);
 				if ((type == UsfmTokenType.Milestone || type == UsfmTokenType.MilestoneEnd) && data != null)
 				{
@@ -380,17 +373,6 @@ namespace Paratext.Data
 			tokens.Add(new UsfmToken(UsfmTokenType.End, marker + "*", null, null));
 		}
 
-		private static void TrimLastText(List<UsfmToken> tokens)
-		{
-			int last = tokens.Count - 1;
-			if (last < 0 || tokens[last].Type != UsfmTokenType.Text || !tokens[last].Text.EndsWith(" ", StringComparison.Ordinal))
-				return;
-			string text = tokens[last].Text.TrimEnd(' ');
-			tokens.RemoveAt(last);
-			if (text.Length > 0)
-				tokens.Add(new UsfmToken(UsfmTokenType.Text, null, text, null));
-		}
-
 		private static void FlushText(List<UsfmToken> tokens, StringBuilder text)
 		{
 			if (text.Length == 0)
@@ -413,8 +395,8 @@ namespace Paratext.Data
 		/// <summary>
 		/// Normalizes USFM by tokenizing it and writing the tokens back. Unless preserveWhitespace is
 		/// set, whitespace is regularized, book, chapter, paragraph and verse markers start a line,
-		/// and no spaces are left at the ends of lines. The project (which may be null) is the one the
-		/// text belongs to; the normalizing does not depend on it.
+		/// and the spaces at the ends of lines (the last included) become line breaks. The project
+		/// (which may be null) is the one the text belongs to; the normalizing does not depend on it.
 		/// </summary>
 		public static string NormalizeUsfm(ScrStylesheet scrStylesheet, string usfm, bool preserveWhitespace, ScrText scrText)
 		{
@@ -428,7 +410,7 @@ namespace Paratext.Data
 			string result = spacesBeforeNewLineRegex.Replace(sb.ToString(), "\r\n");
 			if (result.StartsWith("\r\n", StringComparison.Ordinal))
 				result = result.Substring(2);
-			return result.TrimEnd(' ');
+			return result;
 		}
 
 		/// <summary>

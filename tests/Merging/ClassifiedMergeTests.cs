@@ -87,6 +87,21 @@ namespace Tests.Merging
 		}
 
 		[Fact]
+		public void Book_VerseAddedAfterLastVerseOfChapterThatIChanged_BothKept()
+		{
+			using (var project = new TestProject())
+			{
+				ScrText scrText = project.Open();
+				string parent = TestProject.Genesis;
+				List<MergeMessage> messages = Merge(Version("01GENTPJ.SFM", scrText, parent.Replace("The earth.", "The land.")),
+					Version("01GENTPJ.SFM", scrText, parent),
+					Version("01GENTPJ.SFM", scrText, parent.Replace("The earth.\r\n", "The earth.\r\n\\v 3 Light.\r\n")), out ProjectFileClassifier mine);
+				Assert.Contains("\\v 2 The land.\r\n\\v 3 Light.", mine.Text);
+				Assert.Empty(messages);
+			}
+		}
+
+		[Fact]
 		public void Book_SameVerseChanged_ConflictNoteAndMergeMessage()
 		{
 			using (var project = new TestProject())

@@ -28,7 +28,8 @@ namespace Tests.Repository
 			VersionedText versionedText = VersioningManager.Get(ScrText);
 			versionedText.Commit("Start", true, false);
 			File.WriteAllText(Path.Combine(Project.Dir, "01GENTPJ.SFM"),
-				TestProject.Genesis.Replace("In the beginning.", "At first.").Replace("Thus.", "So.") + "\\c 3\r\n\\p\r\n\\v 1 Now.\r\n");
+				TestProject.Genesis.Replace("In the beginning.", "At first.").Replace("The earth.\r\n", "The earth.\r\n\\v 3 Light.\r\n")
+					.Replace("Thus.", "So.") + "\\c 3\r\n\\p\r\n\\v 1 Now.\r\n");
 			versionedText.Commit("Genesis reworded", true, false);
 			Hg.Default.Remove(Project.Dir, Path.Combine(Project.Dir, "02EXOTPJ.SFM"));
 			Hg.Default.Commit(Project.Dir, "Bob", new RevisionSummary("Exodus removed").ToXmlString());
@@ -61,10 +62,11 @@ namespace Tests.Repository
 			BookChanges genesis = genesisChange.GetChangesForBook(1);
 			Assert.Equal(Hg.FileStatus.Modified, genesis.Status);
 			Assert.True(genesis.VerseInChapterHasChange(1, 1));
+			// A verse is unchanged by one added after it.
 			Assert.False(genesis.VerseInChapterHasChange(1, 2));
 			Assert.True(genesis.VerseInChapterHasChange(2, 1));
 			// The new chapter 3 counts its heading (verse 0) and its verse.
-			Assert.Equal(4, genesis.TotalVersesChanged);
+			Assert.Equal(5, genesis.TotalVersesChanged);
 			Assert.Equal("1-3", genesis.ChapterChangedString);
 
 			// A book the first revision brought in is added; one deleted is removed.

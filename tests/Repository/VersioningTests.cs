@@ -132,8 +132,8 @@ namespace Tests.Repository
 			Assert.True(versionedText.Commit("Merged", true, false));
 			source.Push(project.Dir, sharedRepo);
 			Hg.Default.Update(bobRepo);
-			// Both clones have both changes (the book merger writes the book without its final line break).
-			string both = annGenesis.Replace("The earth.", "The land.").TrimEnd();
+			// Both clones have both changes.
+			string both = annGenesis.Replace("The earth.", "The land.");
 			Assert.Equal(both, File.ReadAllText(GenesisPath));
 			Assert.Equal(both, File.ReadAllText(Path.Combine(bobRepo, "01GENTPJ.SFM")));
 			Assert.Equal(bobExodus, File.ReadAllText(Path.Combine(bobRepo, "02EXOTPJ.SFM")));

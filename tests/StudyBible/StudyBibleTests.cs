@@ -87,7 +87,7 @@ namespace Tests.StudyBible
 				string usfm = modifier.Apply(StudyBibleProject.Genesis, 1, false);
 
 				Assert.Equal(new[] { lost }, failed);
-				Assert.Contains("It was dark.\\ef - \\ft y\\ef*", usfm);
+				Assert.Contains("It was dark. \\ef - \\ft y\\ef*", usfm);
 				Assert.Single(modifier.GetFilteredAdditions(1, 1), placed);
 			}
 		}

@@ -35,7 +35,7 @@ namespace Tests.StudyBible
 				Assert.True(UsfmVerseModifier.InsertBeforeParaMarker(scrText, tokens, "q1", "\\s Heading"));
 				Assert.True(UsfmVerseModifier.InsertAtEnd(scrText, tokens, "\\ef - \\ft c\\ef*"));
 				Assert.False(UsfmVerseModifier.Insert(scrText, tokens, "absent", null, "\\f + \\ft d\\f*"));
-				Assert.Equal("\\v 1 In the beginning\\f + \\ft a\\f* \\ef - \\ft b\\ef*God created.\\s Heading" +
+				Assert.Equal("\\v 1 In the beginning\\f + \\ft a\\f* \\ef - \\ft b\\ef*God created. \\s Heading" +
 					"\\q1 The earth was empty.\\ef - \\ft c\\ef*", Usfm(tokens));
 
 				tokens = Tokens(scrText, Verse);

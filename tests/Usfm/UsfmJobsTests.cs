@@ -60,6 +60,19 @@ namespace Tests.Usfm
 		}
 
 		[Fact]
+		public void VerseTextOfVerseOverTwoPoetryLinesKeepsTheLinesApart()
+		{
+			using (var project = new TestProject())
+			{
+				File.WriteAllText(Path.Combine(project.Dir, "01GENTPJ.SFM"),
+					"\\id GEN\r\n\\c 1\r\n\\q1\r\n\\v 1 The Lord is my shepherd;\r\n\\q2 I shall not want.\r\n");
+				ScrText scrText = project.Open();
+				Assert.Equal("The Lord is my shepherd; I shall not want.",
+					scrText.GetVerseText(new VerseRef(1, 1, 1, scrText.Settings.Versification)).Trim());
+			}
+		}
+
+		[Fact]
 		public void ExtractPassageWithAndWithoutNotesHeadingsAndVerseNumbers()
 		{
 			using (var project = new TestProject())
