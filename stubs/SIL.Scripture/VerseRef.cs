@@ -628,13 +628,15 @@ namespace SIL.Scripture
 
 		#region Comparison and text
 		/// <summary>
-		/// Compares by book, chapter and verse number, then by verse text (so "1" comes before "1a").
+		/// Compares by book, chapter and verse number, then, when both have a bridge, sequence or
+		/// segment, by verse text ("1a" before "1b"); a verse without them is neither before nor
+		/// after one with them that starts at its number ("1" and "1a", "4" and "4-5").
 		/// The versification is not compared.
 		/// </summary>
 		public int CompareTo(VerseRef other)
 		{
 			int result = BBBCCCVVV.CompareTo(other.BBBCCCVVV);
-			return result != 0 ? result : string.CompareOrdinal(verse ?? "", other.verse ?? "");
+			return result != 0 || verse == null || other.verse == null ? result : string.CompareOrdinal(verse, other.verse);
 		}
 
 		/// <summary>

@@ -100,6 +100,21 @@ namespace Tests.Usfm
 		}
 
 		[Fact]
+		public void ExtractOfVersesInsideBridgeGivesTheBridge()
+		{
+			using (var project = new TestProject())
+			{
+				File.WriteAllText(Path.Combine(project.Dir, "01GENTPJ.SFM"),
+					"\\id GEN\r\n\\c 1\r\n\\p\r\n\\v 3 Light.\r\n\\v 4-5 Day and night.\r\n\\v 6 Sky.\r\n");
+				ScrText scrText = project.Open();
+				VerseRef Verse(int verse) => new VerseRef(1, 1, verse, scrText.Settings.Versification);
+				var extractor = new ScrExtractor(scrText);
+				Assert.Equal("\\p Day and night.", extractor.Extract(Verse(4), Verse(4)).Trim());
+				Assert.Equal("\\p Light. Day and night.", extractor.Extract(Verse(3), Verse(4)).Trim());
+			}
+		}
+
+		[Fact]
 		public void BookConvertsToUsxWithMilestonesNoteAndCharacterStyles()
 		{
 			using (var project = new TestProject())
