@@ -202,9 +202,9 @@ namespace Paratext.Data
 					else if (tok.Type == UsfmTokenType.Paragraph)
 						paragraphMarker = tok.Marker;
 
-					// Integer comparison first, e.g. 001002003 against 001002001, so segments only
-					// matter when both refs have one.
-					if (!gatheringStarted && state.VerseRef.BBBCCCVVV >= first.BBBCCCVVV)
+					// Integer comparison first (of a bridge's last verse), e.g. 001002003 against 001002001,
+					// so segments only matter when both refs have one.
+					if (!gatheringStarted && state.VerseRef.AllVerses(true).Last().BBBCCCVVV >= first.BBBCCCVVV)
 					{
 						// VerseRef equality/greater-than-equals won't work if both have a segment (bridge) but
 						// only one has a subsegment: see VerseRef.ToString(). So a.0.0 = a.bc.x = gatheringStarted = true.

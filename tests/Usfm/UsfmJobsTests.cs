@@ -110,6 +110,7 @@ namespace Tests.Usfm
 				VerseRef Verse(int verse) => new VerseRef(1, 1, verse, scrText.Settings.Versification);
 				var extractor = new ScrExtractor(scrText);
 				Assert.Equal("\\p Day and night.", extractor.Extract(Verse(4), Verse(4)).Trim());
+				Assert.Equal("\\p Day and night.", extractor.Extract(Verse(5), Verse(5)).Trim());
 				Assert.Equal("\\p Light. Day and night.", extractor.Extract(Verse(3), Verse(4)).Trim());
 			}
 		}
