@@ -34,7 +34,8 @@ namespace Paratext.Data
 		public static string DictionariesDirectory => SettingsDirectory == null ? null : Path.Combine(SettingsDirectory, "_Dictionaries");
 
 		/// <summary>
-		/// Uses <paramref name="projectsFolder"/> as the projects folder and finds its projects.
+		/// Uses <paramref name="projectsFolder"/> as the projects folder, puts the default
+		/// stylesheet usfm.sty in it when it has none, and finds its projects.
 		/// Throws <see cref="ProjectsFolderMissingException"/> when the folder does not exist.
 		/// </summary>
 		public static void Initialize(string projectsFolder)
@@ -44,6 +45,10 @@ namespace Paratext.Data
 			lock (syncHandle)
 			{
 				SettingsDirectory = Path.GetFullPath(projectsFolder);
+				// The default stylesheet the library ships is kept in the projects folder too, where notes read it.
+				string stylesheet = Path.Combine(SettingsDirectory, "usfm.sty");
+				if (!File.Exists(stylesheet))
+					File.Copy(Path.Combine(ParatextInfo.BaseFolder, "usfm.sty"), stylesheet);
 				scrTexts = new Dictionary<string, ScrText>(StringComparer.OrdinalIgnoreCase);
 				foreach (string dir in Directory.EnumerateDirectories(SettingsDirectory).OrderBy(d => d, StringComparer.Ordinal))
 				{

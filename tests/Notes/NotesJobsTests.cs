@@ -123,7 +123,6 @@ namespace Tests.Notes
 		{
 			using (var project = new TestProject())
 			{
-				File.Copy(Path.Combine(AppContext.BaseDirectory, "usfm.sty"), Path.Combine(project.Folder, "usfm.sty"));
 				ScrText ann = project.Open();
 				var thread = NewThread(ann, "x");
 				var comment = thread.Comments[0];
