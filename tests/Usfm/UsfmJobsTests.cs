@@ -60,6 +60,19 @@ namespace Tests.Usfm
 		}
 
 		[Fact]
+		public void VerseTextOfVerseOverTwoPoetryLinesKeepsTheLinesApart()
+		{
+			using (var project = new TestProject())
+			{
+				File.WriteAllText(Path.Combine(project.Dir, "01GENTPJ.SFM"),
+					"\\id GEN\r\n\\c 1\r\n\\q1\r\n\\v 1 The Lord is my shepherd;\r\n\\q2 I shall not want.\r\n");
+				ScrText scrText = project.Open();
+				Assert.Equal("The Lord is my shepherd; I shall not want.",
+					scrText.GetVerseText(new VerseRef(1, 1, 1, scrText.Settings.Versification)).Trim());
+			}
+		}
+
+		[Fact]
 		public void ExtractPassageWithAndWithoutNotesHeadingsAndVerseNumbers()
 		{
 			using (var project = new TestProject())
@@ -83,6 +96,22 @@ namespace Tests.Usfm
 				Assert.DoesNotContain("\\f", plain);
 				Assert.DoesNotContain("the sky", plain);
 				Assert.DoesNotContain("The Creation", plain);
+			}
+		}
+
+		[Fact]
+		public void ExtractOfVersesInsideBridgeGivesTheBridge()
+		{
+			using (var project = new TestProject())
+			{
+				File.WriteAllText(Path.Combine(project.Dir, "01GENTPJ.SFM"),
+					"\\id GEN\r\n\\c 1\r\n\\p\r\n\\v 3 Light.\r\n\\v 4-5 Day and night.\r\n\\v 6 Sky.\r\n");
+				ScrText scrText = project.Open();
+				VerseRef Verse(int verse) => new VerseRef(1, 1, verse, scrText.Settings.Versification);
+				var extractor = new ScrExtractor(scrText);
+				Assert.Equal("\\p Day and night.", extractor.Extract(Verse(4), Verse(4)).Trim());
+				Assert.Equal("\\p Day and night.", extractor.Extract(Verse(5), Verse(5)).Trim());
+				Assert.Equal("\\p Light. Day and night.", extractor.Extract(Verse(3), Verse(4)).Trim());
 			}
 		}
 
