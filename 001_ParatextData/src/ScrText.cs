@@ -246,7 +246,8 @@ namespace Paratext.Data
 		/// <summary>
 		/// Writes the USFM of a chapter (0: the whole book; chapter 1 replaces the book's
 		/// heading as well) under <paramref name="writeLock"/>, which must cover it; with no lock
-		/// one is taken and released. Listeners hear of the change.
+		/// one is taken and released. A book the project lacked joins its books present (the
+		/// settings are saved). Listeners hear of the change.
 		/// </summary>
 		public void PutText(int bookNum, int chapterNum, bool doMapOut, string text, WriteLock writeLock)
 		{
@@ -274,6 +275,12 @@ namespace Paratext.Data
 					using (BinaryWriter writer = FileManager.OpenFileForByteWrite(path))
 						writer.Write(Settings.Encoder.Convert(book));
 				});
+				if (!Settings.BooksPresentSet.IsSelected(bookNum))
+				{
+					string flags = Settings.GetSetting("BooksPresent", "").PadRight(bookNum, '0');
+					Settings.SetSetting("BooksPresent", flags.Remove(bookNum - 1, 1).Insert(bookNum - 1, "1"));
+					Settings.Save(true);
+				}
 			}
 			catch
 			{

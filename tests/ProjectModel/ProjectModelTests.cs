@@ -44,6 +44,18 @@ namespace Tests.ProjectModel
 		}
 
 		[Fact]
+		public void NewBookWrittenJoinsBooksPresent()
+		{
+			using (var project = new TestProject())
+			{
+				ScrText scrText = project.Open();
+				scrText.PutText(40, 0, false, "\\id MAT\r\n\\c 1\r\n\\p\r\n\\v 1 The book.\r\n", null);
+				Assert.Equal("The book.", scrText.GetVerseText(new VerseRef(40, 1, 1)).Trim());
+				Assert.True(project.Open().Settings.BooksPresentSet.IsSelected(40));
+			}
+		}
+
+		[Fact]
 		public void WritingWithLockNotCoveringChapterIsRefused()
 		{
 			using (var project = new TestProject())
