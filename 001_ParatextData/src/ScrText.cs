@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Text.RegularExpressions;
 using Paratext.Data.Languages;
 using Paratext.Data.ProjectFileAccess;
@@ -307,11 +306,12 @@ namespace Paratext.Data
 		}
 
 		/// <summary>
-		/// Composes text to Unicode normalization form C, the form project text is kept in.
+		/// Brings text into the Unicode normalization form the project's text is kept in
+		/// (setting NormalizationForm).
 		/// </summary>
 		public string Normalize(string text, bool composed)
 		{
-			return text?.Normalize(NormalizationForm.FormC);
+			return StringUtils.Normalize(text, Settings.NormalizationForm, true);
 		}
 
 		/// <summary>The language of the project's text.</summary>

@@ -56,6 +56,17 @@ namespace Tests.ProjectModel
 		}
 
 		[Fact]
+		public void NormalizeGivesProjectsForm()
+		{
+			using (var project = new TestProject())
+			{
+				ScrText scrText = project.Open();
+				scrText.Settings.SetSetting("NormalizationForm", "NFD");
+				Assert.Equal("e\u0301", scrText.Normalize("\u00e9", true));
+			}
+		}
+
+		[Fact]
 		public void WritingWithLockNotCoveringChapterIsRefused()
 		{
 			using (var project = new TestProject())
