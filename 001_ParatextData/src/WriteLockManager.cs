@@ -320,6 +320,16 @@ namespace Paratext.Data
             }
         }
 
+        /// <summary>
+        /// Tells the listeners that the data of <paramref name="scope"/> changed, as the release of
+        /// a lock on it does; nothing when an active lock overlaps it, since its release tells them.
+        /// </summary>
+        internal void NotifyChange(WriteScope scope)
+        {
+            if (!LockedCopyLocks().Any(r => r.Target is SimpleWriteLock other && other.Active && other.Scope.Overlaps(scope)))
+                new SimpleWriteLock(this, scope).ReleaseAndNotify();
+        }
+
         private WriteLock TryObtainLock(
             WriteScope scope,
             string requester,

@@ -46,6 +46,20 @@ namespace Tests.StudyBible
 		}
 
 		[Fact]
+		public void AdditionAddedAfterChapterWasReadShowsInMergedChapter()
+		{
+			using (var project = new StudyBibleProject())
+			{
+				ScrText sba = project.Open();
+				StudyBibleMergedUsfmProvider provider = StudyBibleMergedUsfmProvider.Get(sba);
+				Assert.DoesNotContain("study note", provider.GetText(new VerseRef(1, 1, 0), true, true));
+				sba.StudyBibleOperations.AddAddition(Addition(ModificationType.AddUsfm, "GEN 1:1",
+					"\\ef - \\ft study note\\ef*", AttachmentType.VerseEnd));
+				Assert.Contains("study note", provider.GetText(new VerseRef(1, 1, 0), true, true));
+			}
+		}
+
+		[Fact]
 		public void HiddenParagraphAndNoteAndAddedParagraphMarkedForFind()
 		{
 			using (var project = new StudyBibleProject())

@@ -135,13 +135,14 @@ namespace Paratext.Data.ProjectFileAccess
 		}
 
 		/// <summary>
-		/// Wraps a change to a project file: refuses a path that leads out of the project.
+		/// Wraps a change to a project file: refuses a path that leads out of the project; when
+		/// disposed, tells the write-lock listeners that the file changed.
 		/// </summary>
 		protected IDisposable ChangeHelper(string relFilePath)
 		{
 			if (Path.IsPathRooted(relFilePath) || relFilePath.Split('/', '\\').Contains(".."))
 				throw new ArgumentException("Not a path within the project: " + relFilePath);
-			return new EmptyDisposable();
+			return new ChangeNotice(WriteScope.ProjectFile(scrText, relFilePath));
 		}
 
 		/// <summary>
@@ -169,10 +170,18 @@ namespace Paratext.Data.ProjectFileAccess
 			return result;
 		}
 
-		private sealed class EmptyDisposable : IDisposable
+		private sealed class ChangeNotice : IDisposable
 		{
+			private readonly WriteScope scope;
+
+			public ChangeNotice(WriteScope scope)
+			{
+				this.scope = scope;
+			}
+
 			public void Dispose()
 			{
+				WriteLockManager.Default.NotifyChange(scope);
 			}
 		}
 	}
