@@ -25,13 +25,17 @@ namespace Paratext.Data
 		protected bool isMarbleResource;
 
 		private static readonly Regex chapterRegex = new Regex(@"\\c\s+(\d+)", RegexOptions.Compiled);
-		private readonly ProjectName projectName;
+		/// <summary>The project's short name and path.</summary>
+		protected ProjectName projectName;
+		/// <summary>The project's id when set by a subclass; otherwise it is read from the settings.</summary>
+		protected HexId cachedGuid;
+		/// <summary>The project's stylesheet, once read.</summary>
+		protected readonly CachedValue<ScrStylesheet> cachedDefaultStylesheet = new CachedValue<ScrStylesheet>();
 		private readonly ParatextUser user;
 		private ProjectFileManager fileManager;
 		private ProjectSettings settings;
 		private PermissionManager permissions;
 		private ScrParser parser;
-		private ScrStylesheet defaultStylesheet;
 		private ScrLanguage language;
 
 		/// <summary>
@@ -46,6 +50,15 @@ namespace Paratext.Data
 			user = associatedUser;
 			this.isDictionary = isDictionary;
 			this.isMarbleResource = isMarbleResource;
+		}
+
+		/// <summary>
+		/// Makes a text for <paramref name="associatedUser"/> that loads no project of its own; the
+		/// subclass sets <see cref="projectName"/>.
+		/// </summary>
+		protected ScrText(ParatextUser associatedUser)
+		{
+			user = associatedUser;
 		}
 
 		/// <summary>
@@ -102,7 +115,7 @@ namespace Paratext.Data
 		public virtual string Directory => projectName.ProjectPath;
 
 		/// <summary>The project's id.</summary>
-		public HexId Guid => Settings.Guid;
+		public HexId Guid => cachedGuid ?? Settings.Guid;
 
 		/// <summary>The project's settings.</summary>
 		public virtual ProjectSettings Settings => settings;
@@ -158,15 +171,14 @@ namespace Paratext.Data
 		{
 			get
 			{
-				if (defaultStylesheet == null)
+				return cachedDefaultStylesheet.Get(() =>
 				{
 					string file = Settings.DefaultStylesheetFileName;
 					string path = new[] { Directory, ScrTextCollection.SettingsDirectory, ParatextInfo.BaseFolder }
 						.Where(dir => dir != null).Select(dir => Path.Combine(dir, file)).FirstOrDefault(File.Exists) ??
 						Path.Combine(ParatextInfo.BaseFolder, "usfm.sty");
-					defaultStylesheet = new ScrStylesheet(path, null);
-				}
-				return defaultStylesheet;
+					return new ScrStylesheet(path, null);
+				});
 			}
 		}
 
@@ -375,12 +387,13 @@ namespace Paratext.Data
 		}
 
 		/// <summary>The project's study-bible additions, once read.</summary>
-		protected StudyBible.StudyBibleOperations _studyBibleOperations;
+		protected readonly CachedValue<StudyBible.StudyBibleOperations> _studyBibleOperations =
+			new CachedValue<StudyBible.StudyBibleOperations>();
 		/// <summary>
 		/// The study-bible additions of the project (StudyBibleAdditions.xml), read once.
 		/// </summary>
 		public StudyBible.StudyBibleOperations StudyBibleOperations =>
-			_studyBibleOperations ?? (_studyBibleOperations = new StudyBible.StudyBibleOperations(this));
+			_studyBibleOperations.Get(() => new StudyBible.StudyBibleOperations(this));
 
 		/// <summary>
 		/// The table that maps the project's stored text in before use; null: the project's text
@@ -400,6 +413,26 @@ namespace Paratext.Data
 		/// True when the project is shared with others: its permissions name its users.
 		/// </summary>
 		public bool IsProjectShared => Permissions.HasPermissionsDefined;
+
+		/// <summary>
+		/// A value made on first use, or set beforehand.
+		/// </summary>
+		protected sealed class CachedValue<T> where T : class
+		{
+			private T value;
+
+			/// <summary>The value; made by <paramref name="create"/> when not yet made or set.</summary>
+			public T Get(System.Func<T> create)
+			{
+				return value ?? (value = create());
+			}
+
+			/// <summary>Sets the value.</summary>
+			public void Set(T newValue)
+			{
+				value = newValue;
+			}
+		}
 	}
 
 	public static class ScrTextCollectionExtensions

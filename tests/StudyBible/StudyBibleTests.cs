@@ -60,6 +60,18 @@ namespace Tests.StudyBible
 		}
 
 		[Fact]
+		public void MergedTextTakesIdAndStylesheetOfAdditionsProject()
+		{
+			using (var project = new StudyBibleProject())
+			{
+				ScrText sba = project.Open();
+				var merged = new MergedStudyBible(sba);
+				Assert.Equal(sba.Guid, merged.Guid);
+				Assert.Same(sba.DefaultStylesheet, merged.DefaultStylesheet);
+			}
+		}
+
+		[Fact]
 		public void HiddenParagraphAndNoteAndAddedParagraphMarkedForFind()
 		{
 			using (var project = new StudyBibleProject())

@@ -15,7 +15,7 @@ namespace Paratext.Data.StudyBible
 		/// Only study bible additions projects are allowed.
 		/// </summary>
 		public MergedStudyBible(ScrText studyBibleScrText)
-			: base(new ProjectName(studyBibleScrText.Directory), studyBibleScrText.User, false, false, false, false)
+			: base(studyBibleScrText.User)
 		{
 			if (!studyBibleScrText.Settings.IsStudyBibleAdditions)
 				throw new Exception("MergedStudyBible can only be used for StudyBible Additions projects.");
@@ -24,10 +24,18 @@ namespace Paratext.Data.StudyBible
 			var mergedScrText = studyBibleScrText as MergedStudyBible;
 			if (mergedScrText != null)
 				studyBibleScrText = mergedScrText.OriginalScrText;
-			_studyBibleOperations = studyBibleScrText.StudyBibleOperations;
+			_studyBibleOperations.Set(studyBibleScrText.StudyBibleOperations);
 			_studyBibleScrText = studyBibleScrText;
 
+			projectName = new ProjectName(studyBibleScrText.Directory);
+
 			_studyBibleMergedUsfmProvider = StudyBibleMergedUsfmProvider.Get(studyBibleScrText, false);
+
+			// Since this merged text is only used in embedded study bible displays in Paratext, put base versions of the guid and
+			// stylesheet in the caches so we don't have to access them from the contributed project when they are requested later.
+			cachedGuid = _studyBibleScrText.Guid;
+			// Settings.DefaultStylesheet only loads the DefaultStylesheet for the base ScrText, so save the base's stylesheet here.
+			cachedDefaultStylesheet.Set(studyBibleScrText.DefaultStylesheet);
 		}
 
 		/// <summary>
