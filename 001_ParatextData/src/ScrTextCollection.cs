@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Paratext.Data.Languages;
+using Paratext.Data.ProjectFileAccess;
 using Paratext.Data.ProjectSettingsAccess;
 using Paratext.Data.Users;
 
@@ -11,7 +12,8 @@ namespace Paratext.Data
 {
 	/// <summary>
 	/// The projects of one projects folder: each sub-folder that holds a Settings.xml is a
-	/// project. The caller names the folder once with <see cref="Initialize"/>.
+	/// project; the installed resources are in its resources folder. The caller names the folder
+	/// once with <see cref="Initialize"/>.
 	/// </summary>
 	public static class ScrTextCollection
 	{
@@ -34,16 +36,24 @@ namespace Paratext.Data
 		public static string DictionariesDirectory => SettingsDirectory == null ? null : Path.Combine(SettingsDirectory, "_Dictionaries");
 
 		/// <summary>
-		/// Uses <paramref name="projectsFolder"/> as the projects folder and finds its projects.
+		/// The provider of the resources' password handed in to <see cref="Initialize"/>.
+		/// </summary>
+		internal static IZippedResourcePasswordProvider PasswordProvider { get; private set; }
+
+		/// <summary>
+		/// Uses <paramref name="projectsFolder"/> as the projects folder and finds its projects, and
+		/// the resources (.p8z, .xml1z) in <see cref="ResourcesDirectory"/>, opened with
+		/// <paramref name="passwordProvider"/>; with no provider no resource is opened.
 		/// Throws <see cref="ProjectsFolderMissingException"/> when the folder does not exist.
 		/// </summary>
-		public static void Initialize(string projectsFolder)
+		public static void Initialize(string projectsFolder, IZippedResourcePasswordProvider passwordProvider = null)
 		{
 			if (!Directory.Exists(projectsFolder))
 				throw new ProjectsFolderMissingException();
 			lock (syncHandle)
 			{
 				SettingsDirectory = Path.GetFullPath(projectsFolder);
+				PasswordProvider = passwordProvider;
 				scrTexts = new Dictionary<string, ScrText>(StringComparer.OrdinalIgnoreCase);
 				foreach (string dir in Directory.EnumerateDirectories(SettingsDirectory).OrderBy(d => d, StringComparer.Ordinal))
 				{
@@ -51,6 +61,16 @@ namespace Paratext.Data
 						continue;
 					var scrText = new XmlProjectScrText(new ProjectName(dir), RegistrationInfo.DefaultUser);
 					scrTexts[scrText.Name] = scrText;
+				}
+				if (passwordProvider == null || !Directory.Exists(ResourcesDirectory))
+					return;
+				foreach (string zip in Directory.EnumerateFiles(ResourcesDirectory, "*.p8z")
+					.Concat(Directory.EnumerateFiles(ResourcesDirectory, "*.xml1z")))
+				{
+					var name = new ProjectName(zip);
+					ScrText resource = name.IsResource ? new ResourceScrText(name, RegistrationInfo.DefaultUser, passwordProvider) :
+						new XmlResourceScrText(name, RegistrationInfo.DefaultUser, passwordProvider);
+					scrTexts[resource.Name] = resource;
 				}
 			}
 		}

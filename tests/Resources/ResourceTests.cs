@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using ICSharpCode.SharpZipLib.Zip;
 using Paratext;
@@ -83,6 +84,23 @@ namespace Tests.Resources
 				Assert.Throws<SafetyCheckException>(() => scrText.Settings.Editable = true);
 				Assert.Throws<SafetyCheckException>(() => scrText.Settings.SetSetting("Editable", "T"));
 				Assert.Equal(TestProject.Genesis, scrText.GetText(new VerseRef(1, 1, 0), false, false));
+			}
+		}
+
+		[Fact]
+		public void InstalledResourcesJoinCollectionOnlyWithPasswordProvider()
+		{
+			using (new TestProject())
+			{
+				string zip = WriteZip("RES.p8z", Files());
+				WriteZip("XRS.xml1z", Files("XRS", dblNames: false));
+				ScrTextCollection.Initialize(ScrTextCollection.SettingsDirectory);
+				Assert.DoesNotContain(ScrTextCollection.ScrTexts(IncludeProjects.AllAccessible), s => s.IsResourceProject);
+				Assert.True(File.Exists(zip));
+
+				ScrTextCollection.Initialize(ScrTextCollection.SettingsDirectory, new PasswordProvider(Password));
+				Assert.Equal(new[] { "RES", "XRS" }, ScrTextCollection.ScrTexts(IncludeProjects.AllAccessible)
+					.Where(s => s.IsResourceProject).Select(s => s.Name));
 			}
 		}
 

@@ -135,7 +135,7 @@ namespace Paratext.Data.Repository
 				Directory.Delete(dir, true);
 				return false;
 			}
-			ScrTextCollection.Initialize(ScrTextCollection.SettingsDirectory);
+			ScrTextCollection.Initialize(ScrTextCollection.SettingsDirectory, ScrTextCollection.PasswordProvider);
 			return ScrTextCollection.Find(name) != null;
 		}
 	}
