@@ -136,13 +136,16 @@ namespace Paratext.Data.ProjectFileAccess
 
 		/// <summary>
 		/// Wraps a change to a project file: refuses a path that leads out of the project; when
-		/// disposed, tells the write-lock listeners that the file changed.
+		/// disposed, tells the write-lock listeners that the file (for a book's file, the book's
+		/// text) changed.
 		/// </summary>
 		protected IDisposable ChangeHelper(string relFilePath)
 		{
 			if (Path.IsPathRooted(relFilePath) || relFilePath.Split('/', '\\').Contains(".."))
 				throw new ArgumentException("Not a path within the project: " + relFilePath);
-			return new ChangeNotice(WriteScope.ProjectFile(scrText, relFilePath));
+			int bookNum = scrText.Settings.GetBookNumberFromFilename(relFilePath);
+			return new ChangeNotice(bookNum != 0 ? WriteScope.ProjectText(scrText, bookNum) :
+				WriteScope.ProjectFile(scrText, relFilePath));
 		}
 
 		/// <summary>
