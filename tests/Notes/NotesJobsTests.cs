@@ -92,6 +92,21 @@ namespace Tests.Notes
 			}
 		}
 
+		/// <summary>
+		/// Adds a conflict note at GEN 1:1 holding the change it could not apply ("beginning" to
+		/// "start"), with the change accepted meanwhile (the verse's text after "\v 1 ").
+		/// </summary>
+		private static CommentThread AddConflict(ScrText ann, CommentManager manager, string id, string accepted)
+		{
+			var conflict = new Comment(ann.User) { Thread = id, VerseRefStr = "GEN 1:1", Type = NoteType.Conflict };
+			var doc = new System.Xml.XmlDocument { PreserveWhitespace = true };
+			doc.LoadXml("<Contents><language><p>\\v 1 In the <strikethrough>beginning</strikethrough><bold>start</bold>.</p></language></Contents>");
+			conflict.Contents = doc.DocumentElement;
+			conflict.AcceptedChangeXmlStr = "<language><p>\\v 1 " + accepted + "</p></language>";
+			manager.AddComment(conflict);
+			return manager.FindThread(id);
+		}
+
 		[Fact]
 		public void ConflictResolvedByMergingTheVerse()
 		{
@@ -99,15 +114,8 @@ namespace Tests.Notes
 			{
 				ScrText ann = project.Open();
 				var manager = CommentManager.Get(ann);
-				// The note holds the change it could not apply ("beginning" to "start"); the text
-				// accepted meanwhile changed "In" to "At". The merge keeps both.
-				var conflict = new Comment(ann.User) { Thread = "conflict1", VerseRefStr = "GEN 1:1", Type = NoteType.Conflict };
-				var doc = new System.Xml.XmlDocument { PreserveWhitespace = true };
-				doc.LoadXml("<Contents><language><p>\\v 1 In the <strikethrough>beginning</strikethrough><bold>start</bold>.</p></language></Contents>");
-				conflict.Contents = doc.DocumentElement;
-				conflict.AcceptedChangeXmlStr = "<language><p>\\v 1 <strikethrough>In</strikethrough><bold>At</bold> the beginning.</p></language>";
-				manager.AddComment(conflict);
-				var thread = manager.FindThread("conflict1");
+				// The text accepted meanwhile changed "In" to "At". The merge keeps both changes.
+				var thread = AddConflict(ann, manager, "conflict1", "<strikethrough>In</strikethrough><bold>At</bold> the beginning.");
 
 				Assert.True(CommentEditHelper.SaveEdits(null, manager, thread, new ThreadEditState { ConflictResolution = "merged" }, true, out _, out _));
 				string text = ann.GetText(new VerseRef("GEN 1:1", ann.Settings.Versification), true, true);
@@ -126,14 +134,9 @@ namespace Tests.Notes
 				ScrText ann = project.Open();
 				var manager = CommentManager.Get(ann);
 				// Both sides changed "beginning", to "start" and to "origin": there is no merged text.
-				var conflict = new Comment(ann.User) { Thread = "conflict2", VerseRefStr = "GEN 1:1", Type = NoteType.Conflict };
-				var doc = new System.Xml.XmlDocument { PreserveWhitespace = true };
-				doc.LoadXml("<Contents><language><p>\\v 1 In the <strikethrough>beginning</strikethrough><bold>start</bold>.</p></language></Contents>");
-				conflict.Contents = doc.DocumentElement;
-				conflict.AcceptedChangeXmlStr = "<language><p>\\v 1 In the <strikethrough>beginning</strikethrough><bold>origin</bold>.</p></language>";
-				manager.AddComment(conflict);
+				var thread = AddConflict(ann, manager, "conflict2", "In the <strikethrough>beginning</strikethrough><bold>origin</bold>.");
 
-				CommentEditHelper.SaveEdits(null, manager, manager.FindThread("conflict2"), new ThreadEditState { ConflictResolution = "merged" }, true, out _, out _);
+				CommentEditHelper.SaveEdits(null, manager, thread, new ThreadEditState { ConflictResolution = "merged" }, true, out _, out _);
 				Assert.Contains("\\v 1 In the beginning.", ann.GetText(new VerseRef("GEN 1:1", ann.Settings.Versification), true, true));
 				Assert.NotEqual("merged", manager.FindThread("conflict2").LastComment.ConflictResolutionAction);
 				CommentManager.RemoveCommentManager(ann);
