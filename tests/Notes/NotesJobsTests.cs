@@ -217,16 +217,22 @@ namespace Tests.Notes
 			}
 		}
 
+		/// <summary>Adds the tag "Grammar" to the project's tags and gives it.</summary>
+		private static CommentTag AddGrammarTag(ScrText scrText)
+		{
+			var tags = CommentTags.Get(scrText);
+			tags.AddOrUpdate(new CommentTag("Grammar", "04grammar1"));
+			tags.Save();
+			return tags.GetAllTags().Single(t => t.Name == "Grammar");
+		}
+
 		[Fact]
 		public void ThreadsFilteredAndMarkedRead()
 		{
 			using (var project = new TestProject())
 			{
 				ScrText ann = project.Open();
-				var tags = CommentTags.Get(ann);
-				tags.AddOrUpdate(new CommentTag("Grammar", "04grammar1"));
-				tags.Save();
-				var grammar = tags.GetAllTags().Single(t => t.Name == "Grammar");
+				var grammar = AddGrammarTag(ann);
 				var manager = CommentManager.Get(ann);
 				var plain = NewThread(ann, "About the spelling");
 				var tagged = NewThread(ann, "About the grammar");
@@ -271,10 +277,7 @@ namespace Tests.Notes
 			using (var project = new TestProject())
 			{
 				ScrText ann = project.Open();
-				var tags = CommentTags.Get(ann);
-				tags.AddOrUpdate(new CommentTag("Grammar", "04grammar1"));
-				tags.Save();
-				var grammar = tags.GetAllTags().Single(t => t.Name == "Grammar");
+				var grammar = AddGrammarTag(ann);
 				var plain = NewThread(ann, "Plain");
 				var tagged = NewThread(ann, "Tagged");
 				tagged.Comments[0].TagsAddedIds = new[] { grammar.Id };
