@@ -21,6 +21,7 @@ namespace Paratext.Data
 		private int ccMsgIndex;
 		private readonly ScrText scrText;
 		private readonly string fileName;
+		private readonly CCErrorCallback errorCallback;
 
 		[DllImport (@"x64\cc64.dll")]
 		private static extern int CCLoadTableFromBuffer(string lpszBuffer, ref IntPtr hpLoadHandle);
@@ -47,6 +48,7 @@ namespace Paratext.Data
 		{
 			this.scrText = scrText;
 			this.fileName = fileName;
+			errorCallback = LocalCCErrorCallback;
 			ReadTable();
 		}
 
@@ -175,9 +177,9 @@ namespace Paratext.Data
 			if (h == IntPtr.Zero)
 				return pszIn;
 
-			// A delegate made here from an instance method is not kept in a field, so only this
-			// call's arguments reference it.
-			CCSetErrorCallBack(h, LocalCCErrorCallback);
+			// The delegate is kept in a field so that it stays alive while the native library
+			// holds it.
+			CCSetErrorCallBack(h, errorCallback);
 
 			// This equals the array length, for example 100 for a 100-byte input.
 			int cbInLen = pszIn.GetUpperBound(0) + 1;
