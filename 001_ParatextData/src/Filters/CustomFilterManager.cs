@@ -144,7 +144,7 @@ namespace Paratext.Data.Filters
 			if (!Directory.Exists(directory))
 				return;
 
-			var filterFiles = directory.GetFiles("*.fil");
+			var filterFiles = Directory.GetFiles(directory, "*.fil");
 
 			foreach (var file in filterFiles)
 			{
