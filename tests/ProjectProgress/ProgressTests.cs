@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Paratext.Data;
+using Paratext.Data.Filters;
 using Paratext.Data.ProjectProgress;
 using Paratext.Data.Users;
 using PtxUtils;
@@ -225,6 +226,8 @@ namespace Tests.ProjectProgress
 			whole.BookPriorities.Add(new BookPriority("RUT"));
 			var selected = new SelectedBooks(new List<TranslationPriority> { part, whole }, PassageType.UnsavedCustomSelection);
 			Assert.Equal(new[] { 1, 2, 3, 4 }, selected.GetChaptersForBook(ScrVers.English)[Ruth].OrderBy(c => c));
+			var filter = new SelectedPassageFilter(whole.BookPriorities.Concat(part.BookPriorities).ToList());
+			Assert.True(filter.Accept(new VerseRef(Ruth, 4, 1, ScrVers.English)));
 		}
 
 		[Fact]

@@ -46,13 +46,15 @@ namespace Paratext.Data.Filters
 					thisBookChaps = new List<int>();
 					bookChapters[priority.BookNum] = thisBookChaps;
 				}
+				else if (thisBookChaps.Count == 0)
+					continue;
 
 				// If this entry is for the entire book, clear out the chapter list and move on to
 				// the next priority/book
 				if (priority.AllChaptersSelected)
 				{
 					// An empty list means the whole book, and later chapter entries for that book
-					// are still added to it.
+					// are skipped.
 					thisBookChaps.Clear();
 					continue;
 				}
