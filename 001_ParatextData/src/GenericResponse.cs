@@ -275,7 +275,11 @@ namespace Paratext.Data
             {
                 // Without chunking, the body is read in blocks of up to 2048 bytes until
                 // ContentLength is reached.
-                messagePart = ReadMessagePart(stream);
+                if (this.ContentLength > 0)
+                {
+                    messagePart = ReadMessagePart(stream);
+                }
+
                 messageData.Append(this.ReadContent(stream, messagePart));
             }
             else
@@ -294,11 +298,43 @@ namespace Paratext.Data
         private static string ReadMessagePart(Stream stream)
         {
             int bytesRead;
-            byte[] readBuffer = new byte[2048];
-            // One Read call, which may return fewer than 2048 bytes. A return of 0 yields an empty
-            // string, which ReadContent takes as end of stream.
-            bytesRead = stream.Read(readBuffer, 0, readBuffer.Length);
+            byte[] readBuffer = new byte[2048 + 3];
+            // One Read call, which may return fewer than 2048 bytes, plus single bytes to finish a
+            // character cut off at its end. A return of 0 yields an empty string, which
+            // ReadContent takes as end of stream.
+            bytesRead = stream.Read(readBuffer, 0, 2048);
+            for (int missing = MissingUtf8Bytes(readBuffer, bytesRead); missing > 0; missing--)
+            {
+                int next = stream.ReadByte();
+                if (next == -1)
+                {
+                    break;
+                }
+
+                readBuffer[bytesRead++] = (byte)next;
+            }
+
             return Encoding.UTF8.GetString(readBuffer, 0, bytesRead);
+        }
+
+        /// <summary>
+        /// Counts the bytes still missing from a UTF-8 character cut off at the end of the buffer.
+        /// </summary>
+        private static int MissingUtf8Bytes(byte[] buffer, int count)
+        {
+            for (int i = count - 1; i >= 0 && i >= count - 4; i--)
+            {
+                byte b = buffer[i];
+                if ((b & 0xC0) == 0x80)
+                {
+                    continue;
+                }
+
+                int expected = b < 0x80 ? 1 : (b & 0xE0) == 0xC0 ? 2 : (b & 0xF0) == 0xE0 ? 3 : (b & 0xF8) == 0xF0 ? 4 : 1;
+                return Math.Max(0, expected - (count - i));
+            }
+
+            return 0;
         }
 
         /// <summary>
@@ -355,21 +391,23 @@ namespace Paratext.Data
         private string ReadContent(Stream stream, string part)
         {
             StringBuilder messageData = new StringBuilder();
+            long byteCount = 0;
 
             while (true)
             {
                 messageData.Append(part);
+                byteCount += Encoding.UTF8.GetByteCount(part);
                 // The accumulated text is cut to ContentLength when a block overshoots it. If the
                 // stream ends first, whatever has been read so far is returned.
-                if (messageData.Length == this.ContentLength)
+                if (byteCount == this.ContentLength)
                 {
                     return messageData.ToString();
                 }
-                else if (messageData.Length > this.ContentLength)
+                else if (byteCount > this.ContentLength)
                 {
-                    return messageData.ToString().Substring(0, (int)this.ContentLength);
+                    return Encoding.UTF8.GetString(Encoding.UTF8.GetBytes(messageData.ToString()), 0, (int)this.ContentLength);
                 }
-                else if (messageData.Length < this.ContentLength)
+                else if (byteCount < this.ContentLength)
                 {
                     part = ReadMessagePart(stream);
                     if (part.Length == 0)
@@ -490,6 +528,7 @@ namespace Paratext.Data
         {
             byte[] readBuffer = new byte[2048];
             int bytesRead;
+            Decoder decoder = Encoding.UTF8.GetDecoder();
 
             while (true)
             {
@@ -518,9 +557,12 @@ namespace Paratext.Data
                         remaining -= bytesRead;
                     }
 
-                    // Each chunk is decoded on its own. GetBuffer can be longer than the data, so
-                    // only chunk.Length bytes are used.
-                    messageData.Append(Encoding.UTF8.GetString(chunk.GetBuffer(), 0, (int)chunk.Length));
+                    // All chunks share one decoder, so a character split across chunks stays whole.
+                    // GetBuffer can be longer than the data, so only chunk.Length bytes are used.
+                    byte[] chunkData = chunk.GetBuffer();
+                    char[] chunkChars = new char[decoder.GetCharCount(chunkData, 0, (int)chunk.Length)];
+                    decoder.GetChars(chunkData, 0, (int)chunk.Length, chunkChars, 0);
+                    messageData.Append(chunkChars);
                 }
 
                 if (remaining > 0)
