@@ -131,9 +131,12 @@ namespace Paratext.Data
 				return null;
 
 			// "res" is removed before the hex check because 'r' and 's' are not hex digits.
-			// FromStr strips nothing further and re-adds the suffix.
-			CleanOldResourceIds(ref hexStr);
-			return StringUtils.IsValidHexStr(hexStr) ? FromStr(hexStr) : null;
+			// FromStr strips nothing further, so the suffix is added here.
+			bool isResourceId = CleanOldResourceIds(ref hexStr);
+			if (!StringUtils.IsValidHexStr(hexStr))
+				return null;
+			HexId hexId = FromStr(hexStr);
+			return isResourceId ? hexId.MakeUniqueForResource() : hexId;
 		}
 
 		/// ------------------------------------------------------------------------------------

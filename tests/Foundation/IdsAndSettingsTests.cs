@@ -13,6 +13,7 @@ namespace Tests.Foundation
 			var id = HexId.CreateNew();
 			Assert.Equal(id, HexId.FromStr(id.ToString()));
 			Assert.Null(HexId.FromStrSafe("not hex"));
+			Assert.Equal(HexId.FromStr("0123res"), HexId.FromStrSafe("0123res"));
 			Assert.ThrowsAny<ArgumentException>(() => HexId.FromStr("xyz1"));
 		}
 
