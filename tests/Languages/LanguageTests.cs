@@ -31,6 +31,8 @@ namespace Tests.Languages
 			Assert.Equal("qaa-Qaaa-QM-x-myl-Klin-XY", id.Id);
 			Assert.True(id.IsValid);
 			Assert.Equal("qaa", id.Code);
+			// A registered variant goes before the private use part.
+			Assert.Equal("fonipa", new LanguageId("My Lang", "Klingon", null, "fonipa").Variant);
 		}
 
 		[Fact]

@@ -130,12 +130,12 @@ namespace Paratext.Data.Languages
 				}
 				if (variant != null)
 				{
-					// A registered variant follows any private use text built from earlier parts,
+					// A registered variant precedes any private use text built from earlier parts,
 					// joined by a hyphen.
 					if (customSubTag == null)
 						internalVariant = variant.Code;
 					else
-						internalVariant = customSubTag + '-' + variant.Code;
+						internalVariant = variant.Code + '-' + customSubTag;
 
 				}
 				else
