@@ -190,7 +190,7 @@ namespace Tests.Lexicon
 					scrText.Settings.SetSetting("AssociatedLexicalProject", "TestApp:" + projectId);
 					Assert.NotNull(LexiconManager.GetAssociatedLexicon(scrText));
 					Assert.True(LexiconManager.IsAvailableDB(scrText.Settings.AssociatedLexicalProject, "en"));
-					Assert.Equal(new[] { "validate " + projectId, "lexicon TPJ " + projectId }, manager.Plugin.Requests);
+					Assert.Equal(new[] { "validate " + projectId, "lexicon TPJ " + projectId, "validate " + projectId }, manager.Plugin.Requests);
 
 					scrText.Settings.SetSetting("AssociatedLexicalProject", "Other:" + projectId);
 					Assert.Null(LexiconManager.GetAssociatedLexicon(scrText));

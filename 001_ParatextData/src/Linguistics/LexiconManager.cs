@@ -73,8 +73,8 @@ namespace Paratext.Data.Linguistics
     internal class AssociatedProjectManagerImpl : AssociatedProjectManager
     {
         /// <summary>
-        /// Keyed by "ApplicationType:ProjectId"; the language ID is not part of the key, so the
-        /// first language validated for a project decides the cached result. Guarded by a lock
+        /// Keyed by "ApplicationType:ProjectId:LanguageID", so each language validated for a
+        /// project has its own cached result. Guarded by a lock
         /// because callers may validate concurrently.
         /// </summary>
         static readonly System.Collections.Generic.Dictionary<string, LexicalProjectValidationResult> cachedResults = new System.Collections.Generic.Dictionary<string, LexicalProjectValidationResult>();
@@ -104,7 +104,7 @@ namespace Paratext.Data.Linguistics
             if (alp.IsValid && LexiconPluginManager.Default.TryGetLexiconPluginV2(alp.ApplicationType, out lexiconPlugin)
                 && lexiconPlugin is not null)
             {   // Only check with the plugin if we have a valid ALP
-                var hashCode = alp.ApplicationType + ":" + alp.ProjectId;
+                var hashCode = alp.ApplicationType + ":" + alp.ProjectId + ":" + langID;
                 lock (cachedResults)
                 {
                     // The plugin's validation runs inside the lock, so concurrent callers wait for
