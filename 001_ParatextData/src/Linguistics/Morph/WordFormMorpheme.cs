@@ -9,6 +9,7 @@ namespace Paratext.Data.Linguistics.Morph
 	[XmlRoot("morpheme")]
 	public class WordFormMorpheme
 	{
+		[XmlElement("realization")]
 		public WordFormRealization Realization;
 	}
 
