@@ -632,7 +632,7 @@ namespace Paratext.Data.Linguistics
 						// their span and clamped to the end of the phrase.
 						if (nextMatchIndex == -1)
 						{
-							currentP = Math.Min(phraseSeq.Count - 1, currentP + maxFindDistance);
+							currentP = Math.Min(phraseSeq.Count, currentP + maxFindDistance);
 							break;
 						}
 						var nextP = FindNextMatch(phraseSeq, currentP, searchStringSeq[nextMatchIndex],
