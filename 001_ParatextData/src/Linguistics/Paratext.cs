@@ -177,12 +177,11 @@ namespace Paratext.Data.Linguistics
                     RobustFile.Delete(path);
                 RobustFile.Move(path + ".new", path);
             }
-            catch (IOException e)
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
             {
                 Trace.TraceError("Failed to serialize. Reason: " + e.Message);
-                // IO failures are logged and rethrown, so CreateCorpus fails rather than returning
-                // an uncached corpus.
-                throw;
+                // IO and access failures are logged only, so CreateCorpus still returns the
+                // corpus, uncached.
             }
             finally
             {
