@@ -35,8 +35,8 @@ namespace Paratext.Data.Linguistics
 
         private static Juncture ReverseJuncture(Juncture junc)
         {
-            // Catalogs keep their order; only items and counts are swapped.
-            return new Juncture(junc.SrcCatalog, junc.TrgtCatalog, junc.TrgtItem, junc.SrcItem, junc.VerseCount,
+            // Catalogs, items and counts are all swapped.
+            return new Juncture(junc.TrgtCatalog, junc.SrcCatalog, junc.TrgtItem, junc.SrcItem, junc.VerseCount,
                 junc.TrgtCount, junc.SrcCount, junc.MatchCount);
         }
     }
