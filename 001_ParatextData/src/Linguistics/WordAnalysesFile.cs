@@ -149,9 +149,14 @@ namespace Paratext.Data.Linguistics
                     return Enumerable.Empty<LexicalContracts.WordAnalysis>();
                 }
             }
-            // Only this call reads the lexicon under no lock; the entry's Analyses list is read
-            // outside the EntryMap lock, so it can overlap an add or remove on the same entry.
-            return lexicon.BuildAnalyses(entry.Word, entry.Analyses);
+            // Only this call reads the lexicon under no lock; the entry's Analyses list is copied
+            // under its own lock, so an add or remove on the same entry does not overlap it.
+            List<WordAnalysisData> analyses;
+            lock (entry.Analyses)
+            {
+                analyses = entry.Analyses.ToList();
+            }
+            return lexicon.BuildAnalyses(entry.Word, analyses);
         }
 
         public void AddWordAnalysis(LexicalContracts.WordAnalysis lexemes)
@@ -169,11 +174,14 @@ namespace Paratext.Data.Linguistics
             var lexemeIds = new List<string>(lexemes.Select(l => l.Id));
             // Duplicates are matched by lexeme ids in order, so the same lexemes in another order
             // count as a different analysis.
-            if (entry.Analyses.Any(a => a.LexemeIds.SequenceEqual(lexemeIds)))
+            lock (entry.Analyses)
             {
-                return; // already have
+                if (entry.Analyses.Any(a => a.LexemeIds.SequenceEqual(lexemeIds)))
+                {
+                    return; // already have
+                }
+                entry.Analyses.Add(new WordAnalysisData { LexemeIds = lexemeIds });
             }
-            entry.Analyses.Add(new WordAnalysisData { LexemeIds = lexemeIds });
         }
 
         public void RemoveWordAnalysis(LexicalContracts.WordAnalysis lexemes)
@@ -189,7 +197,10 @@ namespace Paratext.Data.Linguistics
             var lexemeIds = new List<string>(lexemes.Select(l => l.Id));
             // Removes every stored analysis with the same ids in the same order; the entry stays
             // in the map even when its list becomes empty.
-            entry.Analyses.RemoveAll(a => a.LexemeIds.SequenceEqual(lexemeIds));
+            lock (entry.Analyses)
+            {
+                entry.Analyses.RemoveAll(a => a.LexemeIds.SequenceEqual(lexemeIds));
+            }
         }
 
         public IEnumerable<LexicalContracts.WordAnalysis> WordAnalyses
@@ -203,7 +214,15 @@ namespace Paratext.Data.Linguistics
                 }
                 // Entries are copied under the lock and analyses are built lazily, as the result
                 // is enumerated; a null lexicon fails here, unlike GetWordAnalyses.
-                return entries.SelectMany(entry => lexicon.BuildAnalyses(entry.Word, entry.Analyses));
+                return entries.SelectMany(entry =>
+                {
+                    List<WordAnalysisData> analyses;
+                    lock (entry.Analyses)
+                    {
+                        analyses = entry.Analyses.ToList();
+                    }
+                    return lexicon.BuildAnalyses(entry.Word, analyses);
+                });
             }
         }
 
