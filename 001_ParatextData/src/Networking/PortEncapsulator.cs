@@ -319,6 +319,8 @@ namespace Paratext.Data.Networking
 					// keep coming. For example, a reply at 800 ms resets the count to 400 ms.
 					pauseTime /= 2;
 				}
+				else if (serverBroadSocket.Available > 0)
+					serverBroadSocket.ReceiveFrom(buffer, ref sender);	// discard a short datagram
 			}
 			// This scans backwards and drops any later entry whose name already appeared earlier.
 			// The first reply from each name is kept, and the three lists stay aligned.
