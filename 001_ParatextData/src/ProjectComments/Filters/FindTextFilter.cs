@@ -48,10 +48,10 @@ namespace Paratext.Data.ProjectComments.Filters
         {
             if (string.IsNullOrEmpty(searchText))
                 return true; // everything's found if you don't look for anything
-            // A leading '=' switches to tag search; the whole string, '=' included, is compared
-            // with the found tag.
+            // A leading '=' switches to tag search; the text after the '=' is compared, ignoring
+            // case, with the found tag's name.
             if (searchText[0] == '=')
-                return MeetsTagSearchCriteria(item, searchText);
+                return MeetsTagSearchCriteria(item, searchText.Substring(1).Trim().ToLowerInvariant());
             foreach (var comment in item.Comments)
             {
                 if (comment.SelectedText != null
@@ -126,9 +126,9 @@ namespace Paratext.Data.ProjectComments.Filters
                 Match match = tagInCommentRegex.Match(lowerInnerText);
                 if(match.Success)
                 {
-                    // Trimmed because the pattern takes leading whitespace too; for "> urgent" the
-                    // name is "> urgent" minus the leading space, i.e. "> urgent".
-                    string tagName = match.ToString().Trim();
+                    // Trimmed because the pattern takes the '>' and the whitespace around it too; for
+                    // " > urgent" the name is "urgent".
+                    string tagName = match.ToString().Trim().Substring(1).Trim();
                     return (search == tagName);                    
                 }
             }
