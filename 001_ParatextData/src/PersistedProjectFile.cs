@@ -37,7 +37,7 @@ namespace Paratext.Data
 		{
 			// The trailing separator keeps a project directory from matching a sibling whose name
 			// merely begins with it.
-			string projectDir = scrText.Directory + Path.DirectorySeparatorChar;
+			string projectDir = (scrText.IsResourceProject ? Path.Combine("Resource", scrText.Guid.ToString()) : scrText.Directory) + Path.DirectorySeparatorChar;
 			// ToList copies the matches first, so removing keys does not alter the sequence being
 			// enumerated.
 			foreach (var entry in cache.Entries.Where(e => e.Key.StartsWith(projectDir,
