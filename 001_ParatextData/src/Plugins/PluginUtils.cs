@@ -231,9 +231,10 @@ namespace Paratext.Data.Plugins
         /// <param name="permission">permission to convert</param>
         public static DataType Convert(this PermissionType permission)
         {
-            // Permission types with no matching data type, including Spellings, fall through to
-            // Renderings rather than throwing. The reverse conversion maps Spelling to Spellings,
-            // so a Spelling round trip does not come back unchanged.
+            // Permission types with no matching data type fall through to
+            // Renderings rather than throwing.
+            if (permission == PermissionType.Spellings)
+                return DataType.Spelling;
             if (permission == PermissionType.TermsList)
                 return DataType.BiblicalTermsList;
             if (permission == PermissionType.Progress)
@@ -243,7 +244,7 @@ namespace Paratext.Data.Plugins
             if (permission == PermissionType.Passages)
                 return DataType.PassagesSummary;
 
-            // Any permission not listed above, including Spellings, ends up here.
+            // Any permission not listed above ends up here.
             return DataType.Renderings;
         }
 
