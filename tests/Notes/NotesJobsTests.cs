@@ -45,6 +45,8 @@ namespace Tests.Notes
 				Assert.Equal(new[] { "Ann", "Bob" }, read.Comments.Select(c => c.User));
 				Assert.Equal("beginning", read.Comments[0].SelectedText);
 				Assert.Equal("Agreed", read.Comments[1].Contents.InnerText);
+				// A date stored in another form is read by the fallback parse.
+				Assert.Equal(new DateTime(2020, 5, 13), new Comment(bob.User) { Date = "13.05.2020 10:00:00" }.DateTime.Date);
 				CommentManager.RemoveCommentManager(ann);
 			}
 		}

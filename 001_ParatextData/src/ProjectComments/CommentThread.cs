@@ -202,9 +202,8 @@ namespace Paratext.Data.ProjectComments
 				// Who knows what went wrong, try again and it should at least report the string that failed
 				try
 				{
-					// Date reads the DateTime set before this call, not the value that failed to
-					// parse, so this retry parses the earlier value.
-					return DateTimeOffset.Parse(Date, null, System.Globalization.DateTimeStyles.RoundtripKind);
+					// Retry on the same value that failed to parse.
+					return DateTimeOffset.Parse(value, null, System.Globalization.DateTimeStyles.RoundtripKind);
 				}
 				catch
 				{
@@ -227,10 +226,9 @@ namespace Paratext.Data.ProjectComments
 					// Ignore any problems in extra information that should help diagnose and interpret this exception
 				}
 
-				System.Diagnostics.Trace.TraceError($"FB35593 Could not Parse '{Date}' secondAttemptFailed = {secondAttemptFailed} extraInfo = {sb}", ex);
-				// The fallback parse works on the earlier Date string, not on the value that
-				// failed.
-				return PtxUtils.DateTimeOffsetExtensions.FallBackParse(Date);
+				System.Diagnostics.Trace.TraceError($"FB35593 Could not Parse '{value}' secondAttemptFailed = {secondAttemptFailed} extraInfo = {sb}", ex);
+				// The fallback parse works on the value that failed.
+				return PtxUtils.DateTimeOffsetExtensions.FallBackParse(value);
 			}
 		}
 
