@@ -58,6 +58,11 @@ namespace Paratext.Data.ProjectFileAccess
         /// </summary>
         public override void Delete(string relFilePath)
         {
+            if (!IsWritable)
+            {
+                Trace.TraceWarning("Delete called when project is not writable: {0}", relFilePath);
+                return;
+            }
             // The change notification wraps the delete so observers of this path see it as one
             // change.
             using (ChangeHelper(relFilePath))
