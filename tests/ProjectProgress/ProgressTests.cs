@@ -155,6 +155,9 @@ namespace Tests.ProjectProgress
 			Assert.False(byChapter.IsUserAssigned(Ruth, 1, "Bob", 4));
 			Assert.Equal("1, 4", byChapter.GetChapterAssignment(Ruth, "", 4).ChaptersStr);
 			Assert.Equal("3", byChapter.GetChapterAssignment(new BookPriority("RUT") { SelectedChapters = "3-4" }, "Bob", 4).ChaptersStr);
+			ChapterAssignment bob = byChapter.GetChapterAssignment(Ruth, "Bob", 4);
+			bob.Chapters = bob.Chapters;
+			Assert.Equal(new[] { 2, 3 }, bob.Chapters);
 			Assert.Throws<ArgumentException>(() => byBook.IsUserAssigned(Ruth, 2, "Ann", 4));
 		}
 

@@ -112,8 +112,9 @@ namespace Paratext.Data.ProjectProgress
 			// de-duplicating keep ChaptersStr canonical, e.g. {3,1,2,3} gives "1-3".
 			set
 			{
+				var newChapters = value.Distinct().ToList();
 				chapters.Clear();
-				foreach (var c in value.Distinct())
+				foreach (var c in newChapters)
 					chapters.Add(c);
 
 				chapters.Sort();
