@@ -278,8 +278,10 @@ namespace Paratext.Data.ProjectProgress
 				}
 			}
 
-			// This assumes the source book has assignments; GetBookAssignments returns null when
-			// it has none.
+			// A source book with no assignments entry has nothing to copy, like an empty one.
+			if (sourceAssignments == null)
+				return;
+			// By this point the source book has an assignments entry.
 			int assignedChaptersInSource = sourceAssignments.ChapterAssignments.Sum(a => a.Chapters.Count);
 			// A null user name asks for the chapters in the destination that nobody holds yet, so
 			// existing assignments are kept.
