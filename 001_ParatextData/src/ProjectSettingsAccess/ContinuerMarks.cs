@@ -24,9 +24,10 @@ namespace Paratext.Data.ProjectSettingsAccess
 		/// that he doesn't want the default continuer.)</param>
 		public ContinuerMarks(string continuerWithOptionalAlt, string defaultContinuer = "")
 		{
-			// The default only replaces a blank primary; an explicit "|x" keeps the alt as typed.
+			// The default only replaces a blank primary typed without a '|'; an explicit "|x" keeps
+			// both as typed.
 			bool hasAlt = QuoteMarks.SeparateAlt(continuerWithOptionalAlt, out Continuer, out AltContinuer);
-			if (Continuer.Length == 0)
+			if (Continuer.Length == 0 && !hasAlt)
 				Continuer = defaultContinuer;
 			// Without a '|' the alt mirrors the primary, so ToString prints the single value and
 			// round-trips.
