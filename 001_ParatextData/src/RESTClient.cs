@@ -1063,19 +1063,21 @@ namespace Paratext.Data
 					requestStream.Write(data, 0, data.Length);
 				}
 
-				var response = request.GetResponse();
-				// A body that cannot be read yields "", which differs from null (204) and from the
-				// body text.
-				if (response.GetResponseStream().CanRead)
+				using (var response = request.GetResponse())
 				{
-					//Same issue when preauthenticate is set to true.
-					//We need to pass the HttpStatusCode to check if it has returned
-					//No content.
-					if (response.StatusCode == HttpStatusCode.NoContent)
-						return null;
-					return response.GetResult();
+					// A body that cannot be read yields "", which differs from null (204) and from the
+					// body text.
+					if (response.GetResponseStream().CanRead)
+					{
+						//Same issue when preauthenticate is set to true.
+						//We need to pass the HttpStatusCode to check if it has returned
+						//No content.
+						if (response.StatusCode == HttpStatusCode.NoContent)
+							return null;
+						return response.GetResult();
+					}
+					return "";
 				}
-				return "";
 			}
 			catch (WebException e)
 			{
@@ -1434,17 +1436,18 @@ namespace Paratext.Data
 				else
 				{
 					request.ContentLength = cb;
-					var requestStream = request.GetRequestStream();
-
-					foreach (byte[] part in parts)
-						requestStream.Write(part, 0, part.Length);
+					using (var requestStream = request.GetRequestStream())
+						foreach (byte[] part in parts)
+							requestStream.Write(part, 0, part.Length);
 				}
 
-				var response = request.GetResponse();
-				if (response.StatusCode == HttpStatusCode.NoContent)
-					return null;
-				sResponse = response.GetResult();
-				return sResponse;
+				using (var response = request.GetResponse())
+				{
+					if (response.StatusCode == HttpStatusCode.NoContent)
+						return null;
+					sResponse = response.GetResult();
+					return sResponse;
+				}
 			}
 			catch (WebException e)
 			{
@@ -1591,6 +1594,7 @@ namespace Paratext.Data
 							response.Dispose();
 							return;
 						}
+						response.Dispose();
 					}
 					catch (WebException e)
 					{
@@ -1698,7 +1702,7 @@ namespace Paratext.Data
 							Progress.Mgr.EndProgressIfCancelled();
 						}
 
-						request.GetResponse();
+						request.GetResponse().Dispose();
 						// error is cleared on success, and that is what ends the do-while loop.
 						error = null;
 					}
@@ -1894,17 +1898,18 @@ namespace Paratext.Data
 				else
 				{
 					request.ContentLength = cb;
-					Stream requestStream = request.GetRequestStream();
-
-					foreach (byte[] part in parts)
-						requestStream.Write(part, 0, part.Length);
+					using (Stream requestStream = request.GetRequestStream())
+						foreach (byte[] part in parts)
+							requestStream.Write(part, 0, part.Length);
 				}
 
-				var response = request.GetResponse();
-				if (response.StatusCode == HttpStatusCode.NoContent)
-					return null;
-				sResponse = response.GetResult();
-				return sResponse;
+				using (var response = request.GetResponse())
+				{
+					if (response.StatusCode == HttpStatusCode.NoContent)
+						return null;
+					sResponse = response.GetResult();
+					return sResponse;
+				}
 			}
 			catch (WebException e)
 			{
