@@ -351,7 +351,7 @@ namespace Paratext.Data.Repository
 
                 if (useAdvandedFormat)
                     cmd.Append("--type zstd-v2 ");
-                else if (HgMajorVersion >= 3 && HgMinorVersion >= 5)
+                else if (HgMajorVersion > 3 || (HgMajorVersion == 3 && HgMinorVersion >= 5))
                     cmd.Append("--type v1 ");
 
                 cmd.AppendFormat("\"{0}\"", bundleFile);
