@@ -533,6 +533,10 @@ namespace Paratext.Data.Repository.Mergers
 			if (mine.Usfm == theirs.Usfm)
 				return mine;
 
+			// When my copy still equals the parent, only the other side changed this verse.
+			if (parent != null && mine.Usfm == parent.Usfm)
+				return theirs;
+
 			// Generate xml for the conflict note
 			string thisName = mineWin ? mergeData.MyName : mergeData.TheirName;
 			string otherName = mineWin ? mergeData.TheirName : mergeData.MyName;
