@@ -127,5 +127,15 @@ namespace Tests.Merging
 			Assert.Equal(new[] { "1", "2", "3" },
 				XDocument.Parse(data.Mine.Text).Root.Elements().Select(e => (string)e.Attribute("N")).ToArray());
 		}
+
+		[Fact]
+		public void FastMerger_RootAttributeChangedByMine_KeptBesideTheirRecordChange()
+		{
+			var data = Of("<L V=\"2\"><I N=\"1\"/></L>", "<L V=\"1\"><I N=\"1\"/></L>", "<L V=\"1\"><I N=\"1\" X=\"y\"/></L>");
+			new FastXmlMerger(new FastXmlMergeInfo("/L", FastXmlKeyType.Attribute, "N")).Merge(data);
+			XElement merged = XDocument.Parse(data.Mine.Text).Root;
+			Assert.Equal("2", (string)merged.Attribute("V"));
+			Assert.Equal("y", (string)merged.Element("I").Attribute("X"));
+		}
 	}
 }

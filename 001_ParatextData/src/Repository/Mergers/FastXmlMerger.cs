@@ -123,9 +123,11 @@ namespace Paratext.Data.Repository.Mergers
 				return;
 			}
 
-			// Header and trailer come from the parent in a three-way merge and from Mine in a
-			// two-way merge, so the wrapping text of the winning source is kept.
+			// In a three-way merge the header comes from whichever side changed it and the trailer
+			// from the parent; in a two-way merge both come from Mine.
 			byte[] header = parentSplitter.GetHeader();
+			byte[] myHeader = mySplitter.GetHeader();
+			header = !ByteArrayKey.AreEqual(myHeader, header) ? myHeader : theirSplitter.GetHeader();
 			outputStream.Write(header, 0, header.Length);
 
 			// detect record type
