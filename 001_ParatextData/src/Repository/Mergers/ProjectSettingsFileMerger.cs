@@ -89,12 +89,12 @@ namespace Paratext.Data.Repository.Mergers
 			// removal wins.
 			if (parentRoot == null || !parentRoot.InnerXml.StartsWith(' '))
 			{
-				if (myRoot.InnerXml.StartsWith(' ') || theirRoot.InnerXml.StartsWith(' '))
+				if (myRoot.InnerXml.StartsWith(' ') || (theirRoot != null && theirRoot.InnerXml.StartsWith(' ')))
 				{
 					return true;
 				}
 			}
-			if (parentRoot != null && parentRoot.InnerXml.StartsWith(' ') && myRoot.InnerXml.StartsWith(' ') && theirRoot.InnerXml.StartsWith(' '))
+			if (parentRoot != null && parentRoot.InnerXml.StartsWith(' ') && myRoot.InnerXml.StartsWith(' ') && theirRoot != null && theirRoot.InnerXml.StartsWith(' '))
 			{
 				return true;
 			}
