@@ -1516,7 +1516,7 @@ namespace Paratext.Data.Repository
 				}
 
 				// A missing or unreadable parent is treated as an empty list.
-				var parentVersions = Memento.GetXml<ParatextVersionForUserList>(mergeData.Parent.Data) ?? new ParatextVersionForUserList();
+				var parentVersions = (mergeData.Parent == null ? null : Memento.GetXml<ParatextVersionForUserList>(mergeData.Parent.Data)) ?? new ParatextVersionForUserList();
 
 				// Simple three-way merge of xml lists:
 				var combined = new ParatextVersionForUserList();
