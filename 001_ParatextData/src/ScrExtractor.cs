@@ -190,6 +190,7 @@ namespace Paratext.Data
 				// for, each book.
 				paragraphMarker = "";
 				firstParagraphMarkerEmitted = false;
+				firstChapter = true;
 				var tokens = scrParser.GetUsfmTokens(bookNum);
 				var state = new ScrParserState(scrText, new VerseRef(bookNum, 1, 0, scrText.Settings.Versification));
 				for (int i = 0; i < tokens.Count; i++)
@@ -235,7 +236,7 @@ namespace Paratext.Data
 						break;
 					// A range ending at chapter 1 verse 0 covers only the introduction, so the
 					// first chapter marker ends extraction.
-					if (!firstChapter && last.ChapterNum == 1 && last.VerseNum == 0)
+					if (!firstChapter && bookNum == last.BookNum && last.ChapterNum == 1 && last.VerseNum == 0)
 						break;
 
 					if (tok.Type == UsfmTokenType.Verse)

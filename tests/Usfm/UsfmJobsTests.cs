@@ -96,6 +96,8 @@ namespace Tests.Usfm
 				Assert.DoesNotContain("\\f", plain);
 				Assert.DoesNotContain("the sky", plain);
 				Assert.DoesNotContain("The Creation", plain);
+				// A range that ends at the next book's introduction keeps all of this book.
+				Assert.Contains("God rested", new ScrExtractor(scrText).Extract(first, new VerseRef(2, 1, 0, scrText.Settings.Versification)));
 			}
 		}
 
