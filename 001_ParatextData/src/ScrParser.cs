@@ -631,7 +631,10 @@ namespace Paratext.Data
 				if (token.Type == UsfmTokenType.Verse)
 					vref.Verse = token.Data;
 				else if (token.Type == UsfmTokenType.Chapter)
+				{
 					vref.Chapter = token.Data;
+					vref.VerseNum = 0;
+				}
 
 				if (vref >= startVerse && vref <= endVerse)
 					usfmToKeep.Append(tokens[i].ToUsfm(false, true));
