@@ -171,11 +171,13 @@ namespace Paratext.Data.StudyBible
 					if (ignoredTokensStartedWithNoteOrSBMarker == null)
 						textSoFar += token.Text.Length; // normal text
 					else
-						ignoredTextSoFar+= token.Text.Length;
+						ignoredTextSoFar+= Math.Min(token.Text.Length,
+							usfmOffset - textSoFar - ignoredTextSoFar - usfmOffsetSoFar);
 				}
 				else
 				{
-					usfmOffsetSoFar += token.ToUsfm(false, true).Length;
+					usfmOffsetSoFar += Math.Min(token.ToUsfm(false, true).Length,
+						usfmOffset - textSoFar - ignoredTextSoFar - usfmOffsetSoFar);
 					// Remembers only the first note or study marker, so text stays ignored until
 					// its own end marker arrives; nested markers do not reset it.
 					ignoredTokensStartedWithNoteOrSBMarker =ignoredTokensStartedWithNoteOrSBMarker ??
@@ -185,9 +187,9 @@ namespace Paratext.Data.StudyBible
 						ignoredTokensStartedWithNoteOrSBMarker = null;
 				}
 
-				// Stops at the first token that crosses the offset; that token's length has
-				// already been counted.
-				if (textSoFar + ignoredTextSoFar + usfmOffsetSoFar > usfmOffset)
+				// Stops once the offset is reached; only the part of a marker or note text
+				// before the offset has been counted.
+				if (textSoFar + ignoredTextSoFar + usfmOffsetSoFar >= usfmOffset)
 				{
 					break;
 				}
