@@ -448,10 +448,10 @@ namespace Paratext.Data.Terms
 			if (type == BiblicalTermsListType.Project)
 			{
 				string owningScrTextName = ScrTextName;
-				// Requires scrText for Project lists. When the current project owns the list it
+				// When the owning project is present and is the current project, the list
 				// gets the short text. Otherwise {0} is the owning project and {1} the current
 				// one, to make clear that renderings come from the current project.
-				if (scrText.Guid == currentScrTextId)
+				if (scrText != null && scrText.Guid == currentScrTextId)
 					return Localizer.Str("BiblicalTermsInfo_18",
 						"A custom list of biblical terms to which the project administrator can add terms from one or more built-in lists.");
 				return string.Format(Localizer.Str("BiblicalTermsInfo_19",
