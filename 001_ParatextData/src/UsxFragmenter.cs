@@ -327,7 +327,7 @@ namespace Paratext.Data
 			if (attrNodes.Count == 1 && defaultAttribute != null)
 			{
 				// Default Attribute Value - just show the value by itself.
-				XPathNavigator defaultAttrValue = nav.SelectSingleNode(defaultAttribute);
+				XPathNavigator defaultAttrValue = nav.SelectSingleNode("@" + defaultAttribute);
 				// If the single attribute is not the default one, the full key="value" form below
 				// is used.
 				if (defaultAttrValue != null)
