@@ -276,11 +276,10 @@ namespace Paratext.Data
 			var linkAttrs = AttributeName.LinkReference;
 			string elementName = "char";
 
-			// A closed character style inside a figure with at least three attributes is written
-			// as a figure element; otherwise the attribute count decides against it and it stays a
-			// char.
+			// A closed character style inside a figure with at least one attribute is written
+			// as a figure element; otherwise it stays a char.
 			if (state.IsFigure && closed && namedAttributes != null
-				&& namedAttributes.Length >= 3)
+				&& namedAttributes.Length > 0)
 			{
 				elementName = "figure";
 			}
