@@ -64,7 +64,10 @@ namespace Paratext.Data
 			Dictionary<string, string> cachedBook = GetCachedBookText(bookNum);
 			string key = GetVerseTextCacheKey(verseRef);
 			// A missing key comes back as the empty string, not null.
-			string verseText = (cachedBook != null && cachedBook.TryGetValue(key, out verseText)) ? verseText : "";
+			string verseText = "";
+			if (cachedBook != null)
+				lock (cachedBook)
+					verseText = cachedBook.TryGetValue(key, out var foundText) ? foundText : "";
 
 			// A bridge with no text of its own is pieced together from the text of each verse it
 			// covers.
@@ -83,6 +86,7 @@ namespace Paratext.Data
 				// startVerse skips verses already covered by an appended bridge, so bridge text is
 				// not added twice.
 				var startVerse = new VerseRef(verseRef.BBBCCCVVV, verseRef.Versification);
+				lock (cachedBook)
 				foreach (VerseRef vref in verseRef.AllVerses())
 				{
 					if (vref >= startVerse)
@@ -135,8 +139,9 @@ namespace Paratext.Data
 				// The key leaves out the segment letter, so text from every segment of the verse
 				// is found under one entry.
 				string key = GetVerseTextCacheKey(verseRef, true);
-				if (cachedBook.TryGetValue(key, out var verseText))
-					return verseText;
+				lock (cachedBook)
+					if (cachedBook.TryGetValue(key, out var verseText))
+						return verseText;
 
 				return "";
 			}
@@ -160,7 +165,10 @@ namespace Paratext.Data
 			string key = GetVerseTextCacheKey(verseRef);
 
 			Dictionary<string, string> cachedBook = GetCachedBookText(bookNum);
-			return (cachedBook != null && cachedBook.ContainsKey(key));
+			if (cachedBook == null)
+				return false;
+			lock (cachedBook)
+				return cachedBook.ContainsKey(key);
 		}
 
 		/// <summary>
