@@ -282,17 +282,17 @@ namespace Paratext.Data.Words
 		/// ------------------------------------------------------------------------------------
 		public IEnumerable<string> GetInconistentLetters()
 		{
-			GetInconsistentWords();
+			IEnumerable<List<string>> words = GetInconsistentWords();
 
 			Dictionary<string, List<string>> letters;
 			lock (syncObject)
 			{
 				// Room for about five letter groups per inconsistent list.
-				letters = new Dictionary<string, List<string>>(5 * inconsistentWords.Count());
+				letters = new Dictionary<string, List<string>>(5 * words.Count());
 
 				ScrLanguage language = scrText.Language;
 
-				foreach (string word in inconsistentWords.SelectMany(list => list))
+				foreach (string word in words.SelectMany(list => list))
 				{
 					foreach (string charsequence in language.CharacterSequences(word, true))
 						AddValueToGroup(letters, charsequence.Normalize(NormalizationForm.FormC), charsequence);
@@ -505,13 +505,14 @@ namespace Paratext.Data.Words
 			if (!ScrTextCollection.IsPresent(scrText))
 				return;
 
-			// These fields are cleared without taking syncObject, so a Find that is running may
-			// store results that are already out of date.
-			occurrences = null;
-			wordFormsInText = null;
-			inconsistentWords = null;
-			lock (bookOccurrences)
+			// These fields are cleared under syncObject.
+			lock (syncObject)
+			{
+				occurrences = null;
+				wordFormsInText = null;
+				inconsistentWords = null;
 				bookOccurrences.Clear();
+			}
 		}
 	}
 }
