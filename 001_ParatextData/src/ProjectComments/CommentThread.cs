@@ -1,740 +1,822 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.Security;
-using System.Xml;
+using System.Linq;
+using System.Xml.Serialization;
+using Paratext.Data.Users;
 using PtxUtils;
 using SIL.Scripture;
-using System.Xml.Serialization;
-using System.Linq;
-using System.Text;
-using Paratext.Data.StudyBible;
-using Paratext.Data.Users;
-using System.ComponentModel;
 
 namespace Paratext.Data.ProjectComments
 {
+	#region Class CommentThread
 	/// <summary>
-	/// A comment.	Xml-serializable.
+	/// All the comments in a single discussion, and the verses associated with them.
 	/// </summary>
-	public sealed class Comment : IComparable<Comment>, ICloneable
+	public class CommentThread
 	{
-		[XmlAttribute]
-		public string Thread;
-		[XmlAttribute]
-		public string User;
-		[XmlAttribute("VerseRef")]
-		public string VerseRefStr;
-		public int StartPosition;
-		public Enum<NoteConflictType> ConflictType;
-		public string[] ConflictMessageDetails;
-		public string AssignedUser;
-		public string ReplyToUser;
-		public string Shared;
-		[XmlElement("AcceptedChangeXml")]
-		public string AcceptedChangeXmlStr;
-		[XmlElement]
-		public string ConflictResolutionAction;
+		public const string unassignedUser = "";
+		public const string teamUser = "Team";
+		public static string ReviewedUser
+		{
+			get { return NetLoc.Localizer.Str("CommentThread_1", "(Reviewed)"); }
+		}
+
+		#region Need to keep track of the ScrText that this CommentThread is in.
+		// Because we have started going cross-project.
+
+		#region Member variable CommentThread.ScrText
+		/// <summary>
+		/// The ScrText we're constructed from.
+		/// </summary>
+		[XmlIgnore]
+		public ScrText ScrText { get; set; }
+		/// <summary>
+		/// For xml serialization.
+		/// </summary>
+		public string ScrTextName
+		{
+			get { return ScrText?.Name; }
+
+			// Throws so that deserialization cannot set a name without the project; ScrText must
+			// be assigned separately after loading.
+			set { throw new InvalidOperationException("ScrTextName can not be set. Use ScrText instead.");}
+		}
+		/// <summary>
+		/// The name of the ScrText, to provide context about where the given comment thread is referred to
+		/// (e.g. from a project' Resource Comments tab) to the CommentThreadStatus, which doesn't itself
+		/// retain context.
+		/// </summary>
+		public string ContextScrTextName { get; set; }
+		#endregion
+
+		#endregion
+
+		#region Properties
+		[XmlIgnore]
+		Comment FirstComment
+		{
+			get { return (Comments != null && Comments.Count > 0) ? Comments[0] : null; }
+		}
 
 		/// <summary>
-		/// Used as a delimiter between the fields in the Reattached property.
-		/// It is unlikely to appear in any of the data, but there's a possibility that the
-		/// any of the text fields may contain it.  (Such conflicts should be handled by the code
-		/// that reads this field.
+		/// All the comments in the thread that have not been deleted.
 		/// </summary>
-		public const char fieldSeparator = '\xfffc';
+		[XmlIgnore]
+		public IEnumerable<Comment> ActiveComments => Comments.Where(c => !c.Deleted);
 
 		/// <summary>
-		/// Where a note has been reattached to, the Reattached attribute is used in place or <see cref="VerseRefStr" />
-		/// to record where the note is. The format of Reattached is as follows;
-		/// <para />
-		/// {VerseRef}fffc{SelectedText}fffc{StartPosition}fffc{ContextBefore}fffc{ContextAfter}
-		/// where fffc is <see cref="fieldSeparator" />
-		/// <para/>
-		/// If the fffc delimeter is found in the VerseRef leave that field alone and don't worry about the rest.
+		/// Gets the Id for the thread. Matches the  <see cref="Comment.Thread"/> for all the comments in the thread.
 		/// </summary>
-		public string Reattached;
-
-		private int[] tagsAdded = null;
-		private int[] tagsRemoved = null;
-		/// <summary>
-		/// A default VerseRef marks the cache as empty; VerseRef parses VerseRefStr on first use.
-		/// </summary>
-		private VerseRef cachedRef = new VerseRef();
-		private ScriptureSelection cachedReattachedLoc = null;
-		private string biblicalTermId;
-		private string contentStr;
+		public string Id => FirstComment?.Thread ?? "";
 
 		/// <summary>
-		/// Contents element. When serializing, allow any well-formed XML using an XmlElement.	Other XML
-		/// editing frameworks will have to be adapted if they use a different base class, but it's
-		/// hard to otherwise serialize arbitrary XML.
+		/// Get the newest comment in this thread.
 		/// </summary>
-		[XmlAnyElement]
-		public XmlElement Contents
+		public Comment LastComment => Comments[Comments.Count - 1];
+
+		/// <summary>
+		/// Gets the VerseText from the first comment, if there is one.
+		/// </summary>
+		public string OriginalVerseText
 		{
 			get
 			{
-				// Contents is kept as an XML string, and each get parses a new document, so
-				// changes to the returned element are lost unless it is assigned back.
-				if (contentStr == null)
-					return null;
-
-				var doc = new XmlDocument {PreserveWhitespace = true};
-				doc.LoadXml(contentStr);
-				return doc.DocumentElement;
+				return (!string.IsNullOrEmpty(FirstComment?.Verse)) ? FirstComment?.Verse : "";
 			}
-
-			set
-			{
-				contentStr = value != null ? value.OuterXml : null;
-			}
-		}
-		/// <summary>
-		/// User-selected text in scripture when comment created (may be empty if no text selected)
-		/// </summary>
-		public string SelectedText = "";
-
-		/// <summary>
-		/// String prior to selected text, preceding \n or \r, if any
-		/// </summary>
-		public string ContextBefore = "";
-
-		/// <summary>
-		/// String after selected text, following \n or \r, if any
-		/// </summary>
-		public string ContextAfter = "";
-		public Enum<NoteStatus> Status = NoteStatus.Unspecified;
-		public Enum<NoteType> Type = NoteType.Normal;
-
-		/// <summary>
-		/// Language of this comment - e.g. "en".
-		/// </summary>
-		[XmlAttribute]
-		public string Language = "";
-
-		public string Verse = "";
-
-		[XmlIgnore]
-		public string Id => $"{Thread}/{User}/{Date}";
-
-		private Comment() // private because this is only called for serialization
-		{
-			// Runs for deserialized comments as well; the serializer then overwrites Thread and
-			// Date with the stored values.
-			Thread = CreateThreadId();
-			DateTime = DateTimeOffset.Now;
-			Fields = new List<CommentField>();
-		}
-
-		public Comment(ParatextUser user)
-			: this()
-		{
-			User = user.Name;
 		}
 
 		/// <summary>
-		/// Biblical term ID
+		/// Is this a Spelling note?
 		/// </summary>
-		public string BiblicalTermId
+		public bool IsSpellingNote
 		{
-			get { return biblicalTermId; }
-			set { biblicalTermId = NormalizeIdIfNeeded(value); }
+			// Tag ids -2 and -3 are checked on the first comment only, so a tag added later does
+			// not change the note kind.
+			get { return FirstComment?.TagsAddedIds.Contains(-2) == true; }
+		}
+
+
+		/// <summary>
+		/// Is this a back-translation note?
+		/// </summary>
+		public bool IsBTNote
+		{
+			get { return FirstComment?.TagsAddedIds.Contains(-3) == true; }
 		}
 
 		/// <summary>
-		/// ExtraHeadingInfo stores additional information that may be shown in the heading of a
-		/// Biblical Term note. Currently, it stores the lemma, language, transliteration and gloss
-		/// of the term. The first and last of these are needed to make sure that the note is
-		/// shown when it should be on the current term, as the tWS ID does not vary with those.
+		/// Gets the verse ref.
 		/// </summary>
-		[XmlIgnore]
-		public TermNoteHeadingInfo ExtraHeadingInfo
-		{
-			get { return new TermNoteHeadingInfo(ExtraHeadingInfoInternal); }
-			set { ExtraHeadingInfoInternal = value != null ? value.ToString() : null; }
-		}
-
-		/// <summary>
-		/// Backing variable for ExtraHeadingInfo
-		/// </summary>
-		[XmlElement("ExtraHeadingInfo")]
-		public string ExtraHeadingInfoInternal;
-
-		/// <summary>
-		/// Indication that this note should not be shown in the main text window (applies only to
-		/// note types associated with a broader interface; currently includes Biblical Term notes
-		/// and notes about specific languages. The current text window, which depends on a stored
-		/// position for any note, can only handle one position for each note for any thread ID, if
-		/// the user marks that some threads should not be shown, they are marked with
-		/// HideInTextWindow. They get created even if not needed as soon as any Biblical Term note
-		/// has been recorded, and set to false if a specific note would otherwise be recorded.
-		/// </summary>
-		public bool HideInTextWindow;
-
-		/// <summary>
-		/// ISO-timestamp of when note was created
-		/// </summary>
-		[XmlAttribute]
-		public string Date
-		{
-			get
-			{
-				// The "o" round-trip format keeps the offset, so Parse gives back the same
-				// instant.
-				return DateTime.ToString("o");
-			}
-			set
-			{
-				DateTime = Parse(value);
-			}
-		}
-
-		private DateTimeOffset Parse(string value)
-		{
-			try
-			{
-				return DateTimeOffset.Parse(value, null, System.Globalization.DateTimeStyles.RoundtripKind);
-			}
-			catch (FormatException ex)
-			{
-				bool secondAttemptFailed = false;
-				// Who knows what went wrong, try again and it should at least report the string that failed
-				try
-				{
-					// Retry on the same value that failed to parse.
-					return DateTimeOffset.Parse(value, null, System.Globalization.DateTimeStyles.RoundtripKind);
-				}
-				catch
-				{
-					secondAttemptFailed = true;
-				}
-				// Gather some information to trace
-				StringBuilder sb = new StringBuilder();
-				try
-				{
-					sb.Append(string.Format("Current Culture is {0}\n", System.Globalization.CultureInfo.CurrentCulture));
-					sb.Append(string.Format("Current Culture Calendar is {0}\n", System.Globalization.CultureInfo.CurrentCulture.Calendar));
-					sb.Append(string.Format("Current Culture DateTimeFormat is {0}\n", System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat));
-					sb.Append(string.Format("Current Culture DisplayName is {0}\n", System.Globalization.CultureInfo.CurrentCulture.DisplayName));
-					sb.Append(string.Format("ENV(TZ) = {0}", System.Environment.GetEnvironmentVariable("TZ")));
-					sb.Append(string.Format("ENV(LC_TIME) = {0}", System.Environment.GetEnvironmentVariable("LC_TIME")));
-					sb.Append(string.Format("Current Date and Time = {0}", System.DateTime.Now));
-				}
-				catch
-				{
-					// Ignore any problems in extra information that should help diagnose and interpret this exception
-				}
-
-				System.Diagnostics.Trace.TraceError($"FB35593 Could not Parse '{value}' secondAttemptFailed = {secondAttemptFailed} extraInfo = {sb}", ex);
-				// The fallback parse works on the value that failed.
-				return PtxUtils.DateTimeOffsetExtensions.FallBackParse(value);
-			}
-		}
-
-		[XmlIgnore]
-		public DateTimeOffset DateTime { get; set; }
-
-		[XmlElement("Field")]
-		public List<CommentField> Fields;
-
-		[XmlElement("TagAdded")]
-		public string[] TagsAdded
-		{
-			get
-			{
-				if (tagsAdded == null)
-					return null;
-				return tagsAdded.Select(t => t.ToString()).ToArray();
-			}
-			set
-			{
-				tagsAdded = value != null ? ChangeTagValuesToInts(value).ToArray() : null;
-			}
-		}
-
-		[XmlElement("TagRemoved")]
-		public string[] TagsRemoved
-		{
-			get
-			{
-				if (tagsRemoved == null)
-					return null;
-				return tagsRemoved.Select(t => t.ToString()).ToArray();
-			}
-			set
-			{
-				tagsRemoved = value != null ? ChangeTagValuesToInts(value).ToArray() : null;
-			}
-		}
-
-		private static IEnumerable<int> ChangeTagValuesToInts(IEnumerable<string> tagValues)
-		{
-			if (tagValues != null)
-			{
-				foreach (string strInt in tagValues)
-				{
-					int t;
-					// Tag values that do not parse as invariant integers are dropped without
-					// error.
-					if (int.TryParse(strInt, System.Globalization.NumberStyles.Integer, System.Globalization.NumberFormatInfo.InvariantInfo, out t))
-						yield return t;
-				}
-			}
-		}
-
-		[XmlIgnore]
 		public VerseRef VerseRef
 		{
 			get
 			{
-				if (cachedRef.IsDefault)
+				if(Comments.Count == 0)
+					return default(VerseRef);
+
+				// Find the most recent location where the thread has been reattached.
+				VerseRef vr = Comments[0].VerseRef;
+				// The newest reattachment wins; without one, the first comment's location is used.
+				// The project's versification is then applied in both cases.
+				for (int i = Comments.Count - 1; i >= 0; i--)
 				{
-					string strRef = VerseRefStr;
-					// Sometimes the verseRef attribute is not well formed, when it has detached information about one
-					// or more versions of this note.  We really only care about the real current VerseRef so we will
-					// strip off all the extra information for the purposes of getting the VerseRef
-					if (strRef.Contains('/'))
+					ScriptureSelection selection = Comments[i].ReattachedLocation;
+					if (selection != null)
 					{
-						int iLoc = strRef.IndexOf('/');
-						strRef = strRef.Substring(0, iLoc);
+						vr = selection.VerseRef;
+						break;
 					}
-					cachedRef = new VerseRef(strRef);
 				}
-				return cachedRef;
-			}
-		}
-
-		[XmlIgnore]
-		public ScriptureSelection ReattachedLocation
-		{
-			get
-			{
-				if (cachedReattachedLoc != null)
-					return cachedReattachedLoc;
-				if (Reattached != null)
-				{
-					string[] values = Reattached.Split(fieldSeparator);
-					// Only the five-part form is parsed; any other count, or a parse failure,
-					// falls back to the comment's own VerseRef.
-					if (values.Length == 5)
-					{
-						ErrorUtils.IgnoreErrors("Bad reattacment values can be ignored", () =>
-						{
-							VerseRef verseRef = new VerseRef(values[0]);
-							string selectedText = values[1];
-							int startPosition = Int32.Parse(values[2]);
-							string contextBefore = values[3];
-							string contextAfter = values[4];
-							cachedReattachedLoc = new ScriptureSelection(verseRef, selectedText, startPosition, contextBefore, contextAfter);
-						});
-					}
-					if (cachedReattachedLoc == null)
-						cachedReattachedLoc = new ScriptureSelection(VerseRef);
-				}
-				return cachedReattachedLoc;
-			}
-		}
-		/// <summary>
-		/// Whether comment has no user input in it (but may still have selected text?)
-		/// </summary>
-		[XmlIgnore]
-		public bool IsBlank
-		{
-			get
-			{
-				// Selected text does not count; a comment with only a selection is still blank. A
-				// trailing U+FEFF is trimmed so it alone does not count as content.
-				return Status == NoteStatus.Unspecified &&
-					   (tagsRemoved == null || tagsRemoved.Length == 0) &&
-					   (tagsAdded == null || tagsAdded.Length == 0) &&
-					   (Contents == null || Contents.InnerText.Trim().Trim('\uFEFF') == "") &&
-					   (Fields == null || Fields.Count == 0);
-			}
-		}
-
-		[XmlIgnore]
-		public IEnumerable<int> TagsAddedIds
-		{
-			get { return tagsAdded ?? Enumerable.Empty<int>(); }
-			// A null value throws here, unlike the string-array setters, which accept null.
-			set { tagsAdded = value.ToArray(); }
-		}
-
-		[XmlIgnore]
-		public IEnumerable<int> TagsRemovedIds
-		{
-			get { return tagsRemoved ?? Enumerable.Empty<int>(); }
-			set { tagsRemoved = value.ToArray(); }
-		}
-
-		[XmlIgnore]
-		public XmlNode AcceptedChangeXml
-		{
-			get
-			{
-				if (AcceptedChangeXmlStr == null)
-					return null;
-
-				var doc = new XmlDocument();
-				doc.PreserveWhitespace = true;
-				try
-				{
-					// The stored value is an XML fragment, so it is wrapped in a root element to
-					// parse; failure is logged and gives null.
-					doc.LoadXml("<contents>" + AcceptedChangeXmlStr + "</contents>");
-					return doc.DocumentElement;
-				}
-				catch (Exception e)
-				{
-					Trace.TraceWarning($"Could not load AcceptedChangeXml: {AcceptedChangeXmlStr}\nError: {e}");
-					return null;
-				}
-			}
-		}
-
-		[DefaultValue(null)]
-		public Paratext.Data.StudyBible.UsfmModify ContentsUsfmModify;	// Present only in Study Bible Addition projects
-		[DefaultValue(null)]
-		public Paratext.Data.StudyBible.UsfmModify AcceptedUsfmModify; // Present only in Study Bible Addition projects when notes have been merged
-
-		#region Commands
-
-		[XmlIgnore]
-		public bool Deleted
-		{
-			get { return GetField("commentDeleted") != null; }
-			set { SetField("commentDeleted", value ? "true" : null); }
-		}
-
-		[XmlIgnore]
-		public int VersionNumber
-		{
-			get
-			{
-				string val = GetField("versionNumber");
-				if (val == null)
-					return 0;
-				// Throws if the stored field is not an integer.
-				return int.Parse(val);
-			}
-			set { SetField("versionNumber", value.ToString()); }
-		}
-
-		[XmlIgnore]
-		public string ExternalUser
-		{
-			get { return GetField("externalUser"); }
-			set { SetField("externalUser", value); }
-		}
-
-		/// <summary>
-		/// Add text to comment. Appends to existing text if any.
-		/// </summary>
-		public void AddTextToContent(string text, bool append)
-		{
-			XmlElement paratextCommentNode = GetOrCreateCommentNode();
-			// Escaping comes before the tags are added, so markup in the text cannot become
-			// elements. Each line break starts a new paragraph: "a\nb" becomes "<p>a</p><p>b</p>".
-			text = SecurityElement.Escape(text) ?? "";
-			text = "<p>" + text.Replace("\r", "").Replace("\n", "</p><p>") + "</p>";
-			if (paratextCommentNode.InnerXml.Length == 0)
-				paratextCommentNode.InnerXml = text;
-			else
-			{
-				XmlNodeList paragraphs = paratextCommentNode.SelectNodes("//p");
-				// Existing content with no paragraphs is wrapped in one first, so old and new text
-				// stay at the same level.
-				if (paragraphs == null || paragraphs.Count == 0)
-					paratextCommentNode.InnerXml = "<p>" + paratextCommentNode.InnerXml + "</p>";
-				if (append)
-					paratextCommentNode.InnerXml += text;
-				else
-					paratextCommentNode.InnerXml = text + paratextCommentNode.InnerXml;
-			}
-			Contents = paratextCommentNode;
-		}
-
-		public void RemoveField(string field)
-		{
-			Fields.RemoveAll(f => f.Name == field);
-		}
-
-		public void SetField(string name, string value)
-		{
-			if (value == null)
-			{
-				RemoveField(name);
-			}
-			else
-			{
-				List<CommentField> fields = Fields ?? new List<CommentField>();
-				var field = fields.FirstOrDefault(c => c.Name == name);
-				if (field == null)
-				{
-					field = new CommentField(name, "");
-					fields.Add(field);
-				}
-				field.Value = value;
-				Fields = fields;
+				vr.Versification = ScrText.Settings.Versification;
+				return vr;
 			}
 		}
 
 		/// <summary>
-		/// Compare comments, by chapter & verse.	Add secondary criterion
-		/// to ensure stability in sorting, but otherwise
-		/// don't want compare based on time since we already have separate code
-		/// to create multiple threads at a given location (using the same CommentList).
+		/// Gets the modified date, which is the time of the most recent comment in the thread.
 		/// </summary>
-		/// <returns></returns>
-		public int CompareTo(Comment other)
+		public DateTimeOffset ModifiedDate
 		{
-			// sort threads together
-			if (Thread == other.Thread)
-				return DateTime.CompareTo(other.DateTime);
-			// Otherwise, sort by verse ref (thread is grouping within a reference)
-			int cmp;
-			// Equal reference strings skip the VerseRef parse and fall through to position.
-			if (VerseRefStr != other.VerseRefStr)
-			{
-				cmp = VerseRef.CompareTo(other.VerseRef);
-				if (cmp != 0)
-					return cmp;
-			}
-			// Sort based on where in the verse comment is
-			cmp = StartPosition - other.StartPosition;
-			if (cmp != 0)
-				return cmp;
-
-			// Sort long connected texts first
-			int thisTextLength = SelectedText?.Length ?? 0;
-			// Longer selections sort first: lengths 10 and 4 give a negative result for the longer
-			// one.
-			cmp = (other.SelectedText?.Length ?? 0) - thisTextLength;
-			if (cmp != 0)
-				return cmp;
-
-			// Thread ids break the last tie, which keeps sorting stable.
-			return string.Compare(Thread, other.Thread, StringComparison.Ordinal);
-		}
-
-		public void SetElementValue(CommentElementType type, string value)
-		{
-			switch (type)
-			{
-				case CommentElementType.AssignedUser:
-					AssignedUser = value;
-					break;
-				case CommentElementType.ReplyToUser:
-					ReplyToUser = value;
-					break;
-				case CommentElementType.SharedStatus:
-					Shared = value;
-					break;
-			}
-		}
-
-		public XmlElement GetOrCreateCommentNode()
-		{
-			XmlElement commentNode = Contents;
-			if (commentNode == null)
-			{
-				XmlDocument doc = new XmlDocument();
-				doc.LoadXml("<Contents />");
-				commentNode = doc.DocumentElement;
-				Contents = commentNode;
-			}
-			return commentNode;
+			get { return Comments[Comments.Count - 1].DateTime; }
 		}
 		#endregion
 
-		// Used when calculating patch moves
-		public object Clone()
+		#region Annotation System Properties
+
+
+		/// <summary>
+		/// Gets the status of the comment thread.  The thread status is the status of the last comment in the thread.
+		/// However, a comment does not always change the thread status, so we search from the end until we
+		/// find a commentj with non-default status.
+		/// </summary>
+		[XmlIgnore]
+		public Enum<NoteStatus> Status
 		{
-			Comment comment = (Comment)MemberwiseClone();
-			// Contents is reassigned from a clone, so the copy does not share XML with the
-			// original.
-			comment.Contents = (XmlElement)Contents?.Clone();
-			if (tagsAdded != null)
-				comment.tagsAdded = (int[])tagsAdded.Clone();
-			if (tagsRemoved != null)
-				comment.tagsRemoved = (int[])tagsRemoved.Clone();
-			if (Fields != null)
+			get
 			{
-				comment.Fields = new List<CommentField>();
-				foreach (CommentField field in Fields)
-					comment.Fields.Add(new CommentField(field.Name, field.Value));
+				for (int i = Comments.Count - 1; i >= 0; i--)
+				{
+					if (Comments[i].Status != NoteStatus.Unspecified)
+						return Comments[i].Status;
+				}
+				return NoteStatus.Todo;
 			}
-			return comment;
-		}
-
-		public override string ToString()
-		{
-			return VerseRefStr + ": " + (Contents != null ? Contents.InnerXml : "");
-		}
-
-		public void UpdateVersification(ScrVers versification)
-		{
-			// Only the cached reference is changed; VerseRefStr stays as it was.
-			if (VerseRef.Versification != versification)
-				cachedRef.Versification = versification;
-		}
-
-		/// <summary>
-		/// Returns a hash code based on thread, user and date.
-		/// </summary>
-		public override int GetHashCode()
-		{
-			return Id.GetHashCode();
-		}
-
-		public override bool Equals(object obj)
-		{
-			Comment other = obj as Comment;
-			return other != null && other.Id == Id;
-		}
-
-		/// <summary>
-		/// Create an ID for a comment thread.  It's a hex guid that will be one of the basic multilingual plane characters
-		/// in UTF8.
-		/// </summary>
-		public static string CreateThreadId()
-		{
-			// Only 32 bits of the GUID are kept, so this gives at most 8 hex digits, e.g.
-			// "1a2b3c4d".
-			return $"{Guid.NewGuid().GetHashCode():x}";
-		}
-
-		/// <summary>
-		/// Normalize the ID, except for the specific IDs that must be kept exactly as they are.
-		/// </summary>
-		private static string NormalizeIdIfNeeded(string id)
-		{
-			// These ids are returned exactly as given and never normalized; all others are
-			// normalized, and null stays null.
-			return id == "מַשָּׂא" || id == "מַשָּׂא" ? id : id?.Normalize();
-		}
-
-		private string GetField(string fieldName)
-		{
-			// Unlike SetField, this throws when Fields is null.
-			var field = Fields.FirstOrDefault(f => f.Name == fieldName);
-			return field?.Value;
-		}
-	}
-
-	/// <summary>
-	/// Contains the information needed to display the heading of a Biblical Term note.
-	/// Additional consumers may be added later here.
-	/// </summary>
-	public sealed class TermNoteHeadingInfo
-	{
-		/// <summary>
-		/// Lemma is the name of the term
-		/// </summary>
-		public readonly string Lemma;
-		/// <summary>
-		/// Language is the language the term originates from, such as Greek
-		/// </summary>
-		public readonly string Language;
-		/// <summary>
-		/// Transliteration is the pronunciation of the term in the Latin alphabet
-		/// </summary>
-		public readonly string Transliteration;
-		/// <summary>
-		/// Gloss is the English equivalent of the main concept of the term.
-		/// </summary>
-		public readonly string Gloss;
-
-		/// <summary>
-		/// Construct the Heading Info from a string in the appropriate form. This is the format
-		/// it is recorded in the comment file.
-		/// </summary>
-		public TermNoteHeadingInfo(string termInfoStr)
-		{
-			string[] info = termInfoStr?.Split(Comment.fieldSeparator) ?? new string[0];
-			// Any string without exactly four parts leaves all four fields null.
-			if (info.Length == 4)
+			set
 			{
-				Lemma = info[0];
-				Language = info[1];
-				Transliteration = info[2];
-				Gloss = info[3];
+				// Setting clears the last comment's status before comparing, so the getter then
+				// reports the status inherited from earlier comments. The new value is written
+				// only if it differs from that inherited status, so reassigning the current status
+				// leaves the last comment Unspecified.
+				var last = LastComment;
+				last.Status = NoteStatus.Unspecified;
+				// Don't setStatus if there's no change. But if there was a change, record it even if a matching status was
+				// recorded farther back in the thread, to clarify that there was a discussion about the intervening status change.
+				if (Status != value)
+					last.Status = value;
 			}
 		}
 
 		/// <summary>
-		/// Convenience overload to construct a Heading Info from its constituent parts
+		/// Gets the type of the comment thread. The thread type is the type of the first comment in the thread.
 		/// </summary>
-		public TermNoteHeadingInfo(string lemma, string language, string transliteration, string gloss)
+		/// <value>The type of the thread.</value>
+		public Enum<NoteType> Type
 		{
-			Lemma = lemma;
-			Language = language;
-			Transliteration = transliteration;
-			Gloss = gloss;
+			get
+			{
+				return FirstComment?.Type ?? NoteType.Unspecified;
+			}
+		}
+
+		#region Sharing
+		/// <summary>
+		/// Gets or sets the status of whether the thread is Shared
+		/// </summary>
+		[XmlIgnore]
+		public string SharedStatus
+		{
+			get
+			{
+				//most recent is last in thread
+				var result = FindMostRecentElementValue(CommentElementType.SharedStatus);
+				if (result == null) //no shared status found in this thread
+				{
+					return "";
+				}
+				return result;
+			}
+			set { SetElementValueOnLastElement(CommentElementType.SharedStatus, value); }
+		}
+
+		#endregion
+
+		/// <summary>
+		/// The name of the user who has the note assigned for action.
+		/// </summary>
+		/// <value>Name of the assigned user.</value>
+		public string AssignedUser
+		{
+			get
+			{
+				//most recent is last in thread
+				var result = FindMostRecentElementValue(CommentElementType.AssignedUser);
+				if (result != null)
+				{
+					return result;
+				}
+				//no assignee found in this thread
+				return (Status == NoteStatus.Done) ? ReviewedUser : "";
+			}
+			set {
+				SetElementValueOnLastElement(CommentElementType.AssignedUser, value);
+			}
 		}
 
 		/// <summary>
-		/// Gets the Heading Info formatted as a value that can be stored in the comment file
+		/// The name of the user the last comment in the thread is to be read by.
+		/// Is empty if unspecified, or "Team" if unspecified and thread has Status = Done.
 		/// </summary>
-		public override string ToString()
+		/// <value>Name of the user replying to, or to be replied to.</value>
+		public string ReplyToUser
 		{
-			return Lemma + Comment.fieldSeparator +
-				Language + Comment.fieldSeparator +
-				Transliteration + Comment.fieldSeparator +
-				Gloss;
+			get
+			{
+				//most recent is last in thread
+				var result = FindMostRecentElementValue(CommentElementType.ReplyToUser);
+				if (result != null)
+				{
+					return result;
+				}
+				//no replyto found in this thread
+				return (Status == NoteStatus.Done) ? teamUser : "";
+			}
+		   set
+			{
+				SetElementValueOnLastElement(CommentElementType.ReplyToUser, value);
+			}
+		}
+
+		/// <summary>
+		/// Gets the scripture selection corresponding to this CommentThread's first comment.
+		/// </summary>
+		[XmlIgnore]
+		public ScriptureSelection OriginalScriptureSelection
+		{
+			get
+			{
+				if (FirstComment == null)
+				{
+					return null;
+				}
+				VerseRef vr = FirstComment.VerseRef;
+				vr.Versification = ScrText.Settings.Versification;
+				return new ScriptureSelection(vr, FirstComment.SelectedText, FirstComment.StartPosition,
+					FirstComment.ContextBefore, FirstComment.ContextAfter);
+			}
+		}
+
+		/// <summary>
+		/// Gets the scripture selection corresponding to this CommentThread's most recent comment.
+		/// </summary>
+		[XmlIgnore]
+		public ScriptureSelection ScriptureSelection
+		{
+			get
+			{
+				if(Comments.Count == 0)
+					return null;
+
+				// Find the most recent location where the thread has been reattached.
+				for (int i = Comments.Count - 1; i >= 0; i--)
+				{
+					ScriptureSelection selection = Comments[i].ReattachedLocation;
+					if (selection != null)
+						return selection;
+				}
+				return OriginalScriptureSelection;
+			}
+		}
+
+		/// <summary>
+		/// Is this thread for a consultant note that is not a Publishable Tip
+		/// or a plain Correction (or MisspelledWord)?
+		/// </summary>
+		public bool IsConsultantNote
+		{
+			get
+			{
+				// ScrTextName is derived from ScrText, so both checks fail together. Without a
+				// project, the thread is treated as neither a consultant nor an anthropology note.
+				if (string.IsNullOrEmpty(ScrTextName) || ScrText == null)
+					return false;
+				return ScrText.Settings.TranslationInfo.Type.IsNoteType();
+			}
+		}
+
+		/// <summary>
+		/// Is this thread for a Global Anthropology Note?
+		/// </summary>
+		public bool IsGlobalAnthroNote
+		{
+			get
+			{
+				if (string.IsNullOrEmpty(ScrTextName) || ScrText == null)
+					return false;
+				return ScrText.Settings.TranslationInfo.Type == ProjectType.GlobalAnthropologyNotes;
+			}
+		}
+
+		/// <summary>
+		/// Does the thread need to have its creator do the resolving?
+		/// </summary>
+		public virtual bool ThreadNeedsCreatorResolve
+		{
+			get
+			{
+				var tags = CommentTags.Get(ScrText);
+				// Uses the active tags from TagIds, including the default tag 1 and the conflict
+				// tag -1, so tags.Get must resolve those ids.
+				return this.TagIds.Any(id => tags.Get(id).CreatorResolve);
+			}
+		}
+
+		/// <summary>
+		/// Read status to display for this comment thread, based (if it identifies a
+		/// valid text) upon both its read status and a logical comparison of project
+		/// type and location where this comment is being shown (according to
+		/// ScrTextName and ContextScrTextName).
+		///
+		/// Currently, if a note has a published reviewer tag and is displayed in a
+		/// consultant note set, the note will showed the unread signifier when it
+		/// should now show the read signifier.
+		/// </summary>
+		/// <returns>The read status based on the application context where this
+		/// comment is being displayed.</returns>
+		public TagReadStatus ReadStatusForText =>
+			(string.IsNullOrEmpty(ScrTextName) || ScrText == null ||
+			 ScrText.Settings.TranslationInfo.Type.IsNoteType()) ?
+				TagReadStatus.Read :
+				ReadStatus;
+
+		/// <summary>
+		/// Read status of this notes
+		/// </summary>
+		/// <returns>Read status</returns>
+		public TagReadStatus ReadStatus
+		{
+			get
+			{
+				if (string.IsNullOrEmpty(ScrTextName) || ScrText == null)
+					return TagReadStatus.Read;
+
+				if (!ThreadStatus.IsThreadRead(this))
+				{
+					return TagReadStatus.Unread;
+				}
+				return TagReadStatus.Read;
+			}
+		}
+		/// <summary>
+		/// The number of comments considered for read / unread signifiers.  Should exclude a
+		/// final blank comment that we created to comply with read-unread signifier guidelines.
+		/// </summary>
+
+		public int ReadStatusCommentCount
+		{
+			get
+			{
+				var commentCount = Comments.Count;
+				// Only one trailing blank comment is discounted; blank comments earlier in the
+				// thread still count.
+				if (commentCount > 0 && Comments[commentCount - 1].IsBlank)
+				{
+					commentCount = commentCount - 1;
+				}
+				return commentCount;
+			}
+		}
+
+		/// <summary>
+		/// Gets the biblical term id from the first comment. Can only be set while the
+		/// thread has a single comment.
+		/// </summary>
+		[XmlIgnore]
+		public string BiblicalTermId
+		{
+			get { return FirstComment?.BiblicalTermId; }
+			set
+			{
+				// Silently ignored once a reply exists, so the value stays as set when the thread
+				// was created.
+				if (Comments.Count == 1)
+					Comments[0].BiblicalTermId = value;
+			}
+		}
+
+		/// <summary>
+		/// Gets the extra heading information from the first comment. Can only be set while the
+		/// thread has a single comment.
+		/// </summary>
+		[XmlIgnore]
+		public TermNoteHeadingInfo ExtraHeadingInfo
+		{
+			get { return FirstComment?.ExtraHeadingInfo; }
+			set
+			{
+				if (Comments.Count == 1)
+					Comments[0].ExtraHeadingInfo = value;
+			}
+		}
+
+		#endregion
+
+		#region Methods:
+
+		/// <summary>
+		/// Assumes that you're the user who wants the assigned to item.
+		/// Gets an IEnumerable of users who you can assign this note to, including yourself (perhaps), the team, and unassigned.
+		/// (Doesn't include the reviewed.)
+		/// </summary>
+		/// <returns></returns>
+		[StableAPI]
+		public static IEnumerable<string> GetAssignToUsers(ScrText scrText, bool includeCurrentUserInUnsharedProject = false)
+		{
+			// Always include all users with a role (except Observer, who can't receive assignments) in the
+			// current project. (See PT-1219)
+			foreach (ProjectUser projectUser in scrText.Permissions.Users
+				.Where(u => u.Role != UserRoles.None && u.Role != UserRoles.Observer)
+				.OrderBy(u => u.UserName))
+			{
+				yield return projectUser.UserName;
+			}
+
+			// In the semiabandoned but not really supported mode when the field is not shared, allow for anyone.
+			// We don't necessarily want to commit to tracking any users in projects not shared so the current
+			// project list is empty, but GetUsers in the dialog will not exclude you if you are there but you
+			// are not shared anyway.
+			if (includeCurrentUserInUnsharedProject && !scrText.Permissions.Users.Any())
+			{
+				yield return scrText.User.Name;
+			}
+
+			// Team and the empty unassigned value always come last; ReviewedUser is never offered.
+			yield return teamUser;
+			yield return unassignedUser;
+		}
+
+		/// <summary>
+		/// Gets the last comment in the thread that has an assigned user stored in it.
+		/// </summary>
+		Comment GetLastAssignmentComment()
+		{
+			for (int i = Comments.Count - 1; i >= 0; i--)
+			{
+				if (Comments[i].AssignedUser != null)
+					return Comments[i];
+			}
+			return null;
+		}
+
+		#region Methods: Review System
+		/// <summary>
+		/// Does the most recent value found in the comment thread for the ID match the input?
+		/// </summary>
+		/// <param name="element">The element whose value is checked.</param>
+		/// <param name="numLastCommentsToSkip">Allows for peeking at a preceding non-matching
+		/// value if numLastCommentsToSkip is set to some positive number up to the number
+		/// of comments in a thread.</param>
+		private string FindMostRecentElementValue(CommentElementType element, int numLastCommentsToSkip = 0)
+		{
+			// With numLastCommentsToSkip = 1 and a single comment, the loop starts at -1 and
+			// returns null at once. Returns null only when no comment in range has a non-null
+			// value, which callers treat as "not set".
+			for (var i = Comments.Count - 1 - numLastCommentsToSkip; i >= 0; i--)
+			{
+				string valueFound = null;
+				switch (element)
+				{
+					case CommentElementType.AssignedUser:
+						valueFound = Comments[i].AssignedUser;
+						break;
+					case CommentElementType.ReplyToUser:
+						valueFound = Comments[i].ReplyToUser;
+						break;
+					case CommentElementType.SharedStatus:
+						valueFound = Comments[i].Shared;
+						break;
+				}
+				if (valueFound != null)
+				{
+					return valueFound;
+				}
+			}
+			return null;
+		}
+
+		void SetElementValueOnLastElement(CommentElementType type, string value)
+		{
+			// Skips the last comment so that the comparison is against the value inherited from
+			// earlier comments. If that value already equals the new one, the last comment's entry
+			// is cleared to null rather than repeating it.
+			var currentValue = FindMostRecentElementValue(type, 1);
+			// if the thread is already at the same value, set the last element (same to remove it) instead.
+			LastComment.SetElementValue(type, currentValue == value ? null : value);
+		}
+		#endregion
+
+		#region Methods: Fields
+		private CommentField FindMostRecentInstanceOfField(string fieldName, int numCommentsToSkip = 0)
+		{
+			for (var i = Comments.Count - 1 - numCommentsToSkip; i >= 0; i--)
+			{
+				if (Comments[i].Fields != null)
+				{
+					var foundField = Comments[i].Fields.FirstOrDefault(f => f.Name == fieldName);
+					if (foundField != null)
+						return foundField;
+				}
+			}
+			return null;
+		}
+
+		private void SetFieldOnLastComment(string fieldName, string value)
+		{
+			// Same rule as for elements: looks at earlier comments only, and removes the field
+			// from the last comment when it would just repeat the inherited value.
+			var mostRecentField = FindMostRecentInstanceOfField(fieldName, 1);
+			// if the thread is already at the same value, set the last comment (same to remove it) instead.
+			if (mostRecentField != null && mostRecentField.Value == value)
+			{
+				LastComment.RemoveField(fieldName);
+				return;
+			}
+			LastComment.SetField(fieldName, value);
+		}
+
+		#endregion
+
+		/// <summary>
+		/// The comments that make up this thread.
+		/// </summary>
+		[XmlElement("Comment", typeof(Comment))]
+		public List<Comment> Comments = new List<Comment>();
+		#endregion
+
+		/// <summary>
+		/// Get the references of portions of the Bible text that are referenced by this
+		/// thread. For the most part this is just the one VerseRef given by ScriptureSelection,
+		/// but in the case of Spelling notes and consultant notes there may be more, given by
+		/// the ReattachedLocation property of each comment in the note.
+		/// </summary>
+		public IEnumerable<ScriptureSelection> AllReferencedScriptureSelections(bool includeHiddenSelections)
+		{
+			// The original selection is hidden only when the first comment exists and says so. A
+			// null first comment yields false here, so nothing original is returned for an empty
+			// thread unless hidden selections are requested.
+			bool includeOriginalSelection = includeHiddenSelections || FirstComment?.HideInTextWindow == false;
+			if (IsSpellingNote || IsConsultantNote)
+			{
+				// Currently, only Spelling notes and consultant notes can have their comments
+				// re-attached.
+				if (includeOriginalSelection)
+				{
+					yield return OriginalScriptureSelection;
+				}
+				foreach (Comment comment in Comments)
+				{
+					if (comment.ReattachedLocation != null)
+					{
+						if (includeHiddenSelections || comment.HideInTextWindow == false)
+						{
+							yield return comment.ReattachedLocation;
+						}
+					}
+				}
+			}
+			else if (includeOriginalSelection)
+			{
+				// For other notes only one location is returned, which is the newest reattachment
+				// if there is one.
+				yield return this.ScriptureSelection;
+			}
+		}
+
+		/// <summary>
+		/// Get the VerseRefs for all Bible text that is referenced by this thread.
+		/// </summary>
+		public IEnumerable<VerseRef> AllReferencedVerses(bool includeHiddenReferences)
+		{
+			return AllReferencedScriptureSelections(includeHiddenReferences).Select(selection => selection.VerseRef);
+		}
+
+		#region Methods for permissions-style checking for users doing things with threads.
+		public bool CanCurrentUserResolve(CommentTag tag)
+		{
+			// This logic matches PT8's legacy behavior.
+			var canResolve = !tag.CreatorResolve || ScrText.User.Name == FirstComment?.User ||
+					(ScrText.Permissions.AmAdministrator && !ScrText.Settings.IsStudyBibleAdditions);
+
+			if (canResolve && IsSpellingNote)
+				return ScrText.Permissions.CanEdit(PermissionType.Spellings);
+			if (canResolve && IsBTNote)
+				return ScrText.Permissions.CanEdit(PermissionType.Renderings);
+			return canResolve;
+		}
+		#endregion
+
+		public CommentThread Clone()
+		{
+			return new CommentThread
+			{
+				ScrText = ScrText,
+				ContextScrTextName = ContextScrTextName,
+				Comments = new CommentList(Comments) // A shallow clone
+			};
+		}
+
+		public CommentThread DeepClone()
+		{
+			var clone = new CommentThread
+			{
+				ScrText = ScrText,
+				ContextScrTextName = ContextScrTextName,
+				Comments = Comments.Select(c => (Comment)c.Clone()).ToList()
+			};
+			// The copies get a new thread id, so the deep clone is a separate thread and not a
+			// second copy of this one.
+			var newId = Comment.CreateThreadId();
+			clone.Comments.ForEach(c => c.Thread = newId);
+
+			return (clone);
+		}
+
+		/// <summary>
+		/// Add an empty new comment to the thread, to begin typing a new comment.
+		/// </summary>
+		public Comment AddNewComment()
+		{
+			// Requires at least one existing comment and a current user. The location fields are
+			// copied so that the reply stays attached where the thread currently is.
+			var newComment = new Comment(ScrText.User)
+			{
+				// Need to make sure the new comment is as much like the last one as possible,
+				// since we have not yet typed in any OriginalText, since it was filled in by the user
+				SelectedText = LastComment.SelectedText,
+				StartPosition = LastComment.StartPosition,
+				ContextBefore = LastComment.ContextBefore,
+				ContextAfter = LastComment.ContextAfter,
+				Thread = FirstComment.Thread,
+				VerseRefStr = FirstComment.VerseRefStr,
+				Type = FirstComment.Type
+			};
+
+			// PT-2655 - Only if we are using a different verse text (from the last saved one) do we want to save or update the them.
+			var verseText = (VerseRef.IsDefault) ? string.Empty : (ScrText.Parser.GetVerseUsfmText(VerseRef, true, true) ?? string.Empty);
+			if (!GetLastSavedVerseText(false).Equals(verseText, StringComparison.Ordinal))
+				newComment.Verse = verseText;
+
+			// Ensure the new comment has a date after the last comment's date. (This may mess up
+			// ordering of comments that people make (against the clock, say, in a different time zone).
+			// But you just can't save a comment with the same date. This is mainly an issue in automated
+			// tests.
+			if (Comments.Max(c => c.DateTime) >= newComment.DateTime)
+				newComment.DateTime = Comments.Max(c => c.DateTime).AddMilliseconds(1);
+			Comments.Add(newComment);
+			return newComment;
+		}
+
+		public void SetDefaultReplyToUser(bool replyToEnabled)
+		{
+			string replyToUser = null;
+			// A note assigned to the current user replies to whoever made the latest assignment.
+			// Any other assignee is replied to directly, except Reviewed, which leaves ReplyToUser
+			// unchanged.
+			if (replyToEnabled && AssignedUser == ScrText.User.Name)
+			{
+				// if the note is assigned to the current user, we would default the replyToUser to the original author of the
+				// last (perhaps only) assignment.
+				var lastAssignmentComment = GetLastAssignmentComment();
+				if (lastAssignmentComment != null)
+				{
+					replyToUser = lastAssignmentComment.User;
+				}
+			}
+			else if (AssignedUser != ReviewedUser)
+			{
+				replyToUser = AssignedUser; // if note is not assigned to the current user, ReplyToUser default is AssignedUser (unless Reviewed).
+			}
+			if (replyToUser != null)
+			{
+				ReplyToUser = replyToUser;
+				// If people have been removed since the note was created, don't default it to replying to someone who won't see it.
+				if (replyToUser != teamUser && replyToUser != unassignedUser)
+				{
+					var role = ScrText.Permissions.GetRole(replyToUser);
+					if (role == UserRoles.None || role == UserRoles.Observer)
+						ReplyToUser = "";
+				}
+			}
+		}
+
+		/// <summary>
+		/// Gets the VerseText from the last comment which had any.
+		/// If ingoreLastComment is set to true, it will instead return the last
+		/// verse text of any comment except the last one.
+		/// </summary>
+		/// <param name="ignoreLastComment"></param>
+		/// <returns></returns>
+		public string GetLastSavedVerseText(bool ignoreLastComment)
+		{
+			// With ignoreLastComment on a one-comment thread, the loop starts at -1 and returns an
+			// empty string.
+			for (int i = Comments.Count - (ignoreLastComment ? 2 : 1); i >= 0; i--)
+			{
+				if (!string.IsNullOrEmpty(Comments[i].Verse))
+					return Comments[i].Verse;
+			}
+			return "";
+		}
+
+		/// <summary>
+		/// Returns all the tag IDs that were active at the end of this thread.
+		/// </summary>
+		public IEnumerable<int> TagIds
+		{
+			get
+			{
+				// Conflict tags are special: they don't persist. We use the -1 tag to mark that
+				// this thread has a conflict with another thread.
+				if (Comments.Count > 0 && Type == NoteType.Conflict)
+				{
+					yield return -1;
+				}
+				else
+				{
+					// Track tags for which we have seen an action, but not yet assigned one.
+					// We can't just remove tags from a list as we go because a tag could be seen multiple
+					// times in the thread.
+					var foundTags = new HashSet<int>();
+
+					var foundTag = false;
+
+					for (var index = Comments.Count - 1; index >= 0; index--)
+					{
+						var comment = Comments[index];
+
+						// Only return tags that are actually present at the end of the thread. In other
+						// words, if the last action we see regarding a tag is an add, we should return
+						// it. If the last action we see regarding the tag is a delete, it should not be
+						// returned.
+						foreach (var id in comment.TagsAddedIds)
+						{
+							// We found a tag with an add action. If we hadn't already seen a delete action
+							// regarding the tag earlier in the thread, return it as a tag that is present at
+							// the end of the thread.
+							if (!foundTags.Contains(id))
+							{
+								foundTag = true;
+								yield return id;
+							}
+
+							// Remember that we've seen this tag
+							foundTags.Add(id);
+						}
+						foreach (var id in comment.TagsRemovedIds)
+						{
+							// Mark this tag as one we have seen. If we had wanted to return it now, we
+							// would have done so already, because we're going backwards through the thread.
+							foundTags.Add(id);
+						}
+					}
+
+					// PT-235: No tags were found, so we did not return any. Return the default one
+					// instead.
+					if (!foundTag)
+					{
+						yield return 1;
+					}
+				}
+			}
+		}
+
+		public bool IsTaggedWith(CommentTag tag)
+		{
+			// Crawl thread backwards, to find the last time we refer to this tag.
+			for (var index = Comments.Count - 1; index >= 0; index--)
+			{
+				var comment = Comments[index];
+
+				if (comment.TagsAddedIds.Any(id => id == tag.Id))
+					return true;
+
+				if (comment.TagsRemovedIds.Any(id => id == tag.Id))
+					return false;
+			}
+
+			// This tag was never mentioned.
+			return false;
 		}
 	}
 
-	/// <summary>
-	/// Represents a field on a note.	Used for getting and setting values as desired.
-	/// </summary>
-	public sealed class CommentField
-	{
-		[XmlAttribute]
-		public string Name;
-
-		[XmlText]
-		public string Value;
-
-		/* XmlSerializer needs a parameterless constructor. */
-		public CommentField()
-		{
-			Value = "";
-		}
-
-		public CommentField(string name, string value)
-		{
-			Name = name;
-			Value = value;
-		}
-	}
-
-	/// <summary>
-	/// What type of note this is
-	/// </summary>
-	public sealed class NoteType : EnumType
-	{
-		/// <summary>
-		/// Normal note
-		/// </summary>
-		public static readonly Enum<NoteType> Normal = new Enum<NoteType>("");
-		/// <summary>
-		/// Conflicted note
-		/// </summary>
-		public static readonly Enum<NoteType> Conflict = new Enum<NoteType>("conflict");
-
-		/// <summary>
-		/// Unspecified note
-		/// </summary>
-		public static readonly Enum<NoteType> Unspecified = new Enum<NoteType>(null);
-
-		static NoteType()
-		{
-			Enum<NoteType>.SetDefault("");
-		}
-
-		private NoteType()
-		{ }
-	}
+	#endregion
 }
