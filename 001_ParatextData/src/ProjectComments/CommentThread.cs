@@ -442,7 +442,7 @@ namespace Paratext.Data.ProjectComments
 		public static IEnumerable<string> GetAssignToUsers(ScrText scrText, bool includeCurrentUserInUnsharedProject = false)
 		{
 			// Always include all users with a role (except Observer, who can't receive assignments) in the
-			// current project. (See PT-1219)
+			// current project.
 			foreach (ProjectUser projectUser in scrText.Permissions.Users
 				.Where(u => u.Role != UserRoles.None && u.Role != UserRoles.Observer)
 				.OrderBy(u => u.UserName))
@@ -670,7 +670,7 @@ namespace Paratext.Data.ProjectComments
 				Type = FirstComment.Type
 			};
 
-			// PT-2655 - Only if we are using a different verse text (from the last saved one) do we want to save or update the them.
+			// Only if we are using a different verse text (from the last saved one) do we want to save or update the them.
 			var verseText = (VerseRef.IsDefault) ? string.Empty : (ScrText.Parser.GetVerseUsfmText(VerseRef, true, true) ?? string.Empty);
 			if (!GetLastSavedVerseText(false).Equals(verseText, StringComparison.Ordinal))
 				newComment.Verse = verseText;
@@ -789,7 +789,7 @@ namespace Paratext.Data.ProjectComments
 						}
 					}
 
-					// PT-235: No tags were found, so we did not return any. Return the default one
+					// No tags were found, so we did not return any. Return the default one
 					// instead.
 					if (!foundTag)
 					{

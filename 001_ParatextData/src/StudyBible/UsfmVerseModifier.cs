@@ -168,7 +168,6 @@ namespace Paratext.Data.StudyBible
 			// pos 9.
 			var pos = startPos - beforeContext.Length + bcValid.Length;
 			
-			// See PT-580
 			if (selText == "" && bcValid.EndsWith(' ') && afterCtx.StartsWith(' '))
 			{
 				afterContext = afterContext?.TrimStart();
@@ -244,7 +243,7 @@ namespace Paratext.Data.StudyBible
 
 			// If the footnote is being attached before a given word, the word must be preceded by a space, since the marker
 			// is generally zero-width and inserted before the word, not after (NB: this could be smarter, since there may be
-			// feature adjustments to the footnote marker - see PT-265).
+			// feature adjustments to the footnote marker).
 			//
 			// If the footnote is being attached before a given word, and that word is the last word in the verse, there
 			// should be a zero-length Text token at the end of the verse, and this logic doesn't apply.
