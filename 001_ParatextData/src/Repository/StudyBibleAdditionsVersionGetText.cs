@@ -28,7 +28,7 @@ namespace Paratext.Data.Repository
 		/// <returns>Text of a whole chapter or a string of otherwise-specified verses</returns>
 		public string GetText(VerseRef vref, bool singleChapter, bool doMapIn)
 		{
-			ScrText baseSettings = versionedText.ScrText.Settings.TranslationInfo.BaseScrText;
+			ScrText baseScrText = versionedText.ScrText.Settings.TranslationInfo.BaseScrText;
 			ScrText local = versionedText.ScrText;
 			bool bookIsLocal = local.Settings.LocalBooksPresentSet.IsSelected(vref.BookNum);
 
@@ -67,7 +67,7 @@ namespace Paratext.Data.Repository
 			{
 				// The revision's files are absent, so the base translation's current text is
 				// returned instead.
-				return baseSettings.GetText(vref, singleChapter, doMapIn);
+				return baseScrText.GetText(vref, singleChapter, doMapIn);
 			}
 		}
 
@@ -96,7 +96,7 @@ namespace Paratext.Data.Repository
 			if(dictionary.TryGetValue(-1, out StudyBibleAdditions additions) || dictionary.TryGetValue(bookNum, out additions))
 				return additions;
 
-			bool fileIsWholeBook = false;
+			bool fileIsWholeProject = false;
 			string xml;
 
 			using(new EnableHgPipeMode())
@@ -110,7 +110,7 @@ namespace Paratext.Data.Repository
 				{
 					// No per-book file exists at this revision, so fall back to the single file
 					// covering all books; a missing file here propagates to the caller.
-					fileIsWholeBook = true;
+					fileIsWholeProject = true;
 					xml = Hg.Default.GetTextFileRevision(repository, rev, "StudyBibleAdditions.xml");
 				}
 			}
@@ -122,7 +122,7 @@ namespace Paratext.Data.Repository
 
 			// Cache whole-project additions under -1 so later lookups for any book reuse them
 			// without another repository read.
-			dictionary[fileIsWholeBook ? -1 : bookNum] = additions;
+			dictionary[fileIsWholeProject ? -1 : bookNum] = additions;
 			return additions;
 		}
 	}
