@@ -156,16 +156,16 @@ namespace Paratext.Data.Repository
         /// </summary>
         public static string EscapeVernacularText(string text)
         {
-            int index = 0, veryStart;
+            int index = 0, vernStart;
             var bldr = new StringBuilder();
-            while ((veryStart = text.IndexOf("<vern>", index, StringComparison.OrdinalIgnoreCase)) >= 0)
+            while ((vernStart = text.IndexOf("<vern>", index, StringComparison.OrdinalIgnoreCase)) >= 0)
             {
-                veryStart += "<vern>".Length;
-                bldr.Append(text.Substring(index, veryStart - index));
+                vernStart += "<vern>".Length;
+                bldr.Append(text.Substring(index, vernStart - index));
                 // Assumes every opening tag has a closing tag; if one is missing, vernEnd is -1
                 // and Substring throws.
-                int vernEnd = text.IndexOf("</vern>", veryStart, StringComparison.OrdinalIgnoreCase);
-                bldr.Append(SecurityElement.Escape(text.Substring(veryStart, vernEnd - veryStart)));
+                int vernEnd = text.IndexOf("</vern>", vernStart, StringComparison.OrdinalIgnoreCase);
+                bldr.Append(SecurityElement.Escape(text.Substring(vernStart, vernEnd - vernStart)));
                 // 7 is the length of the closing vern tag, which is copied and then skipped.
                 bldr.Append(text.Substring(vernEnd, 7));
                 index = vernEnd + 7;
