@@ -223,10 +223,10 @@ namespace Paratext.Data.Repository.Mergers
 		/// recordName is shared across calls, so a second document whose records have a different
 		/// name throws instead of being merged.
 		/// </summary>
-		private Dictionary<ByteArrayKey, SecondaryElement> BuildMap(FastXmlMergeInfo curInfo, FastXmlElementSplitter parentSplitter, ref string recordName)
+		private Dictionary<ByteArrayKey, SecondaryElement> BuildMap(FastXmlMergeInfo curInfo, FastXmlElementSplitter splitter, ref string recordName)
 		{
 			var map = new Dictionary<ByteArrayKey, SecondaryElement>();
-			foreach (SecondaryElement item in parentSplitter.GetSecondLevelElements())
+			foreach (SecondaryElement item in splitter.GetSecondLevelElements())
 			{
 				if (recordName == null)
 				{
@@ -490,14 +490,14 @@ namespace Paratext.Data.Repository.Mergers
 			}
 			catch (Exception ex)
 			{
-				string msg1 = ex.Message;
+				string errorMessage = ex.Message;
 				// The rejected data is saved to a file before the user is warned, so it can be
 				// recovered later.
 				string fileName = DeferredMerger.SaveFileDataForLater(mergeData);
 				string msg = string.Format(Localizer.Str("FastXmlMerger_1", "Attempting to merge invalid data: {0}.") + "\r\n\r\n" +
 					Localizer.Str("FastXmlMerger_2", "This data has been stored in the file: {1}. ") + "\r\n\r\n" +
 					Localizer.Str("FastXmlMerger_3", "This data will be ignored."),
-					msg1, fileName);
+					errorMessage, fileName);
 				Alert.Show(msg, Localizer.Str("FastXmlMerger_4", "Paratext"));
 			}
 			return null;
