@@ -745,13 +745,13 @@ namespace Paratext.Data.Repository
 				// parent "a" can give "a||b||c".
 				if (theirRoot.Name == "Renderings")
 				{
-					var rootlist = CreateRenderingsList(myRoot);
+					var myList = CreateRenderingsList(myRoot);
 					var theirList = CreateRenderingsList(theirRoot);
 					var parentList = CreateRenderingsList(parentRoot);
 
 					// Each rendering string is its own key. When the same rendering appears on
 					// several sides, my copy is kept.
-					var merged = MergeUtils.MergeLists(rootlist, theirList, parentList,
+					var merged = MergeUtils.MergeLists(myList, theirList, parentList,
 						s => s, // key
 						(s1, s2, s3) => s1, // merge
 						null);
@@ -1701,7 +1701,7 @@ namespace Paratext.Data.Repository
 			{
 				// Task ids are tracked across all stages together. The first occurrence, in stage
 				// order, is kept, and any later copy is removed from its stage.
-				var status = new Dictionary<string, Task>();
+				var tasksById = new Dictionary<string, Task>();
 				var foundDuplicates = false;
 				foreach (var stage in ScrText.Progress.Stages)
 				{
@@ -1710,9 +1710,9 @@ namespace Paratext.Data.Repository
 					// iterating.
 					foreach (var task in stage.Tasks.ToList())
 					{
-						if (!status.ContainsKey(task.Id))
+						if (!tasksById.ContainsKey(task.Id))
 						{
-							status.Add(task.Id, task);
+							tasksById.Add(task.Id, task);
 						}
 						else
 						{
