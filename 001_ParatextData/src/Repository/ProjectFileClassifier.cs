@@ -716,7 +716,7 @@ namespace Paratext.Data.Repository
 					existingRendering.MergeRenderings(duplicateRendering);
 					var mergedRenderingXml = TermRendering.Serialize(existingRendering).ConvertToString();
 					if (Platform.IsMono)
-					{ // INDEV: XPathNavigator.DeleteChildren() is broken on Mono: https://bugzilla.xamarin.com/show_bug.cgi?id=26698
+					{ // INDEV: XPathNavigator.DeleteChildren() is broken on Mono
 						var xmlDoc = new XmlDocument();
 						xmlDoc.LoadXml(mergedRenderingXml);
 						var nav = xmlDoc.CreateNavigator();
