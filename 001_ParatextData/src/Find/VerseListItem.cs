@@ -224,7 +224,7 @@ namespace Paratext.Data.Find
 				string versificationName = "English";
 				ScrVers versification = ScrVers.English;
 				string line;
-				VerseListItemCollection item = new VerseListItemCollection();
+				VerseListItemCollection collection = new VerseListItemCollection();
 				while ((line = input.ReadLine()) != null)
 				{
 					string lowerCase = line.ToLowerInvariant();
@@ -233,7 +233,7 @@ namespace Paratext.Data.Find
 					// any further '=' signs.
 					if (lowerCase.StartsWith("#header="))
 					{
-						item.HeaderText = line.Substring(line.IndexOf('=') + 1).Replace(@"\n", "\n");
+						collection.HeaderText = line.Substring(line.IndexOf('=') + 1).Replace(@"\n", "\n");
 						continue;
 					}
 					// Blank lines and any other "#" lines are skipped as comments.
@@ -285,7 +285,7 @@ namespace Paratext.Data.Find
 					{
 						VerseRef vRef = new VerseRef(verseRefString, versification);
 						// Loaded items are always Information, whatever type they had when saved.
-						item.List.Add(new VerseListItem(vRef, verseText, VerseListItemType.Information));
+						collection.List.Add(new VerseListItem(vRef, verseText, VerseListItemType.Information));
 					}
 					catch
 					{
@@ -299,7 +299,7 @@ namespace Paratext.Data.Find
 				}
 
 				// If the user chose to stop, the items read so far are still returned.
-				return item;
+				return collection;
 			}
 		}
 
@@ -344,14 +344,14 @@ namespace Paratext.Data.Find
 		/// <param name="other"></param>
 		public void AddToList(VerseListItemCollection other)
 		{
-			// myFirst comes from other and yourFirst from this list.
-			VerseRef? myFirst = other.FirstValidVerseRef();
-			VerseRef? yourFirst = FirstValidVerseRef();
+			// otherFirst comes from other and thisFirst from this list.
+			VerseRef? otherFirst = other.FirstValidVerseRef();
+			VerseRef? thisFirst = FirstValidVerseRef();
 			// When either list has no valid reference, no conversion is done and raw BBBCCCVVV
 			// values are compared.
-			if (myFirst != null && yourFirst != null)
+			if (otherFirst != null && thisFirst != null)
 			{
-				if (myFirst.Value.Versification != yourFirst.Value.Versification)
+				if (otherFirst.Value.Versification != thisFirst.Value.Versification)
 				{
 					// Use the versification of the existing list.
 					// Change the versification of the new list to be the same as the existing list.
@@ -361,8 +361,8 @@ namespace Paratext.Data.Find
 						// call.
 						if (item.ValidVerseRef)
 						{
-						item.Selection.VerseRef = ChangeVersification(item.Selection.VerseRef, yourFirst.Value.Versification);
-						item.Selection.EndVerseRef = ChangeVersification(item.Selection.EndVerseRef, yourFirst.Value.Versification);
+						item.Selection.VerseRef = ChangeVersification(item.Selection.VerseRef, thisFirst.Value.Versification);
+						item.Selection.EndVerseRef = ChangeVersification(item.Selection.EndVerseRef, thisFirst.Value.Versification);
 						}
 					}
 				}
@@ -612,11 +612,11 @@ namespace Paratext.Data.Find
 
 		public override bool Equals(object other)
 		{
-			var temp = other as VerseListItem;
-			if (temp == null)
+			var otherItem = other as VerseListItem;
+			if (otherItem == null)
 				return false;
 			// Equality follows CompareTo, so Message, Type, MessageID and Denied are ignored.
-			return CompareTo(temp) == 0;
+			return CompareTo(otherItem) == 0;
 		}
 
 		/// <summary>
