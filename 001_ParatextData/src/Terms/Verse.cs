@@ -93,12 +93,12 @@ namespace Paratext.Data.Terms
 				// gives 1002003, padded to "001002003". The two characters after the nine digits
 				// are kept only from legacy text of 11 or more characters, never from the "GEN
 				// 1:1" form; otherwise "00" is appended.
-				string book = value.BBBCCCVVV.ToString().PadLeft(9, '0');
+				string bbbcccvvv = value.BBBCCCVVV.ToString().PadLeft(9, '0');
 				// Last 2 = occurrence. If there was a text ref form, preserve this
 				if (verseText != null && verseText.Length >= 11 && !IsStandardRefForm(verseText))
-					verseText = book + verseText.Substring(9, 2);
+					verseText = bbbcccvvv + verseText.Substring(9, 2);
 				else
-					verseText = book + "00";
+					verseText = bbbcccvvv + "00";
 				verseRef = value;
 			}
 		}
