@@ -525,15 +525,15 @@ namespace Paratext.Data.Terms
 			// and description then fall back to defaults.
 			string fileDump = ErrorUtils.IgnoreErrors("Will use default value if read fails",
 				() => {
-					string fileName = FullPath;
+					string path = FullPath;
 					// Rooted paths are read from disk. Relative ones (Project, and OtherProject
 					// names) are read from the owning project's FileManager, which needs scrText
 					// to be set.
-					if (Path.IsPathRooted(fileName))
-						return File.Exists(fileName) ? RobustFile.ReadAllText(fileName) : null;
+					if (Path.IsPathRooted(path))
+						return File.Exists(path) ? RobustFile.ReadAllText(path) : null;
 
-					return scrText.FileManager.Exists(fileName)
-						? scrText.FileManager.ReadAllText(fileName)
+					return scrText.FileManager.Exists(path)
+						? scrText.FileManager.ReadAllText(path)
 						: null;
 				});
 
