@@ -538,11 +538,11 @@ namespace Paratext.Data.Terms
 
 			// Any settings file ending in biblicalterms.xml, case-insensitive, becomes an
 			// OtherUser list, except the My list added above.
-			foreach (var fileName in Directory.GetFiles(ScrTextCollection.SettingsDirectory)
+			foreach (var filePath in Directory.GetFiles(ScrTextCollection.SettingsDirectory)
 				.Where(path => path.EndsWith("biblicalterms.xml", StringComparison.OrdinalIgnoreCase))) {
-				string file = Path.GetFileName(fileName);
-				if (file != "MyBiblicalTerms.xml") {
-					AddIfPresent(btInfos, ScrTextCollection.SettingsDirectory, file,
+				string fileName = Path.GetFileName(filePath);
+				if (fileName != "MyBiblicalTerms.xml") {
+					AddIfPresent(btInfos, ScrTextCollection.SettingsDirectory, fileName,
 						BiblicalTermsListType.OtherUser);
 				}
 			}
@@ -745,8 +745,8 @@ namespace Paratext.Data.Terms
 					// texts that share those digits map to one entry.
 					var bcvAndToken = verseText.Substring(0, 14);
 					// If there is a reference conflict, favor the term with the longer term id.
-					if (!dict.TryGetValue(bcvAndToken, out Term term2) || 
-					    term2.Id.Length < term.Id.Length)
+					if (!dict.TryGetValue(bcvAndToken, out Term existingTerm) || 
+					    existingTerm.Id.Length < term.Id.Length)
 					    dict[bcvAndToken] = term;
 				}
 			}
@@ -819,9 +819,9 @@ namespace Paratext.Data.Terms
 								if (newTermInDestination.References.All(r => r.VerseRef.CompareTo(verse.VerseRef) != 0))
 								{
 									var v = verse.Clone();
-									var v1 = v.VerseRef;
-									v1.ChangeVersification(Versification);
-									v.VerseRef = v1;
+									var verseRef = v.VerseRef;
+									verseRef.ChangeVersification(Versification);
+									v.VerseRef = verseRef;
 									newTermInDestination.References.Add(v);
 								}
 
