@@ -293,13 +293,13 @@ namespace Paratext.Data.Terms
 
 		public static TermRendering Deserialize(byte[] data)
 		{
-			TermRendering renderings;
+			TermRendering rendering;
 			using (TextReader reader = new StreamReader(new MemoryStream(data)))
 			{
 			    var serializer = Memento.CreateXmlSerializer(typeof (TermRendering));
-				renderings = (TermRendering)serializer.Deserialize(reader);
+				rendering = (TermRendering)serializer.Deserialize(reader);
 			}
-			return renderings;
+			return rendering;
 		}
 
 		public static byte[] Serialize(TermRendering rendering)
