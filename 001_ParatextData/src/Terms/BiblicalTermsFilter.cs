@@ -1037,7 +1037,7 @@ namespace Paratext.Data.Terms.Filters
 		{
 			SemanticDomainFilter otherFilter = other as SemanticDomainFilter;
 			return otherFilter != null && domains.Count == otherFilter.domains.Count &&
-				domains.All(cat => otherFilter.domains.Contains(cat));
+				domains.All(domain => otherFilter.domains.Contains(domain));
 		}
 
 		/// <summary>
