@@ -488,7 +488,7 @@ namespace Paratext.Data.Terms
             else if (item is Linguistics.Morph.MorphGroup)
             {
                 Linguistics.Morph.MorphGroup ginst = item as Linguistics.Morph.MorphGroup;
-                Linguistics.Morph.StemRoot root = (Linguistics.Morph.StemRoot)ginst.Root;
+                Linguistics.Morph.StemRoot root = ginst.Root;
                 // The stem gets '*' on the side or sides where the morphology type lets affixes
                 // attach. For example, a suffixing language gives "stem*". Any other item or
                 // morphology type returns null.

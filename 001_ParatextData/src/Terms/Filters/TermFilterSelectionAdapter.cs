@@ -106,7 +106,7 @@ namespace Paratext.Data.Terms.Filters
 
 			// The glossary counts as changed when the write touches GLO 1:1, the one reference
 			// checked here.
-			var glossaryStartRef = new VerseRef((int)Canon.BookIdToNumber("GLO"), 1, 1, scrTexts[0].Settings.Versification);
+			var glossaryStartRef = new VerseRef(Canon.BookIdToNumber("GLO"), 1, 1, scrTexts[0].Settings.Versification);
 			if (writeScope.OverlapsVerseRange(scrText, glossaryStartRef, glossaryStartRef))
 			{
 				clearCaches = true;
