@@ -701,8 +701,7 @@ namespace Paratext.Data.Terms.Filters
 				var description = Localizer.Str("BiblicalTermsFilter_7", "Find {0}:");
 				if (FilterTextType == TextFilterType.Gloss)
 				{
-					var localizations = TermLocalizations.Localizations;
-					description = string.Format(description, localizations.Language);
+					description = string.Format(description, TermLocalizations.Localizations.Language);
 				}
 				else if (FilterTextType == TextFilterType.OtherGloss)
 				{
