@@ -626,12 +626,12 @@ namespace Paratext.Data.ProjectComments
 					// Transfer tags to the new project.
 					if (currComment.TagsAdded != null)
 					{
-						var ths = CommentTags.Get(currScrText);
+						var currCommentTags = CommentTags.Get(currScrText);
 						// Tags are mapped by their definition in the source project, then looked
 						// up by name or icon in the target, falling back to To Do.
 						currComment.TagsAddedIds = comment.TagsAddedIds
 							.Select(commentTags.Get)
-							.Select(ths.FindMatchingTag)
+							.Select(currCommentTags.FindMatchingTag)
 							.ToArray();
 					}
 				}
@@ -739,10 +739,10 @@ namespace Paratext.Data.ProjectComments
 						// 6 is the length of User=", so the name begins right after the opening
 						// quote.
 						startIdx += 6;
-						var endex = line.IndexOf("\"", startIdx, StringComparison.Ordinal);
-						if (endex >= 0)
+						var endIdx = line.IndexOf("\"", startIdx, StringComparison.Ordinal);
+						if (endIdx >= 0)
 						{
-							return line.Substring(startIdx, endex - startIdx);
+							return line.Substring(startIdx, endIdx - startIdx);
 						}
 					}
 				}

@@ -135,8 +135,8 @@ namespace Paratext.Data.ProjectComments
 			// This is done mainly for use in the HTML editor, as the HTML builder adds language information for the whole block.
 			// Start the block of text with the language and direction
 			strBldr.Append("<blockquote lang='").Append(langCode);
-			var defaultRtl = (lang != null && lang.RightToLeft) ? TextDirection.RightToLeft : TextDirection.LeftToRight;
-			var dir = DetermineContentDirection(node, defaultRtl);
+			var defaultDirection = (lang != null && lang.RightToLeft) ? TextDirection.RightToLeft : TextDirection.LeftToRight;
+			var dir = DetermineContentDirection(node, defaultDirection);
 			strBldr.Append(dir == TextDirection.RightToLeft ? "' dir='rtl' style='text-align:right" : "' style='text-align:left");
 			strBldr.Append("'>");
 
@@ -270,11 +270,11 @@ namespace Paratext.Data.ProjectComments
 
 		private static string AddParagraphs(string text)
 		{
-			var text2 = text.Trim();
-			if (text2.IndexOfAny(new[] { '\r', '\n' }) == -1)
+			var trimmedText = text.Trim();
+			if (trimmedText.IndexOfAny(new[] { '\r', '\n' }) == -1)
 				return text;
-			var bldr = new StringBuilder(text2.Length);
-			foreach (var line in Regex.Split(text2, @"(\r|\n)"))
+			var bldr = new StringBuilder(trimmedText.Length);
+			foreach (var line in Regex.Split(trimmedText, @"(\r|\n)"))
 			{
 				if (line.Length > 0)
 					bldr.Append("<p>" + line + "</p>" + Environment.NewLine); // no <p> tag if no content!
