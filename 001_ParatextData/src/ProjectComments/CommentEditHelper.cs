@@ -26,9 +26,9 @@ namespace Paratext.Data.ProjectComments
 		internal const string gnrEditorUserName = "Global Notes Editor";
 
 		/// <summary>
-		/// Tag id that marks a note as assigned to a file
+		/// Tag id that marks a note as a spelling query
 		/// </summary>
-		private const int assignNoteToAFileTagId = -2;
+		private const int spellingTagId = -2;
 
 		/// <summary>
 		/// Finds the merged USFM from the given thread, as computed earlier by DiffSAX, while ignoring
@@ -237,8 +237,8 @@ namespace Paratext.Data.ProjectComments
 				// more than once (the ToLower uses a dictionary)
 				if (state.ThreadIsNew)
 				{
-					if (comment.TagsAddedIds.Contains(assignNoteToAFileTagId) ||
-						(state.TagsAdded != null && state.TagsAdded.Contains(assignNoteToAFileTagId)))
+					if (comment.TagsAddedIds.Contains(spellingTagId) ||
+						(state.TagsAdded != null && state.TagsAdded.Contains(spellingTagId)))
 					{
 						comment.Thread = mgr.ScrText.Name + "_" + mgr.ScrText.CharacterCategorizer.ToLower(comment.SelectedText);
 					}
