@@ -309,7 +309,7 @@ namespace Paratext.Data.ProjectComments
 			if (node is XmlWhitespace)
 			{
 				if (!skipWhiteSpace)
-					strBldr.Append(((XmlWhitespace)node).InnerText);
+					strBldr.Append(node.InnerText);
 				return;
 			}
 

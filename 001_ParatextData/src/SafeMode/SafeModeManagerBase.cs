@@ -58,8 +58,7 @@ namespace Paratext.Data.SafeMode
 			// on a path that does not exist.
 			if (!Directory.Exists(dir))
 				return Enumerable.Empty<string>();
-			var allFiles = PtxUtils.Files.DirectoryExtensions.GetFiles(dir, safeModeUserFilePrefix + "*.xml");
-			return allFiles;
+			return PtxUtils.Files.DirectoryExtensions.GetFiles(dir, safeModeUserFilePrefix + "*.xml");
 		}
 
 		/// <summary>
