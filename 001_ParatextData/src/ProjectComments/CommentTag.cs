@@ -97,7 +97,7 @@ namespace Paratext.Data.ProjectComments
 			set
 			{
 				// An id can be assigned once, while it is still 0; any later change throws.
-				if (id != 0)
+				if (id != notSetId)
 					throw new InvalidOperationException("Comment tag ID can not be changed");
 
 				id = value;

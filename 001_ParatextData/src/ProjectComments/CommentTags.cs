@@ -275,7 +275,7 @@ namespace Paratext.Data.ProjectComments
 
 				// Id 0 means a new tag; it receives the next id, and the Id setter accepts this
 				// because the current value is 0.
-				if (tag.Id == 0)
+				if (tag.Id == CommentTag.notSetId)
 				{
 					lastId++;
 					tag.Id = lastId;

@@ -92,7 +92,7 @@ namespace Paratext.Data.ProjectComments
 		{
 			// Tag ids -2 and -3 are checked on the first comment only, so a tag added later does
 			// not change the note kind.
-			get { return FirstComment?.TagsAddedIds.Contains(-2) == true; }
+			get { return FirstComment?.TagsAddedIds.Contains(CommentTag.spellingTagId) == true; }
 		}
 
 
@@ -101,7 +101,7 @@ namespace Paratext.Data.ProjectComments
 		/// </summary>
 		public bool IsBTNote
 		{
-			get { return FirstComment?.TagsAddedIds.Contains(-3) == true; }
+			get { return FirstComment?.TagsAddedIds.Contains(CommentTag.biblicalTermTagId) == true; }
 		}
 
 		/// <summary>
@@ -748,7 +748,7 @@ namespace Paratext.Data.ProjectComments
 				// this thread has a conflict with another thread.
 				if (Comments.Count > 0 && Type == NoteType.Conflict)
 				{
-					yield return -1;
+					yield return CommentTag.conflictTagId;
 				}
 				else
 				{
@@ -793,7 +793,7 @@ namespace Paratext.Data.ProjectComments
 					// instead.
 					if (!foundTag)
 					{
-						yield return 1;
+						yield return CommentTag.toDoTagId;
 					}
 				}
 			}

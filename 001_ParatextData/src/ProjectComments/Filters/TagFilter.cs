@@ -74,7 +74,7 @@ namespace Paratext.Data.ProjectComments.Filters
 				return false;
 
 			if (item.Type == NoteType.Conflict)
-				return scrTags.Contains(-1);
+				return scrTags.Contains(CommentTag.conflictTagId);
 			return item.TagIds.Any(tag => scrTags.Contains(tag));
 		}
 
