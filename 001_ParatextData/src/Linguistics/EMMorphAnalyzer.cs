@@ -301,25 +301,24 @@ namespace Paratext.Data.Linguistics
 					Frag fragment2;
 					frag2.TryGetValue(split.Infl, out fragment2);
 
-					// Despite the name this is a product of plain probabilities, not logs.
-					double minFragmentLogProb = 1.0;
+					double splitProb = 1.0;
 					if (fragment1 != null && fragment2 != null)
 					{
-						minFragmentLogProb *= fragment1.X / (fragment1.N + 1);
-						minFragmentLogProb *= fragment2.X / (fragment2.N + 1);
+						splitProb *= fragment1.X / (fragment1.N + 1);
+						splitProb *= fragment2.X / (fragment2.N + 1);
 						// Zeroes rare pieces: a stem seen fewer than 2 times, an affix fewer than
 						// 5, or a product under 100 cannot support a split.
 						if (fragment1.N < 2 || fragment2.N < 5 || fragment1.N * fragment2.N < 100)
-							minFragmentLogProb = 0;
-						if (minFragmentLogProb < 0.01)
-							minFragmentLogProb = 0;
+							splitProb = 0;
+						if (splitProb < 0.01)
+							splitProb = 0;
 					}
 					else
 					{
-						minFragmentLogProb = 0;
+						splitProb = 0;
 					}
 
-					pc[j][i] = minFragmentLogProb;
+					pc[j][i] = splitProb;
 				}
 			}
 		}

@@ -86,12 +86,12 @@ namespace Paratext.Data.Linguistics
             if (lexeme != null)
             {
                 // key == language, value == all of the glosses associated with that language
-                var glosses = new HashSet<string>(lexicon.ValidLanguages);
+                var validLanguages = new HashSet<string>(lexicon.ValidLanguages);
                 // Only glosses in the lexicon's valid languages are kept; languages and gloss
                 // texts are both compared case-insensitively, so "Water" and "water" count as the
                 // same gloss.
                 var languageGlossMap = lexeme.Senses.SelectMany(s => s.Glosses)
-                    .Where(g => glosses.Contains(g.Language))
+                    .Where(g => validLanguages.Contains(g.Language))
                     .GroupBy(g => g.Language)
                     .ToDictionary(g => g.Key, g => new HashSet<string>(g.Select(lt => lt.Text), StringComparer.InvariantCultureIgnoreCase),
                                                                                      StringComparer.InvariantCultureIgnoreCase);

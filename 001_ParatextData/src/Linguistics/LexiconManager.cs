@@ -104,13 +104,13 @@ namespace Paratext.Data.Linguistics
             if (alp.IsValid && LexiconPluginManager.Default.TryGetLexiconPluginV2(alp.ApplicationType, out lexiconPlugin)
                 && lexiconPlugin is not null)
             {   // Only check with the plugin if we have a valid ALP
-                var hashCode = alp.ApplicationType + ":" + alp.ProjectId + ":" + langID;
+                var cacheKey = alp.ApplicationType + ":" + alp.ProjectId + ":" + langID;
                 lock (cachedResults)
                 {
                     // The plugin's validation runs inside the lock, so concurrent callers wait for
                     // it instead of validating the same project twice.
-                    if (!cachedResults.TryGetValue(hashCode, out result))
-                    cachedResults[hashCode] = result = lexiconPlugin.ValidateLexicalProject(alp.ProjectId, langID);
+                    if (!cachedResults.TryGetValue(cacheKey, out result))
+                    cachedResults[cacheKey] = result = lexiconPlugin.ValidateLexicalProject(alp.ProjectId, langID);
                 }
             }
             return result;

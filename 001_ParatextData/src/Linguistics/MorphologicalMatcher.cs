@@ -267,8 +267,8 @@ namespace Paratext.Data.Linguistics
 			// The middle portion is required and the beginning and ending portions are optional.
 			var beginRegex = "";
 			var midRegex = "";
-			var lastRegex = "";
-			var firstSubPart = "";
+			var midWildcardRegex = "";
+			var afterStarRegex = "";
 			var lastSubPart = "";
 
 			// Check the beginning
@@ -292,9 +292,9 @@ namespace Paratext.Data.Linguistics
 			// way.
 			if (midStarPosition > 0)
 			{
-				lastRegex = "(" + SimpleWordRegex(cc) + ")?";
+				midWildcardRegex = "(" + SimpleWordRegex(cc) + ")?";
 				midRegex = cc.CreateCaseInsensitiveRegex(pattern.Substring(0, midStarPosition));
-				firstSubPart = cc.CreateCaseInsensitiveRegex(pattern.Substring(midStarPosition + 1));
+				afterStarRegex = cc.CreateCaseInsensitiveRegex(pattern.Substring(midStarPosition + 1));
 			}
 			else if (beginRegex + lastSubPart != "")
 			{
@@ -303,7 +303,7 @@ namespace Paratext.Data.Linguistics
 
 			// If the pattern has wildcards, use the wildcard pattern
 			if (midRegex != "")
-				return beginRegex + midRegex + lastRegex + firstSubPart + lastSubPart;
+				return beginRegex + midRegex + midWildcardRegex + afterStarRegex + lastSubPart;
 
 			// Otherwise, use a regex based upon prefixes and suffixes.
 			return CreateWordRegex(pattern, prefixList, suffixList, cc);
@@ -607,8 +607,8 @@ namespace Paratext.Data.Linguistics
 			if (searchStringSeq[0].MatchMany || searchStringSeq.Last().MatchMany)
 				throw new InvalidOperationException("Matching multiple words at the start or end of the search string is not allowed");
 
-			var wildCards = searchStringSeq.Count(ri => !ri.MatchOne && !ri.MatchMany);
-			for (int phraseIndex = phraseRootStartIndex; phraseIndex < phraseSeq.Count - wildCards + 1; phraseIndex++)
+			var nonWildcards = searchStringSeq.Count(ri => !ri.MatchOne && !ri.MatchMany);
+			for (int phraseIndex = phraseRootStartIndex; phraseIndex < phraseSeq.Count - nonWildcards + 1; phraseIndex++)
 			{
 				bool match = true;
 				var currentP = phraseIndex;

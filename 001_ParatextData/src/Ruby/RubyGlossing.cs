@@ -371,9 +371,9 @@ namespace Paratext.Data.Ruby
 		/// <returns>The added meaning</returns>
 		public RubyMeaning AddMeaning(string baseText, string meaning)
 		{
-			var ruby = rubyGlosses.AddMeaning(baseText, meaning);
+			var rubyMeaning = rubyGlosses.AddMeaning(baseText, meaning);
 			countsUpToDate = false;
-			return ruby;
+			return rubyMeaning;
 		}
 
 		/// <summary>

@@ -60,11 +60,11 @@ namespace Paratext.Data.TextBoundaries
 				if (!Regex.IsMatch(str, "^\\s*\\w+\\s*=\\s*\"(\\S+\\s*)*\"\\s*$"))
 				{
 					var upperChars = false;
-					// A leading "*" marks the word as locked in the file; lockIn is true for the
-					// lines without it.
-					var lockIn = !str.StartsWith("*", StringComparison.Ordinal);
+					// A leading "*" marks the word as locked in the file; lines without it are
+					// guesses.
+					var isGuess = !str.StartsWith("*", StringComparison.Ordinal);
 					var withSoftHyphens = str;
-					if (!lockIn)
+					if (!isGuess)
 						withSoftHyphens = withSoftHyphens.Substring(1);
 					withSoftHyphens = withSoftHyphens.Replace(result.softHyphen, "=").Trim();
 					var chars = withSoftHyphens.Replace("=", "");
@@ -82,14 +82,14 @@ namespace Paratext.Data.TextBoundaries
 						result.HadRedundancy = true;
 						// For a duplicate key only a starred line replaces the earlier entry, and
 						// then only if that entry is a guess or the new line is all lowercase.
-						if (!lockIn && (data.Guess || !upperChars))
+						if (!isGuess && (data.Guess || !upperChars))
 						{
-							result.Entries[key] = new HyphenationDataEntry(key, withSoftHyphens.ToLowerInvariant(), lockIn);
+							result.Entries[key] = new HyphenationDataEntry(key, withSoftHyphens.ToLowerInvariant(), isGuess);
 						}
 					}
 					else
 					{
-						result.Entries[key] = new HyphenationDataEntry(key, withSoftHyphens.ToLowerInvariant(), lockIn);
+						result.Entries[key] = new HyphenationDataEntry(key, withSoftHyphens.ToLowerInvariant(), isGuess);
 					}
 				}
 			}
