@@ -192,15 +192,15 @@ namespace Paratext.Data.Interlinear
 			foreach (var setting in refsettings)
 			{
 				var name = setting.Substring("InterlinearRelatedLanguages.".Length);
-				var name2 = XmlConvert.DecodeName(name);
+				var modelName = XmlConvert.DecodeName(name);
 				// Models that cannot be found are skipped, as are those whose language already has
 				// a setup, so each language is set up only once.
-				var modelText = ScrTextCollection.Find(name2);
+				var modelText = ScrTextCollection.Find(modelName);
 				if (modelText != null && !setupList.InterlinearSetups.Any(s => s.LanguageId == modelText.Settings.LanguageID.Id))
 				{
 					var setup = new InterlinearSetup
 					{
-						MdlScrTextName = name2,
+						MdlScrTextName = modelName,
 						MdlScrTextId = modelText.Guid,
 						MdlIsResource = modelText.IsResourceProject,
 						LanguageId = modelText.Settings.LanguageID.Id,

@@ -122,11 +122,11 @@ namespace Paratext.Data.TextBoundaries
 
 		private static string GetQuotedValue(string[] lines, string name, string defaultValue, bool allowEmpty = false)
 		{
-			foreach (var str1 in lines)
+			foreach (var line in lines)
 			{
 				// Takes the first matching line, case-insensitive; an empty value is skipped
 				// unless allowEmpty, so the default is used.
-				var match = Regex.Match(str1, "\\s*" + name + "\\s*=\\s*\"(.*)\"", RegexOptions.IgnoreCase);
+				var match = Regex.Match(line, "\\s*" + name + "\\s*=\\s*\"(.*)\"", RegexOptions.IgnoreCase);
 				if (match.Success)
 				{
 					if (allowEmpty || match.Groups[1].Value.Length > 0)
