@@ -55,7 +55,7 @@ namespace Paratext.Data.Linguistics
                     if (inst.Entry.Count < specifiedMeaningCount)
                     {
                         // try matching directly against the text of the verse
-                        string match = verse.Text.Substring(inst.Index, (int)inst.Length);
+                        string match = verse.Text.Substring(inst.Index, inst.Length);
                         double nameScore = 0;
                         if (modelName != null)
                             nameScore += (ScoreSoundSimilarity(match, modelName) + ScoreSimilarity(match, modelName)) / 2;
