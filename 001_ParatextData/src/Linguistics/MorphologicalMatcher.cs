@@ -250,9 +250,8 @@ namespace Paratext.Data.Linguistics
 			// The lookahead stops a match from ending in the middle of a word.
 			regexString.AppendFormat("(?!{0})", SimpleWordFormingCharRegex(cc));
 
-			var regex = new Regex(regexString.ToString(),
+			return new Regex(regexString.ToString(),
 				RegexOptions.None, TimeSpan.FromSeconds(1));
-			return regex;
 		}
 
 		/// <summary>
