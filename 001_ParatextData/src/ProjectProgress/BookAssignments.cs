@@ -92,9 +92,9 @@ namespace Paratext.Data.ProjectProgress
 		public void SetChapterAssignment(string userName, int numOfChapters)
 		{
 			// Removing and re-adding moves the user's assignment to the end of the list.
-			ChapterAssignment user = ChapterAssignments.FirstOrDefault(ca => ca.ParatextUser == userName);
-			if (user != null)
-				ChapterAssignments.Remove(user);
+			ChapterAssignment userAssignment = ChapterAssignments.FirstOrDefault(ca => ca.ParatextUser == userName);
+			if (userAssignment != null)
+				ChapterAssignments.Remove(userAssignment);
 			ChapterAssignments.Add(new ChapterAssignment(userName, numOfChapters));
 		}
 
@@ -103,9 +103,9 @@ namespace Paratext.Data.ProjectProgress
 		/// </summary>
 		public void SetChapterAssignment(string userName, List<int> chapters)
 		{
-			ChapterAssignment user = ChapterAssignments.FirstOrDefault(ca => ca.ParatextUser == userName);
-			if (user != null)
-				user.Chapters = chapters;
+			ChapterAssignment userAssignment = ChapterAssignments.FirstOrDefault(ca => ca.ParatextUser == userName);
+			if (userAssignment != null)
+				userAssignment.Chapters = chapters;
 			else
 				ChapterAssignments.Add(new ChapterAssignment(userName, chapters));
 		}
@@ -115,10 +115,10 @@ namespace Paratext.Data.ProjectProgress
 		/// </summary>
 		public void UpdateOrCreateAssignment(string userName, List<int> chapters)
 		{
-			ChapterAssignment user = ChapterAssignments.FirstOrDefault(ca => ca.ParatextUser == userName);
+			ChapterAssignment userAssignment = ChapterAssignments.FirstOrDefault(ca => ca.ParatextUser == userName);
 			// Merges with existing chapters; the Chapters setter removes duplicates and sorts.
-			if (user != null)
-				user.Chapters = chapters.Union(user.Chapters).ToList();
+			if (userAssignment != null)
+				userAssignment.Chapters = chapters.Union(userAssignment.Chapters).ToList();
 			else
 				ChapterAssignments.Add(new ChapterAssignment(userName, chapters));
 		}

@@ -157,7 +157,7 @@ namespace Paratext.Data.ProjectProgress
 			if (type == TaskType.NoteCheck || type == TaskType.DerivedProjectNoteCheck)
 			{
 				CommentTag tag = null;
-				ScrText scrText2 = null;
+				ScrText notesScrText = null;
 				if (scrText != null)
 				{
 					string tagIndex;
@@ -165,21 +165,21 @@ namespace Paratext.Data.ProjectProgress
 					{
 						// For derived note checks details are "project|tagIndex"; a missing second
 						// field leaves the tag unknown.
-						var details2 = details.Split('|');
-						// If the named project isn't found, scrText2 stays null and the
+						var detailParts = details.Split('|');
+						// If the named project isn't found, notesScrText stays null and the
 						// description falls back to "Unknown" and "UNK".
-						scrText2 = ScrTextCollection.Find(details2[0]);
-						tagIndex = details2.Length > 1 ? details2[1] : null;
+						notesScrText = ScrTextCollection.Find(detailParts[0]);
+						tagIndex = detailParts.Length > 1 ? detailParts[1] : null;
 					}
 					else
 					{
-						scrText2 = scrText;
+						notesScrText = scrText;
 						tagIndex = details;
 					}
 
-					if (scrText2 != null)
+					if (notesScrText != null)
 					{
-						var tags = Get(scrText2);
+						var tags = Get(notesScrText);
 						if (!string.IsNullOrEmpty(tagIndex))
 							tag = tags.Get(int.Parse(tagIndex));
 					}
@@ -187,7 +187,7 @@ namespace Paratext.Data.ProjectProgress
 				var tagName = (tag != null) ? tag.Name : Str("Check_15", "Unknown");
 
 				return type == TaskType.NoteCheck ? string.Format(Str("Check_16", "Project Notes ({0})"), tagName)
-					: string.Format(Str("Check_17", "Derived Project Notes ({0} - {1})"), tagName, scrText2?.Name ?? "UNK");
+					: string.Format(Str("Check_17", "Derived Project Notes ({0} - {1})"), tagName, notesScrText?.Name ?? "UNK");
 			}
 
 			return Str("Check_18", "Unrecognized Check");
@@ -231,8 +231,8 @@ namespace Paratext.Data.ProjectProgress
 		public override int GetHashCode()
 		{
 			// Uses the same fields as Equals, so equal checks always hash alike.
-			var hash1 = (Details != null) ? Details.GetHashCode() : BasicCheckType.GetHashCode();
-			return Type.GetHashCode() ^ hash1;
+			var detailsHash = (Details != null) ? Details.GetHashCode() : BasicCheckType.GetHashCode();
+			return Type.GetHashCode() ^ detailsHash;
 		}
 
 		/// <summary>

@@ -360,11 +360,11 @@ namespace Paratext.Data.ProjectProgress
 				return;
 			// Only chapters outside the selection stay; if none remain, the user's entry is
 			// removed instead of being left empty.
-			List<int> selectedChapters = assignment.Chapters.Except(portion.GetChapterList()).ToList();
-			if (selectedChapters.Count == 0)
+			List<int> remainingChapters = assignment.Chapters.Except(portion.GetChapterList()).ToList();
+			if (remainingChapters.Count == 0)
 				book.ChapterAssignments.RemoveAll(c => c.ParatextUser == userName);
 			else
-				assignment.Chapters = selectedChapters;
+				assignment.Chapters = remainingChapters;
 		}
 
 		/// <summary>
