@@ -21,14 +21,14 @@ namespace Paratext.Data.StudyBible
 		/// </summary>
 		/// <param name="verseRef">Verse reference of these notes.</param>
 		/// <param name="startPos">The start position of these notes.</param>
-		/// <param name="notedIds">The Ids of these adjacent note.</param>
-		internal AdjacentNotes(VerseRef verseRef, int startPos, Guid[] notedIds)
+		/// <param name="noteIds">The Ids of these adjacent note.</param>
+		internal AdjacentNotes(VerseRef verseRef, int startPos, Guid[] noteIds)
 		{
 			this.verseRef = verseRef;
 			this.startPos = startPos;
 			// The array is stored as passed, not copied, so changes by the caller show through
 			// NoteIds.
-			this.noteIds = notedIds;
+			this.noteIds = noteIds;
 		}
 
 		/// <summary>

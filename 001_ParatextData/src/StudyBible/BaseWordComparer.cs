@@ -47,13 +47,13 @@ namespace Paratext.Data.StudyBible
 		protected static bool CustomCompare(char[] verseChars, char[] quoteChars)
 		{
 			if (quoteChars.Length > verseChars.Length) return false; // verse is too short
-			var iVBkStart = 0;
-			for (var i = 0; i < quoteChars.Length; i++, iVBkStart++)
+			var verseIndex = 0;
+			for (var i = 0; i < quoteChars.Length; i++, verseIndex++)
 			{
-				if (iVBkStart == verseChars.Length) // verse is too short
+				if (verseIndex == verseChars.Length) // verse is too short
 					return false;
 				char quoteChar = quoteChars[i];
-				char charInVerse = verseChars[iVBkStart];
+				char charInVerse = verseChars[verseIndex];
 
 				// A non-Arabic character has to match exactly. Arabic characters go on to the alef
 				// check.
@@ -73,13 +73,13 @@ namespace Paratext.Data.StudyBible
 
 				// Only marks following a matched character are skipped. A mark at the very start
 				// of the verse is never skipped.
-				while (iVBkStart + 1 < verseChars.Length && _setOfArabicCharsWithSomeSpecialMeaning.Contains(verseChars[iVBkStart + 1]))
+				while (verseIndex + 1 < verseChars.Length && _setOfArabicCharsWithSomeSpecialMeaning.Contains(verseChars[verseIndex + 1]))
 				{
-					iVBkStart++;
+					verseIndex++;
 				}
 			}
 
-			return iVBkStart == verseChars.Length;
+			return verseIndex == verseChars.Length;
 		}
 	}
 }

@@ -14,11 +14,11 @@ namespace Paratext.Data.StudyBible
 		private int startPos;
 		private Guid[] additionIds;
 
-		internal AdjacentAdditions(VerseRef verseRef, int startPos, Guid[] notedIds)
+		internal AdjacentAdditions(VerseRef verseRef, int startPos, Guid[] additionIds)
 		{
 			this.verseRef = verseRef;
 			this.startPos = startPos;
-			additionIds = notedIds;
+			this.additionIds = additionIds;
 		}
 
 		public VerseRef VerseRef

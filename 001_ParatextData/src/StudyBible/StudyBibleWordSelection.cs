@@ -99,11 +99,11 @@ namespace Paratext.Data.StudyBible
 
 			var selectVParas = ConvertToParas(selectVTokens);
 
-			var paraVParas = ConvertToParas(UsfmVerseTokensWithoutNotes);
+			var verseParas = ConvertToParas(UsfmVerseTokensWithoutNotes);
 
 			// The diff runs over whole paragraph strings, so a change anywhere in a paragraph
 			// replaces that entire paragraph.
-			var diff = DiffEngine.Diff(selectVParas, paraVParas);
+			var diff = DiffEngine.Diff(selectVParas, verseParas);
 
 			if (diff.Count == 0)
 				return;
@@ -134,7 +134,7 @@ namespace Paratext.Data.StudyBible
 					break;
 
 				for (int iPara = 0; iPara < item.insertedB; iPara++)
-					sb.Append(paraVParas[item.StartB + iPara]);
+					sb.Append(verseParas[item.StartB + iPara]);
 
 				if (iContBPara == contBParas.Count)
 					break;
@@ -204,7 +204,7 @@ namespace Paratext.Data.StudyBible
 		/// </summary>
 		private List<string> ConvertToParas(List<UsfmToken> tokens)
 		{
-			var prev = new List<string>();
+			var paras = new List<string>();
 			var oTokenStr = new System.Text.StringBuilder(200);
 
 			foreach (var token in tokens)
@@ -214,7 +214,7 @@ namespace Paratext.Data.StudyBible
 				{
 					// Trailing whitespace is trimmed so that spacing differences alone do not
 					// count as changes.
-					prev.Add(oTokenStr.ToString().TrimEnd());
+					paras.Add(oTokenStr.ToString().TrimEnd());
 					oTokenStr.Clear();
 				}
 
@@ -222,9 +222,9 @@ namespace Paratext.Data.StudyBible
 			}
 
 			if (oTokenStr.Length > 0)
-				prev.Add(oTokenStr.ToString().TrimEnd());
+				paras.Add(oTokenStr.ToString().TrimEnd());
 
-			return prev;
+			return paras;
 		}
 	}
 }

@@ -481,17 +481,17 @@ namespace Paratext.Data.StudyBible
 				return false;
 			var index = noteTokens[(int)duplicateIndex].Index;
 			noteMappedIndex = MapIndex(verseUsfmTokens, index);
-			var indexWithoutTempTokens = noteMappedIndex + 1;
+			var closingMarkerIndex = noteMappedIndex + 1;
 			var closingNoteMarker = marker + "*";
 			// Scans the full list from the opening note marker to its closing marker. If no
 			// closing marker is found the count runs to the end of the list.
-			while (indexWithoutTempTokens < verseUsfmTokens.Count
-				&& verseUsfmTokens[indexWithoutTempTokens].Marker != closingNoteMarker)
+			while (closingMarkerIndex < verseUsfmTokens.Count
+				&& verseUsfmTokens[closingMarkerIndex].Marker != closingNoteMarker)
 			{
-				indexWithoutTempTokens++;
+				closingMarkerIndex++;
 			}
 			// +1 includes the closing marker itself.
-			count = indexWithoutTempTokens - noteMappedIndex + 1;
+			count = closingMarkerIndex - noteMappedIndex + 1;
 			return true;
 		}
 

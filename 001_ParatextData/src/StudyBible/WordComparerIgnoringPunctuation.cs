@@ -8,8 +8,8 @@ namespace Paratext.Data.StudyBible
 		{
 			// Keeps only characters that are neither whitespace nor punctuation, and applies this
 			// to both words.
-			Func<char, bool> delFunc = c => !char.IsWhiteSpace(c) && !char.IsPunctuation(c);
-			return CompareWords(verseWord, otherWord, delFunc, delFunc);
+			Func<char, bool> includeChar = c => !char.IsWhiteSpace(c) && !char.IsPunctuation(c);
+			return CompareWords(verseWord, otherWord, includeChar, includeChar);
 		}
 	}
 }
