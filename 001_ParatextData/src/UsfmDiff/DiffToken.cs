@@ -225,12 +225,12 @@ namespace Paratext.Data.UsfmDiff
 		private static List<UsfmToken> GetTokens(ScrText scrText, ScrStylesheet scrStylesheet,
 			CharacterCategorizer charCat, VerseRef vRef, string usfm, bool getVerseTextOnly)
 		{
-			List<UsfmToken> tokens1 = UsfmToken.Tokenize(scrStylesheet, usfm, false);
+			List<UsfmToken> tokens = UsfmToken.Tokenize(scrStylesheet, usfm, false);
 
 			if (getVerseTextOnly)
 			{
 				var state = new UsfmParserState(scrText, scrStylesheet, vRef);
-				var parser = new UsfmParser(scrText, scrStylesheet, tokens1, state, null, false);
+				var parser = new UsfmParser(scrText, scrStylesheet, tokens, state, null, false);
 
 				var newTokens = new List<UsfmToken>();
 				bool prevWasVerseText = false; // Tracks whether previous token was verse text proper
@@ -253,7 +253,7 @@ namespace Paratext.Data.UsfmDiff
 				return SplitUsfmTokens(charCat, newTokens);
 			}
 
-			return SplitUsfmTokens(charCat, tokens1);
+			return SplitUsfmTokens(charCat, tokens);
 		}
 
 		/// <summary>
@@ -274,12 +274,12 @@ namespace Paratext.Data.UsfmDiff
 					builder1.Append(dt.ToUsfm(false, true));
 			}
 
-			string udff1 = UsfmToken.NormalizeUsfm(scrStylesheet, builder1.ToString(), false, scrText);
-			string udff2 = UsfmToken.NormalizeUsfm(scrStylesheet, builder2.ToString(), false, scrText);
+			string diffUsfm1 = UsfmToken.NormalizeUsfm(scrStylesheet, builder1.ToString(), false, scrText);
+			string diffUsfm2 = UsfmToken.NormalizeUsfm(scrStylesheet, builder2.ToString(), false, scrText);
 
 			string usfm1Clean = UsfmToken.NormalizeUsfm(scrStylesheet, usfm1, false, scrText);
 			string usfm2Clean = UsfmToken.NormalizeUsfm(scrStylesheet, usfm2, false, scrText);
-			if (udff1.Normalize() != usfm1Clean.Normalize() || udff2.Normalize() != usfm2Clean.Normalize())
+			if (diffUsfm1.Normalize() != usfm1Clean.Normalize() || diffUsfm2.Normalize() != usfm2Clean.Normalize())
 			{
 				Trace.TraceInformation("Usfm1:\r\n{0}", usfm1);
 				Trace.TraceInformation("Usfm2:\r\n{0}", usfm2);
