@@ -153,8 +153,7 @@ namespace Paratext.Data.ProjectProgress
 
         public static Match GetDateFromFileName(string fileName)
         {
-            Match m = dateRegex.Match(fileName);
-            return m;
+            return dateRegex.Match(fileName);
         }
 
         /// <summary>
