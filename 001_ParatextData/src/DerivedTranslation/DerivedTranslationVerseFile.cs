@@ -72,7 +72,7 @@ namespace Paratext.Data.DerivedTranslation
 		protected DerivedTranslationVerseList data;
 
 		protected DerivedTranslationVerseFile(ScrText scrText)
-			: base(scrText, "DerivedTranslationStatus.xml")
+			: base(scrText, kFileName)
 		{
 			Reload();
 		}

@@ -449,7 +449,7 @@ namespace Paratext.Data.ProjectProgress
 				if (!Data.Stages.Any())
 					return;
 				var graphData = new BarGraphDataSet(this, new SelectedBooks(Data.PlannedBooks, PassageType.UnsavedCustomSelection, null), DateTime.MinValue);
-				float totalProjectEffort = Data.PlannedBooks.SelectedBookNumbers.Sum(bookNum => graphData.GetTotalEffort(Canon.BookNumberToId(bookNum), "0"));
+				float totalProjectEffort = Data.PlannedBooks.SelectedBookNumbers.Sum(bookNum => graphData.GetTotalEffort(Canon.BookNumberToId(bookNum), BarGraphDataSet.stageIdForAllStages));
 				foreach (int bookNum in Data.PlannedBooks.SelectedBookNumbers)
 				{
 					string bookId = Canon.BookNumberToId(bookNum);
