@@ -183,7 +183,6 @@ namespace Paratext.Data.DBLServices
         }
 
         /// <summary>
-        /// Supports EF-7470
         /// Given an Xml doc this provides a list of XPaths of each element.
         /// 
         /// </summary>

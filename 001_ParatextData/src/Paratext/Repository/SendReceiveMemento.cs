@@ -62,7 +62,7 @@ namespace Paratext.Repository
 		/// </summary>
 		public HashSet<string> LocalProjectsNeedingSendReceive = new HashSet<string>();
 
-		#region Fb32278/Fb32358 Fixes
+		#region Fixes
 
 		internal void FixMementoLastTipIdsIfNeeded_Fb32278AndFb32358()
 		{
