@@ -510,8 +510,7 @@ namespace Paratext.Data.Plugins
 
             // GetOrCreate is used rather than a new wrapper so that repeated conversions of the
             // same project can share one wrapper.
-            var wrapper = ProjectWrapper.GetOrCreate(scrText);
-            return wrapper;
+            return ProjectWrapper.GetOrCreate(scrText);
         }
 
         /// <summary>

@@ -59,12 +59,10 @@ namespace Paratext.Data.ProjectSettingsAccess
 		public string ToTooltip()
 		{
 			string descrWithAdditions = Localizer.Str("StudyBiblePublicationDetails_1", "Base Project: {0} (Last revised: {1})");
-			string abbrNameWA = BaseProjectName;
 			// Times are shown in the local zone of the machine building the tooltip.
-			string addnsWithAdditions = string.Format(descrWithAdditions, abbrNameWA, LastBaseUpdate.ToLocalTime().ToString("yyyy-MM-dd HH:mm"));
+			string addnsWithAdditions = string.Format(descrWithAdditions, BaseProjectName, LastBaseUpdate.ToLocalTime().ToString("yyyy-MM-dd HH:mm"));
 			string descrBase = Localizer.Str("StudyBiblePublicationDetails_2", "Additions Project: {0} (Last revised: {1})");
-			string abbrNameB = AdditionsName;
-			string addnsBase = string.Format(descrBase, abbrNameB, LastAdditionsUpdate.ToLocalTime().ToString("yyyy-MM-dd HH:mm"));
+			string addnsBase = string.Format(descrBase, AdditionsName, LastAdditionsUpdate.ToLocalTime().ToString("yyyy-MM-dd HH:mm"));
 
 			// Leading and trailing newlines let the text be appended to an existing tooltip.
 			return "\n" + addnsWithAdditions + "\n" + addnsBase + "\n";
