@@ -25,7 +25,7 @@ namespace Paratext.Data.Plugins
 		public string Lemma => Term.Id;
 
 		/// <inheritdoc />
-		public IReadOnlyList<IVerseRef> Occurrences => Term.References.Select(r => (IVerseRef)PluginUtils.Convert(r.VerseRef)).ToList();
+		public IReadOnlyList<IVerseRef> Occurrences => Term.References.Select(r => PluginUtils.Convert(r.VerseRef)).ToList();
 
 		/// <inheritdoc />
 		public string Gloss(string locale = null)
