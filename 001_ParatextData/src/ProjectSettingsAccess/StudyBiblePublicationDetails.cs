@@ -58,14 +58,14 @@ namespace Paratext.Data.ProjectSettingsAccess
 		/// <summary>Generate a string, including timestamps, describing the additions and base projects</summary>
 		public string ToTooltip()
 		{
-			string descrWithAdditions = Localizer.Str("StudyBiblePublicationDetails_1", "Base Project: {0} (Last revised: {1})");
+			string baseFormat = Localizer.Str("StudyBiblePublicationDetails_1", "Base Project: {0} (Last revised: {1})");
 			// Times are shown in the local zone of the machine building the tooltip.
-			string addnsWithAdditions = string.Format(descrWithAdditions, BaseProjectName, LastBaseUpdate.ToLocalTime().ToString("yyyy-MM-dd HH:mm"));
-			string descrBase = Localizer.Str("StudyBiblePublicationDetails_2", "Additions Project: {0} (Last revised: {1})");
-			string addnsBase = string.Format(descrBase, AdditionsName, LastAdditionsUpdate.ToLocalTime().ToString("yyyy-MM-dd HH:mm"));
+			string baseLine = string.Format(baseFormat, BaseProjectName, LastBaseUpdate.ToLocalTime().ToString("yyyy-MM-dd HH:mm"));
+			string additionsFormat = Localizer.Str("StudyBiblePublicationDetails_2", "Additions Project: {0} (Last revised: {1})");
+			string additionsLine = string.Format(additionsFormat, AdditionsName, LastAdditionsUpdate.ToLocalTime().ToString("yyyy-MM-dd HH:mm"));
 
 			// Leading and trailing newlines let the text be appended to an existing tooltip.
-			return "\n" + addnsWithAdditions + "\n" + addnsBase + "\n";
+			return "\n" + baseLine + "\n" + additionsLine + "\n";
 		}
 	}
 }
