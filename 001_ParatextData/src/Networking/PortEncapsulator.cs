@@ -50,10 +50,10 @@ namespace Paratext.Data.Networking
 			// if we can't open the right port, maybe the firewall is not configured to allow it
 			ErrorUtils.IgnoreErrors("Attempt to check firewall", delegate
 			{
-				Socket SO1 = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-				IPEndPoint IP = new IPEndPoint(IPAddress.Any, port + 1);
-				SO1.Bind(IP);
-				SO1.Close();
+				Socket testSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+				IPEndPoint testEndPoint = new IPEndPoint(IPAddress.Any, port + 1);
+				testSocket.Bind(testEndPoint);
+				testSocket.Close();
 			});
 		}
 
@@ -159,9 +159,9 @@ namespace Paratext.Data.Networking
 			myUniqueId = null;
 
 			// Send an empty packet to the local port so that the blocked receive returns.
-			IPEndPoint IP = new IPEndPoint(new IPAddress ( new Byte[] {127,0,0,1}), port);
+			IPEndPoint localEndPoint = new IPEndPoint(new IPAddress ( new Byte[] {127,0,0,1}), port);
 			Socket server = new Socket (AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-			server.SendTo (new Byte[] {}, IP);
+			server.SendTo (new Byte[] {}, localEndPoint);
 			// invalidate this Thread, so it won't be reused in other communications
 			listener = null;
 		}
@@ -191,12 +191,12 @@ namespace Paratext.Data.Networking
 					// broadcast address is built for that mask.
 					if (subnetMask[3] == 255)
 						continue; // can't be a broadcast
-					byte[] inverseSubnetMask = {
+					byte[] broadcastAddressBytes = {
 						(byte) (ipAddress[0] | subnetMask[0] ^ 255),
 						(byte) (ipAddress[1] | subnetMask[1] ^ 255), (byte) (ipAddress[2] | subnetMask[2] ^ 255),
 						(byte) (ipAddress[3] | subnetMask[3] ^ 255)
 					};
-					var serverBroadAddress = new IPEndPoint (new IPAddress ( inverseSubnetMask ), port);
+					var serverBroadAddress = new IPEndPoint (new IPAddress ( broadcastAddressBytes ), port);
 					if (!InternetAccess.SafeAddress(serverBroadAddress.Address.ToString()))
 						continue;	// no Internet connection
 					try
