@@ -21,11 +21,11 @@ namespace Paratext.Data.DBLServices
             // The xpath must start with '/', because the first character is dropped without being
             // checked. Each step is then resolved relative to the node found or created before it.
             XmlNode node = doc;
-            foreach (var obj in xpath.Substring(1).Split('/')) // Remove initial '/'
+            foreach (var step in xpath.Substring(1).Split('/')) // Remove initial '/'
             {
                 // Each step is evaluated as an XPath expression, so a step such as
                 // name[@subtype='x'] matches only the element carrying that attribute.
-                var matching = node.SelectNodes(obj);
+                var matching = node.SelectNodes(step);
                 // A step has to identify at most one node, because the walk cannot choose between
                 // several matches.
                 if (matching.Count > 1)
@@ -38,9 +38,9 @@ namespace Paratext.Data.DBLServices
                 {
                     // A missing "@name" step adds an empty attribute and continues from it, so it
                     // should be the last step.
-                    if (obj.StartsWith("@"))
+                    if (step.StartsWith("@"))
                     {
-                        var attrib = doc.CreateAttribute(obj.Substring(1));
+                        var attrib = doc.CreateAttribute(step.Substring(1));
                         node.Attributes.Append(attrib);
                         node = attrib;
                     }
@@ -48,38 +48,38 @@ namespace Paratext.Data.DBLServices
                     {
                         string name;
                         string attr = null;
-                        if (obj.Contains("["))
+                        if (step.Contains("["))
                         {
-                            string tmp = null;
-                            obj.SplitOnce("[", out name, out tmp);
-                            if (!tmp.EndsWith("]"))
-                                throw new ApplicationException("Unsupported XPath (missing ]): "+obj);
-                            tmp = tmp.Substring(0, tmp.Length - 1);
+                            string predicate = null;
+                            step.SplitOnce("[", out name, out predicate);
+                            if (!predicate.EndsWith("]"))
+                                throw new ApplicationException("Unsupported XPath (missing ]): "+step);
+                            predicate = predicate.Substring(0, predicate.Length - 1);
                             int idx;
                             // A numeric index is only checked, never used. When no match is found,
                             // one new element is appended, so name[3] on an empty parent creates a
                             // single name element.
-                            if (!int.TryParse(tmp, out idx))
+                            if (!int.TryParse(predicate, out idx))
                             {
-                                attr = tmp;
+                                attr = predicate;
                             }
                         }
                         else
-                            name = obj;
+                            name = step;
                         var newNode = doc.CreateElement(name);
                         node.AppendChild(newNode);
                         node = newNode;
                         if (attr != null)
                         {
                             if (!attr.StartsWith("@"))
-                                throw new ApplicationException("Unsupported XPath attrib (missing @): "+obj);
+                                throw new ApplicationException("Unsupported XPath attrib (missing @): "+step);
                             string attrName, attrValue;
                             // Only the form @name='value', with single quotes, is supported. For
                             // example, name[@subtype='abbreviation'] creates <name
                             // subtype="abbreviation"/>.
                             attr.Substring(1).SplitOnce("='", out attrName, out attrValue);
                             if (string.IsNullOrEmpty(attrValue) || !attrValue.EndsWith("'"))
-                                throw new ApplicationException("Unsupported XPath attrib: "+obj);
+                                throw new ApplicationException("Unsupported XPath attrib: "+step);
                             attrValue = attrValue.Substring(0, attrValue.Length - 1);
                             var newAttr = doc.CreateAttribute(attrName);
                             newAttr.Value = attrValue;
