@@ -269,9 +269,9 @@ namespace Paratext.Data.DBLServices
             }
 
 
-            private static int ExtractXPathArrayIndex(string xgen)
+            private static int ExtractXPathArrayIndex(string xpath)
             {
-                SeparateXPathArrayParts(xgen, out string elementPath, out string filter, out string afterEndBracket);
+                SeparateXPathArrayParts(xpath, out string elementPath, out string filter, out string afterEndBracket);
                 // Compares indexes as integers, not as text, so 10 sorts after 9.
                 return int.Parse(filter);
             }
