@@ -382,15 +382,15 @@ namespace Paratext.Data.Languages
 			// The lib considers ethnologue codes variants. Ethnologue codes can be specified like
 			// huc-x-bz for some weird reason, so need to handle x- as a special case and start it
 			// after x-,
-			int indexOfX = ethnologueCode.IndexOf('-');
-			string baseCode = indexOfX >= 0 ? ethnologueCode.Substring(0, indexOfX) : ethnologueCode;
+			int dashIndex = ethnologueCode.IndexOf('-');
+			string baseCode = dashIndex >= 0 ? ethnologueCode.Substring(0, dashIndex) : ethnologueCode;
 			// Special case for old usages that used 3-letter ISO code plus the new variant format
 			if (baseCode.Length == 3 &&
 				StandardSubtags.TryGetLanguageFromIso3Code(baseCode, out LanguageSubtag language))
 			{
 				// Keeps everything after the base code, swapping only the base for the registered
 				// code.
-				ethnologueCode = indexOfX >= 0 ? language.Code + ethnologueCode.Substring(indexOfX) : language.Code;
+				ethnologueCode = dashIndex >= 0 ? language.Code + ethnologueCode.Substring(dashIndex) : language.Code;
 			}
 
 			if (IetfLanguageTag.TryGetParts(ethnologueCode, out string lang, out string script, out string region,
@@ -446,8 +446,8 @@ namespace Paratext.Data.Languages
 		}
 
 		private static ScriptSubtag GetIso15924Script(string scriptCodeOrLabel) =>
-			StandardSubtags.RegisteredScripts.TryGet(scriptCodeOrLabel, out ScriptSubtag jScript)
-			? jScript
+			StandardSubtags.RegisteredScripts.TryGet(scriptCodeOrLabel, out ScriptSubtag registeredScript)
+			? registeredScript
 			: StandardSubtags.RegisteredScripts.FirstOrDefault(script =>
 				EIsh(script.Name, scriptCodeOrLabel) || EIsh(script.Code, scriptCodeOrLabel));
 
