@@ -71,7 +71,7 @@ namespace Paratext.Data.Languages
 					// and look for a code that replicates it. This removes the case where a string that is syntactically correct
 					// but not a standard language code should get a private use flag.
 					code = StandardSubtags.RegisteredLanguages.FirstOrDefault(language =>
-						EIsh(language.Code, codeFromUser) || EIsh(language.Iso3Code,codeFromUser));
+						EqualsIgnoreCase(language.Code, codeFromUser) || EqualsIgnoreCase(language.Iso3Code,codeFromUser));
 				}
 				if (code != null)
 				{
@@ -106,8 +106,8 @@ namespace Paratext.Data.Languages
 				// SIL.WritingSystems.StandardSubtags won't find Taiwan even though it's a valid country name
 				if (!StandardSubtags.RegisteredRegions.TryGet((regionFromUser != "Taiwan" ? regionFromUser :"TW"), out RegionSubtag region))
 				{
-					region = StandardSubtags.RegisteredRegions.FirstOrDefault(r => EIsh(r.Name, regionFromUser) ||
-						EIsh(r.Code, regionFromUser));
+					region = StandardSubtags.RegisteredRegions.FirstOrDefault(r => EqualsIgnoreCase(r.Name, regionFromUser) ||
+						EqualsIgnoreCase(r.Code, regionFromUser));
 				}
 				if (region != null)
 				{
@@ -125,8 +125,8 @@ namespace Paratext.Data.Languages
 			{
 				if (!StandardSubtags.RegisteredVariants.TryGet(variantFromUser, out VariantSubtag variant))
 				{
-					variant = StandardSubtags.RegisteredVariants.FirstOrDefault(v => EIsh(v.Name, variantFromUser) ||
-						EIsh(v.Code, variantFromUser));
+					variant = StandardSubtags.RegisteredVariants.FirstOrDefault(v => EqualsIgnoreCase(v.Name, variantFromUser) ||
+						EqualsIgnoreCase(v.Code, variantFromUser));
 				}
 				if (variant != null)
 				{
@@ -422,7 +422,7 @@ namespace Paratext.Data.Languages
 			{
 				// All scripts with this code are scanned so the shortest name wins; on a tie the
 				// first found is kept.
-				foreach (ScriptSubtag isoScript in StandardSubtags.RegisteredScripts.Where(isoScript => EIsh(isoScript.Code, scriptCode)))
+				foreach (ScriptSubtag isoScript in StandardSubtags.RegisteredScripts.Where(isoScript => EqualsIgnoreCase(isoScript.Code, scriptCode)))
 				{
 					if (script == null || isoScript.Name.Length < script.Name.Length)
 						script = isoScript;
@@ -449,7 +449,7 @@ namespace Paratext.Data.Languages
 			StandardSubtags.RegisteredScripts.TryGet(scriptCodeOrLabel, out ScriptSubtag registeredScript)
 			? registeredScript
 			: StandardSubtags.RegisteredScripts.FirstOrDefault(script =>
-				EIsh(script.Name, scriptCodeOrLabel) || EIsh(script.Code, scriptCodeOrLabel));
+				EqualsIgnoreCase(script.Name, scriptCodeOrLabel) || EqualsIgnoreCase(script.Code, scriptCodeOrLabel));
 
 		/// <summary>
 		/// Builds a private use subtag from the tag text truncated to the maximum length, appended
@@ -496,7 +496,7 @@ namespace Paratext.Data.Languages
 		/// <summary>
 		/// Compares two strings ordinally, ignoring case.
 		/// </summary>
-		internal static bool EIsh(string s1, string s2)
+		internal static bool EqualsIgnoreCase(string s1, string s2)
 		{
 			return String.Equals(s1, s2, StringComparison.OrdinalIgnoreCase);
 		}
