@@ -103,15 +103,15 @@ namespace Paratext.Data.ProjectSettingsAccess
 		internal static bool SeparateAlt(string markWithOptionalAlt, out string mark, out string altMark)
 		{
 			// Splits at the first '|', so "a|b|c" gives mark "a" and alt "b|c".
-			int last = markWithOptionalAlt.IndexOf('|');
-			if (last == -1)
+			int barIndex = markWithOptionalAlt.IndexOf('|');
+			if (barIndex == -1)
 			{
 				mark = markWithOptionalAlt.Trim();
 				altMark = "";
 				return false;
 			}
-			mark = markWithOptionalAlt.Substring(0, last).Trim();
-			altMark = markWithOptionalAlt.Substring(last + 1).Trim();
+			mark = markWithOptionalAlt.Substring(0, barIndex).Trim();
+			altMark = markWithOptionalAlt.Substring(barIndex + 1).Trim();
 			return true;
 		}
 	}
