@@ -36,9 +36,9 @@ namespace Paratext.Data.Plugins
 		public bool Equals(IBiblicalTermList other)
 		{
 			// Only other wrappers can be equal; two lists match when their term-list info matches.
-			if (!(other is BiblicalTermListWrapper temp))
+			if (!(other is BiblicalTermListWrapper otherWrapper))
 				return false;
-			return btInfo.Equals(temp.btInfo);
+			return btInfo.Equals(otherWrapper.btInfo);
 		}
 
 		/// <summary>
