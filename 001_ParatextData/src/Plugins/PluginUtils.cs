@@ -358,8 +358,8 @@ namespace Paratext.Data.Plugins
         {
             // A wrapper returns the exact internal versification it was made from, including a
             // customized one; the type-name route below cannot reproduce those.
-            if (versification is VersificationWrapper scrVers)
-                return scrVers.Versification;
+            if (versification is VersificationWrapper wrapper)
+                return wrapper.Versification;
             // The match is by enum name, so a plugin versification type converts only when an
             // internal type of the same name exists; customized versifications are never rebuilt
             // here and give null.
