@@ -424,8 +424,8 @@ namespace Paratext.Data
         /// ReadHeadersOnly
         /// </summary>
         /// <param name="stream">The stream to read</param>
-        /// <param name="chnkd">Is the incoming message chunked?</param>
-        private void ReadHeadersOnly(Stream stream, ref bool chnkd)
+        /// <param name="isChunked">Is the incoming message chunked?</param>
+        private void ReadHeadersOnly(Stream stream, ref bool isChunked)
         {
             WebHeaderCollection processedHeaders = new WebHeaderCollection();
             while (true)
@@ -460,14 +460,14 @@ namespace Paratext.Data
                     // int.Parse allows the trailing CR and LF as white space. A later
                     // Transfer-Encoding line can still switch the body to chunked.
                     this.ContentLength = int.Parse(messageSplit[1]);
-                    chnkd = false;
+                    isChunked = false;
                 }
                 else if (messageLine.StartsWith("Transfer-Encoding:", StringComparison.OrdinalIgnoreCase))
                 {
                     processedHeaders.Add(messageLine);
                     if (messageSplit[1].StartsWith("chunked", StringComparison.OrdinalIgnoreCase))
                     {
-                        chnkd = true;
+                        isChunked = true;
                     }
                 }
                 else
