@@ -28,21 +28,21 @@ namespace Paratext.Data
 				return;
 			initialized = true;
 			string installPath = ParatextInfo.BaseFolder;
-			string feBaseFolder = FieldWorks.CodePath;
+			string fwBaseFolder = FieldWorks.CodePath;
 
 			// The FieldWorks copy is used only when allowed and its path is non-empty.
-			bool allowFW = allowLoadingFieldWorksICU && !string.IsNullOrEmpty(feBaseFolder) ;
+			bool allowFW = allowLoadingFieldWorksICU && !string.IsNullOrEmpty(fwBaseFolder) ;
 			string pathsForICU;
 
 			if (allowFW)
 			{
 				// FieldWorks ICU is found in $BaseFolder/lib/$Architecture.
-				string icu4cPath = Path.Combine(feBaseFolder, "lib", Environment.Is64BitProcess ? "x64" : "x86");
+				string icu4cPath = Path.Combine(fwBaseFolder, "lib", Environment.Is64BitProcess ? "x64" : "x86");
 				// Tell the module that wraps the ICU libraries where to find them. Required
 				// in case of using FLEx libraries.
 				Icu.Wrapper.SetPreferredIcu4cDirectory(icu4cPath);
 				// Both the FieldWorks base folder and its architecture folder are added.
-				pathsForICU = feBaseFolder + Path.PathSeparator + icu4cPath;
+				pathsForICU = fwBaseFolder + Path.PathSeparator + icu4cPath;
 			}
 			else
 			{
