@@ -164,16 +164,16 @@ namespace Paratext.Data
 		private static void GetQuotedStringGivenQuoteCharacter(string text, string quote, Func<string> errorMessage,
 			out string quoted, out string rest)
 		{
-			string s1 = text.Substring(1);
+			string afterOpeningQuote = text.Substring(1);
 			// The lookbehind makes a quote split only when preceded by an even number of
 			// backslashes, zero included, so \' stays inside while \\' ends the string.
 			Regex oNonEscapeSplit = new Regex(@"(?<!(^|[^\\])\\(\\\\)*)" + quote);
-			string[] parts = oNonEscapeSplit.Split(s1);
+			string[] parts = oNonEscapeSplit.Split(afterOpeningQuote);
 			// If there is not an ending quote character, throw an exception.
 			if (parts.Length < 2)
 				throw new ArgumentException(string.Format(errorMessage(), text));
 			// Split the text only at the first occurance of the quote character.
-			parts = oNonEscapeSplit.Split(s1, 2);
+			parts = oNonEscapeSplit.Split(afterOpeningQuote, 2);
 
 			quoted = parts[0];
 			// Remove the backslashes from all escaped quote characters.
@@ -190,9 +190,9 @@ namespace Paratext.Data
 		/// <param name="text"></param>
 		private static void VerifyEndOfString(string text)
 		{
-			string s3 = text.Trim();
+			string trimmed = text.Trim();
 			// Anything after the replacement must be empty or a '#' comment.
-			if (!string.IsNullOrEmpty(s3) && !s3.StartsWith("#", StringComparison.Ordinal))
+			if (!string.IsNullOrEmpty(trimmed) && !trimmed.StartsWith("#", StringComparison.Ordinal))
 				throw new ArgumentException(string.Format(Localizer.Str("TextMapper_6", "Only a comment should be left on this line:\n{0}"), text));
 		}
 
