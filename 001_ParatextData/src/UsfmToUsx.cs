@@ -172,16 +172,15 @@ namespace Paratext.Data
 		private static KeyValuePair<string, string> ConvertPeripheralSection([NotNull] ScrText scrText, [NotNull] ScrStylesheet styleSheet,
 			List<UsfmToken> periphTokens, int bookIdLength)
 		{
-			// Despite the name, this is the \periph token, which sits just past the copied id
-			// header.
-			UsfmToken bookToken = periphTokens[bookIdLength];
+			// This is the \periph token, which sits just past the copied id header.
+			UsfmToken periphToken = periphTokens[bookIdLength];
 			// Indexing bookIdLength + 1 assumes each section has at least one token after \periph.
-			UsfmToken bookIdToken = periphTokens[bookIdLength + 1];
-			if (bookIdToken.Type == UsfmTokenType.Text)
+			UsfmToken periphTextToken = periphTokens[bookIdLength + 1];
+			if (periphTextToken.Type == UsfmTokenType.Text)
 			{
 				// combine the id and the alt as attributes in the id token
 				var attributes = "";
-				string tokenText = bookIdToken.Text;
+				string tokenText = periphTextToken.Text;
 				// Text "Title|id=\"intro\"" splits into attributes id="intro" plus alt="Title"; a
 				// bar at index 0 is not treated as a separator.
 				int idx = tokenText.IndexOf('|');
@@ -195,7 +194,7 @@ namespace Paratext.Data
 				string newAttributes = null;
 				// The title text is removed only if the attributes parse, so it is never lost on
 				// bad input.
-				if (bookToken.SetAttributes(attributes, Enum<AttributeName>.Null, ref newAttributes, false))
+				if (periphToken.SetAttributes(attributes, Enum<AttributeName>.Null, ref newAttributes, false))
 					periphTokens.RemoveAt(bookIdLength + 1);
 			}
 			XmlWriter xmlw;
@@ -205,7 +204,7 @@ namespace Paratext.Data
 			xmlw.Flush();
 			// Sections with no id attribute are keyed "unknown", so several such sections share a
 			// key.
-			string id = bookToken.GetAttribute("id");
+			string id = periphToken.GetAttribute("id");
 			if (string.IsNullOrEmpty(id))
 				id = "unknown";
 			return new KeyValuePair<string, string>(id, sw.ToString());
