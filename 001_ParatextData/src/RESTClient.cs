@@ -504,8 +504,7 @@ namespace Paratext.Data
 			// GetStreamingInternal buffers in memory and never writes to this temp path; the name
 			// is generated only to be passed along.
 			var outputFile = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-			var returnBytes = GetStreamingInternal(options, cgiCall, outputFile, queryvars);
-			return returnBytes;
+			return GetStreamingInternal(options, cgiCall, outputFile, queryvars);
 		}
 
 		/// ------------------------------------------------------------------------------------
