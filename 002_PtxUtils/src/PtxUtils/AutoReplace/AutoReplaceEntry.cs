@@ -180,7 +180,7 @@ namespace PtxUtils.AutoReplace
 				return new List<AutoReplaceEntry>();
 			var contents = RobustFile.ReadAllText(whiteSpaceFile, Encoding.UTF8);
 			// ReSharper disable once UnusedVariable
-			var containsThinSpace = StringUtils.Contains(contents, '\u2003');
+			var containsEmSpace = StringUtils.Contains(contents, '\u2003');
 			return LoadFromLines(RobustFile.ReadAllLines(whiteSpaceFile, Encoding.UTF8));
 		}
 		public static List<AutoReplaceEntry> LoadFromLines(IEnumerable<string> fileLines)
@@ -195,7 +195,7 @@ namespace PtxUtils.AutoReplace
 					continue;
 
 				var splitLine = line.Split(new[] { fieldDelimiter }, StringSplitOptions.None);
-				var charCount = splitLine.Length;
+				var fieldCount = splitLine.Length;
 
 				// The round trip through UTF-16 bytes leaves the same chars. The first char of
 				// field 3 becomes UnicodeChar, so an empty field 3 throws.
