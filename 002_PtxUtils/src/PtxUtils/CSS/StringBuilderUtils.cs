@@ -44,8 +44,8 @@ namespace PtxUtils.CSS
 			// match, and the caller then writes no extra face.
 			return fontStyles.FirstOrDefault(x =>
 			{
-				string temp = x.ToLowerInvariant();
-				return temp.Contains("italic") == italic && temp.Contains("bold") == bold && !temp.Contains("caps"); // Exclude Caps for Doulos...
+				string lowerStyle = x.ToLowerInvariant();
+				return lowerStyle.Contains("italic") == italic && lowerStyle.Contains("bold") == bold && !lowerStyle.Contains("caps"); // Exclude Caps for Doulos...
 			});
 		}
 
