@@ -174,9 +174,8 @@ namespace PtxUtils.AutoReplace
 		{
 			var exeFilePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 			var whiteSpaceFile = Path.Combine(exeFilePath, "AutoReplace", defaultFileName);
-			bool exists = File.Exists(whiteSpaceFile);
 			// A missing file gives an empty list, not an exception.
-			if (!exists)
+			if (!File.Exists(whiteSpaceFile))
 				return new List<AutoReplaceEntry>();
 			var contents = RobustFile.ReadAllText(whiteSpaceFile, Encoding.UTF8);
 			// ReSharper disable once UnusedVariable
