@@ -197,9 +197,8 @@ namespace Paratext.Data
 		{
 			lock (syncHandle)
 			{
-				ReadFromDisk();
-				// ReadFromDisk has just replaced the in-memory data. Writing it back here while an
-				// unowned lock is pending keeps the changes that were marked under that lock.
+				// Writing first while an unowned lock is pending keeps the changes that were marked
+				// under that lock; ReadFromDisk then replaces the in-memory data.
 				if (IsModified)
 				{
 					// If our data has been modified from what was read in, we need to write those modifications
@@ -208,6 +207,7 @@ namespace Paratext.Data
 					updateLock.Release();
 					updateLock = null;
 				}
+				ReadFromDisk();
 			}
 		}
 

@@ -76,7 +76,7 @@ namespace Tests.ProjectProgress
 
 				var graph = new BarGraphDataSet(info, new SelectedBooks(Ruth), DateTime.Today.AddDays(-1));
 				Assert.Equal(45f, graph.GetCompletedEffort("RUT", drafting.Id, true));
-				Assert.Equal(0f, graph.GetCompletedEffort("RUT", drafting.Id));
+				Assert.Equal(45f, graph.GetCompletedEffort("RUT", drafting.Id));
 				Assert.Equal(85f, graph.GetTotalEffort("RUT", drafting.Id));
 				Assert.Equal(86f, graph.GetTotalEffort("RUT"));
 				Assert.Equal(TaskCompleteStatus.Partial, drafting.GetManualTasksStatus(Ruth, 4));
@@ -217,6 +217,8 @@ namespace Tests.ProjectProgress
 				Dictionary<int, List<int>> chapters = selected.GetChaptersForBook(ScrVers.English);
 				Assert.Equal(new[] { 1, 2 }, chapters[Ruth]);
 				Assert.Equal(40, chapters[2].Count);
+				var currentBook = new SelectedBooks((BookSet)null, PassageType.CurrentBook);
+				Assert.Contains(currentBook, new HashSet<SelectedBooks> { new SelectedBooks((BookSet)null, PassageType.CurrentBook) });
 			}
 		}
 

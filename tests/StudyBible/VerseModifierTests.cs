@@ -69,6 +69,7 @@ namespace Tests.StudyBible
 			Assert.False(new WordComparerIgnoringPunctuation().Compare("create", "created"));
 			var arabic = new ImportQuoteWordComparer(null, null);
 			Assert.True(arabic.Compare("أحمد", "احمد"));
+			Assert.True(arabic.Compare("أَحمد", "احمد"));
 			Assert.True(arabic.Compare("كَتَبَ", "كتب"));
 			Assert.False(arabic.Compare("احمد", "أحمد"));
 

@@ -42,7 +42,7 @@ namespace Tests.Terms
 			Assert.Equal("earth; land", found.Gloss);
 			// The lemma of a term with a sense number is found without it.
 			Assert.Equal("word", list.GetMatchingTerm("λόγος", new VerseRef("JHN 1:1", ScrVers.English), out _, false).Gloss);
-			Assert.Equal("God", list.GetTermByReference(new[] { "00100100100004" }).Gloss);
+			Assert.Equal("God", list.GetTermByReference(new[] { "00100100100009", "00100100100004" }).Gloss);
 			Assert.Equal(new[] { "Abraham" }, BiblicalTerms.GetNameTerms().Select(t => t.Gloss));
 		}
 

@@ -71,10 +71,10 @@ namespace Paratext.Data.Languages
 				Icu.Wrapper.Init();
 			}
 
-			// SLDR is initialized only once per process; its flag is true only when an internet
-			// access check has been attempted.
+			// SLDR is initialized only once per process; it stays offline while the Internet may
+			// not be used.
 			if (!Sldr.IsInitialized)
-				Sldr.Initialize(InternetAccess.RawStatus != InternetAccessStatus.NotAttempted);
+				Sldr.Initialize(InternetAccess.Status == InternetUse.Disabled);
 			try
 			{
 				// A null argument falls back to the global repository, and a failure there goes to

@@ -270,11 +270,12 @@ namespace Paratext.Data.ProjectComments
 					CommentUtils.SetContentsFromHtml(comment, state.ContentsHtml);
 				if (state.Status == NoteStatus.Resolved)
 				{
-					// If resolving is cancelled, the comment just added is removed again and the
+					// If resolving is cancelled, a comment just added is removed again and the
 					// dialog stays open.
 					if (!CommentUtils.Resolve(commentThread, owner))
 					{
-						mgr.RemoveComment(comment);
+						if (continueAsNew || state.ThreadIsNew)
+							mgr.RemoveComment(comment);
 						return false;
 					}
 				}

@@ -90,12 +90,10 @@ namespace Paratext.Data.ProjectProgress
 			var effortToAdd = GetEffortRequiredForTask(task, bookNum, chapterNum);
 			if(bCompleted)
 			{
-				// Completed tasks fall into exactly one bucket: on or after sinceDate, or before
-				// it.
+				// All completed effort counts; the part on or after sinceDate is also kept apart.
 				if(actionDate.DateTime >= sinceDate)
 					effortAfterSinceDate += effortToAdd;
-				else
-					completedEffort += effortToAdd;
+				completedEffort += effortToAdd;
 			}
 
 			totalEffort += effortToAdd;

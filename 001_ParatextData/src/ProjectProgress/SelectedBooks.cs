@@ -143,7 +143,7 @@ namespace Paratext.Data.ProjectProgress
 				return false;
 
 			if (!UsesTranslationPriority)
-				return selectedBooks.Equals(otherSb.selectedBooks);
+				return Equals(selectedBooks, otherSb.selectedBooks);
 
 			if (otherSb.PriorityList.Count != PriorityList.Count)
 				return false;
@@ -168,7 +168,7 @@ namespace Paratext.Data.ProjectProgress
 			// lists share their first Id.
 			return UsesTranslationPriority ?
 				PriorityList.First().Id.GetHashCode() :
-				selectedBooks.GetHashCode();
+				selectedBooks?.GetHashCode() ?? 0;
 		}
 
 		/// <summary>

@@ -62,9 +62,8 @@ namespace Paratext.Data.StudyBible
 
 				if (quoteChar == 'ا' && _alefReplacementChars.Contains(charInVerse))
 				{
-					// Continue skips the mark-skipping loop, so marks after an alef variant are
-					// left unconsumed and the match then fails on them.
-					continue;
+					// An alef variant in the verse matches a plain alef; the marks after it are
+					// skipped below.
 				}
 				else if (quoteChar != charInVerse)
 				{

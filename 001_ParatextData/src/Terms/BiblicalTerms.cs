@@ -651,7 +651,7 @@ namespace Paratext.Data.Terms
 
 		public Term GetTermByReference(string[] references)
 		{
-			return references.Select(GetTermByReference).FirstOrDefault();
+			return references.Select(GetTermByReference).FirstOrDefault(term => term != null);
 		}
 
 		public Term GetTermByReference(string reference)
