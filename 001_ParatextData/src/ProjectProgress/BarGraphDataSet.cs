@@ -55,8 +55,8 @@ namespace Paratext.Data.ProjectProgress
 						}
 					}
 					effortCompletedMap[CreateKey(bookId, stage.Id, false)] = completedEffort;
-					// Completed effort is split into two disjoint buckets, so full completion is
-					// the sum of the false and true entries.
+					// The false entry holds all completed effort, the true entry the part of it
+					// completed on or after sinceDate.
 					effortCompletedMap[CreateKey(bookId, stage.Id, true)] = effortAfterSinceDate;
 					totalEffortMap[CreateKey(bookId, stage.Id)] = totalEffort;
 
